@@ -1,0 +1,61 @@
+using BribeRix.Database;
+using BribeRix.Models;
+using System.Data.SqlClient;
+
+namespace BribeRix.Database.Command.Forums
+{
+    /// <summary>
+    /// Looks up a forum category name in the table for the given content area.
+    /// </summary>
+    public class FindForumCategory : BaseCommand
+    {
+        protected int AppID;
+        protected int CategoryID;
+
+        public FindForumCategory(IRepository Repository, int AppID, int CategoryID)
+        {
+            this.Repository = Repository;
+            this.AppID = AppID;
+            this.CategoryID = CategoryID;
+        }
+
+        public override SqlParameter[] getParameters()
+        {
+            return new SqlParameter[]
+            {
+                 new SqlParameter("@CategoryID", CategoryID),
+            };
+        }
+
+        public override string getQuery()
+        {
+            string appID = string.Empty;
+
+            // 16 means the unsuffixed ForumCategories table. Any other AppID is appended, so 3
+            // reads ForumCategories3.
+            if (AppID != 16)
+            {
+                appID = AppID.ToString();
+            }
+
+            string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM ForumCategories{0} WHERE CategoryID = @CategoryID", appID);
+
+            return query;
+        }
+
+        /// <summary>
+        /// Returns null when the category ID has no row.
+        /// </summary>
+        public Category Result()
+        {
+            Category model = new Category();
+
+            foreach (int is_Result in results())
+            {
+                Database.Extensions.Mapper.CategoryMapper.From(model, this);
+                return model;
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Data.SqlClient;
+using BribeRix.Models;
+using BribeRix.Database.Extensions.Mapper;
+using BribeRix.Database.Command.AppSettings;
+
+namespace BribeRix.Database.Command.People
+{
+    /// <summary>
+    /// Reads names, email and picture for people who have a user profile. The query has no filter.
+    /// </summary>
+    public class ListPeople :  BaseCommand
+    {
+        public ListPeople(IRepository Repository)
+        {
+            this.Repository = Repository;
+        }
+        public override SqlParameter[] getParameters()
+        {
+            return new SqlParameter[0];
+        }
+
+        public override string getQuery()
+        {
+            return
+            $@"SELECT 
+                        FirstName,
+                        LastName,
+                        Email,
+                        Picture
+                    FROM
+                        Person p
+                    INNER JOIN
+                        UserProfile up ON up.PersonID = p.PersonID";
+        }
+
+        /// <summary>
+        /// Only the first returned row is mapped, although the query returns every person with a
+        /// profile. Returns null if there are none.
+        /// </summary>
+        public Person Result()
+        {
+            Person model = new Person();
+            foreach (var r in results())
+            {
+                PersonMapper.From(model, this);
+                return model;
+            }
+
+            return null;
+        }
+    }
+}

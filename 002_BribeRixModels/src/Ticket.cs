@@ -1,0 +1,29 @@
+using Nest;
+using System;
+
+namespace BribeRix.Models
+{
+    /// <summary>
+    /// model for `Ticketable` app
+    /// </summary>
+    public class Ticket
+    {
+        /// <summary>
+        /// This is the smallest indexed app model, holding only the common fields.
+        /// </summary>
+        public int Id { get; set; }
+        public int AppId { get; set; }
+        public int ParentSiteID { get; set; }
+        public int UserID { get; set; }
+        public string Title { get; set; }
+        public string Description { get; set; }
+        public DateTime Timestamp { get; set; }
+        public Breadcrumb Breadcrumb { get; set; }
+        public CompletionField Suggest { get; set; }
+        public string[] Tags { get; set; }
+
+        public string _primarySearch { get; set; }
+        public string _secondarySearch { get; set; }
+        public string _regularSearch { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+using BribeRix.Models;
+using Newtonsoft.Json;
+using Nest;
+using System.Linq.Expressions;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace BribeRix.Services.Indexing
+{
+    /// <summary>
+    /// Contract for indexing blog posts singly or in bulk.
+    /// </summary>
+    public interface IBlogPostIndexingService
+    {
+        Task<Nest.IIndexResponse> IndexBlogPost(BlogPost blogPost);
+
+        Task<IDeleteResponse> DeleteBlogPost(BlogPost blogPost);
+        /// <summary>
+        /// Sends all posts in one bulk request, so one call covers a whole blog; the response
+        /// reports the outcome of each post.
+        /// </summary>
+        Task<IBulkResponse> BulkIndexBlogPosts(IEnumerable<BlogPost> posts);
+        Task<Nest.IBulkResponse> BulkDeleteBlogPosts(IEnumerable<BlogPost> posts);
+    }
+}

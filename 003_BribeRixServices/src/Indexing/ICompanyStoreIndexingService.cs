@@ -1,0 +1,19 @@
+using BribeRix.Models;
+using Nest;
+using System.Threading.Tasks;
+
+namespace BribeRix.Services.Indexing
+{
+    /// <summary>
+    /// Contract for keeping company store items in the index current.
+    /// </summary>
+    public interface ICompanyStoreIndexingService
+    {
+        /// <summary>
+        /// Adds the item to the index, or replaces its existing document.
+        /// </summary>
+        Task<Nest.IIndexResponse> IndexCompanyStore(CompanyStore item);
+
+        Task<IDeleteResponse> DeleteCompanyStore(CompanyStore app);
+    }
+}

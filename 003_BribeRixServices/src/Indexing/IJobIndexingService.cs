@@ -1,0 +1,16 @@
+using BribeRix.Models;
+using Nest;
+using System.Threading.Tasks;
+
+namespace BribeRix.Services.Indexing
+{
+    /// <summary>
+    /// Contract for adding and removing single job documents.
+    /// </summary>
+    public interface IJobIndexingService
+    {
+        Task<Nest.IIndexResponse> IndexJob(Job job);
+
+        Task<IDeleteResponse> DeleteJob(Job job);
+    }
+}
