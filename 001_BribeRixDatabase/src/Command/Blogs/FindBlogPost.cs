@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using BribeRix.Models;
-using BribeRix.Database.Extensions.Settings;
 using static BribeRix.Database.Command.AppSettings.Constants;
 
 namespace BribeRix.Database.Command.Blogs

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using BribeRix.Models;
-using BribeRix.Database.Extensions.Settings;
 using static BribeRix.Database.Command.AppSettings.Constants;
 
 namespace BribeRix.Database.Command.Blogs

@@ -29,9 +29,8 @@ namespace BribeRix.Database.Command.Libraries
         public override string getQuery()
         {
             string currentAppID = string.Empty;
-            // The unsuffixed LibraryCategories table belongs to instance 16, not 12 as for library
-            // items, so the same AppID can pick tables with different suffixes.
-            if (AppID != 16)
+            // The unsuffixed LibraryCategories table belongs to instance 12, as for library items.
+            if (AppID != 12)
                 currentAppID = AppID.ToString();
 
             string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM LibraryCategories{0} WHERE CategoryID = @CategoryID", currentAppID);

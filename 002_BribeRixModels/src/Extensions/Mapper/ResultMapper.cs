@@ -7,12 +7,42 @@ namespace BribeRix.Models.Extensions.Mapper
 {
     /// <summary>
     /// Extension methods that fill a Result from an Elastbriberix hit, one overload per document
-    /// type plus a dynamic overload that switches on the hit's type name. Each overload writes Id,
+    /// type plus a dynamic overload that switches on the kind its index name gives. Each overload writes Id,
     /// Category, Title, Text, dates, Link, LinkTarget, Breadcrumb and TableID, so a caller can
     /// reuse one Result instance and still overwrite those fields.
     /// </summary>
     public static class ResultMapper
     {
+        private static readonly KeyValuePair<string, string>[] IndexKinds =
+        {
+            new KeyValuePair<string, string>("appbuilderdata", "appbuilder"),
+            new KeyValuePair<string, string>("documents", "appbuilder"),
+            new KeyValuePair<string, string>("apps", "application"),
+            new KeyValuePair<string, string>("blogposts", "blogpost"),
+            new KeyValuePair<string, string>("companystore", "companystore"),
+            new KeyValuePair<string, string>("employees", "employee"),
+            new KeyValuePair<string, string>("events", "event"),
+            new KeyValuePair<string, string>("forms", "form"),
+            new KeyValuePair<string, string>("forum", "forum"),
+            new KeyValuePair<string, string>("graphicapp", "graphicapp"),
+            new KeyValuePair<string, string>("jobs", "job"),
+            new KeyValuePair<string, string>("librar", "library"),
+            new KeyValuePair<string, string>("marketplaces", "marketplace"),
+            new KeyValuePair<string, string>("pages", "page"),
+            new KeyValuePair<string, string>("sites", "site"),
+            new KeyValuePair<string, string>("sdforms", "ticket"),
+            new KeyValuePair<string, string>("trainingcalendar", "trainingcalendar"),
+        };
+
+        /// <summary>
+        /// The kind of document an index holds, from its name: "forum60" gives "forum", "sdforms" gives "ticket".
+        /// An unknown name gives "".
+        /// </summary>
+        public static string KindOf(string index)
+        {
+            return IndexKinds.FirstOrDefault(k => index.StartsWith(k.Key)).Value ?? "";
+        }
+
         #region dynamic
         /// <summary>
         /// Map dynamic
@@ -42,7 +72,7 @@ namespace BribeRix.Models.Extensions.Mapper
             // Category strings are matched exactly and are case-sensitive. An unknown type falls
             // to default, which leaves category and text empty and Title and CategoryID untouched,
             // though dates, links and breadcrumb are still set.
-            switch (hit.Type)
+            switch (KindOf(hit.Index))
             {
                 case "appbuilder":
                     category = "AppbuilderData";
@@ -74,13 +104,13 @@ namespace BribeRix.Models.Extensions.Mapper
                     // Only the first highlighted fragment of jobDesc is kept. If jobDesc has no
                     // highlight, text keeps the raw jobDesc value; the later description loop may
                     // still replace it.
-                    foreach (var highlight in hit.Highlights)
+                    foreach (var highlight in hit.Highlight)
                     {
                         if (highlight.Key == "jobDesc")
                         {
                             // FirstOrDefault returns null when the highlight entry has no
                             // fragments, and that null then becomes the text.
-                            text = highlight.Value.Highlights.FirstOrDefault();
+                            text = highlight.Value.FirstOrDefault();
                         }
                     }
                     break;
@@ -172,11 +202,11 @@ namespace BribeRix.Models.Extensions.Mapper
             // This loop runs after the switch, so a "description" highlight replaces whatever text
             // the switch chose. For an employee hit that carries both highlights, the description
             // fragment wins over the jobDesc fragment picked inside the switch.
-            foreach (var highlight in hit.Highlights)
+            foreach (var highlight in hit.Highlight)
             {
                 if (highlight.Key == "description")
                 {
-                    text = highlight.Value.Highlights.FirstOrDefault();
+                    text = highlight.Value.FirstOrDefault();
                 }
             }
             model.Text = text;
@@ -193,11 +223,11 @@ namespace BribeRix.Models.Extensions.Mapper
         /// </summary>
         private static void SetHighlights<T>(this Result model, IHit<T> hit) where T : class
         {
-            foreach (var highlight in hit.Highlights)
+            foreach (var highlight in hit.Highlight)
             {
                 if (highlight.Key == "description")
                 {
-                    model.Text = highlight.Value.Highlights.FirstOrDefault();
+                    model.Text = highlight.Value.FirstOrDefault();
                 }
             }
         }
@@ -347,7 +377,7 @@ namespace BribeRix.Models.Extensions.Mapper
         /// </summary>
         /// <param name="model"></param>
         /// <param name="hit"></param>
-        public static void From(this Result model, IHit<MyTime.Form> hit)
+        public static void From(this Result model, IHit<Form> hit)
         {
             model.Id = Convert.ToInt32(hit.Id);
             model.Category = "Form";

@@ -1,0 +1,15 @@
+namespace BribeRix.Models
+{
+    /// <summary>
+    /// A successful answer carrying its content
+    /// </summary>
+    public class OkResult<T>
+    {
+        public OkResult(T content)
+        {
+            Content = content;
+        }
+
+        public T Content { get; }
+    }
+}
