@@ -13,7 +13,7 @@ namespace BribeRix.Services
         /// Reports cluster health as returned by NEST, for checking that the search back end is
         /// reachable.
         /// </summary>
-        IClusterHealthResponse ClusterHealth();
+        ClusterHealthResponse ClusterHealth();
 
         /// <summary>
         /// MatchAll variants list every document of their kind, narrowed only by the filter; page

@@ -4,7 +4,7 @@ using Nest;
 using Autofac.Extras.DynamicProxy;
 using System.Threading.Tasks;
 using Serilog;
-using Elastbriberix.Net;
+using Elasticsearch.Net;
 using BribeRix.Services.Indexing;
 
 namespace BribeRix.Services

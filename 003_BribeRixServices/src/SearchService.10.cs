@@ -23,7 +23,7 @@ namespace BribeRix.Services
         /// <summary>
         /// Total and page counts come from the hit count, not from the length of results.
         /// </summary>
-        private SearchResponse SearchResponse(string query, Result[] results,
+        private SearchResponse SearchResponse(string query, Models.Result[] results,
             int page, int pageSize, int total, bool valid, string category = "")
 
         {

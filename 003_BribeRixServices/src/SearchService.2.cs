@@ -191,12 +191,12 @@ namespace BribeRix.Services
 
         #region Private CompanyStore
         /// <summary>
-        /// AppId 29 maps to the bare "companystore" index, and other ids are appended, so 5 gives
+        /// AppId 29 maps to the "companystores" index, and other ids are appended, so 5 gives
         /// "companystore5". An empty string is passed as the query because no text search is made.
         /// </summary>
         public SearchResponse MatchAllCompanyStore(int AppId, SearchFilter filter, int page, int pageSize)
         {
-            string indexName = $"companystore{(AppId == 29 ? "" : AppId.ToString())}";
+            string indexName = $"companystore{(AppId == 29 ? "s" : AppId.ToString())}";
             ISearchResponse<CompanyStore> response = FilteredMatchAllCompanyStore(indexName, filter, page, pageSize);
             return CompanyStoreSearchResponse(filter, response, "", page, pageSize);
         }
@@ -260,7 +260,7 @@ namespace BribeRix.Services
         /// </summary>
         public SearchResponse SearchCompanyStore(int AppId, string query, SearchFilter filter, int page, int pageSize)
         {
-            string indexName = $"companystore{(AppId == 29 ? "" : AppId.ToString())}";
+            string indexName = $"companystore{(AppId == 29 ? "s" : AppId.ToString())}";
             ISearchResponse<CompanyStore> response = FilteredSearchCompanyStore(indexName, query, filter, page, pageSize);
             return CompanyStoreSearchResponse(filter, response, query, page, pageSize);
         }

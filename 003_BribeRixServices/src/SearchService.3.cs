@@ -3,14 +3,14 @@ using System.Linq;
 using System.Collections.Generic;
 using BribeRix.Models;
 using Nest;
-using Elastbriberix.Net;
+using Elasticsearch.Net;
 using Newtonsoft.Json;
 using Autofac.Extras.DynamicProxy;
 using BribeRix.Services.Interceptors;
 
 namespace BribeRix.Services
 {
-    public partial class SearchService : Interfaces.ISearchService
+    public partial class SearchService : ISearchService
     {
         private ISearchResponse<AppBuilder> FilteredMatchAllDocument(string indexName, SearchFilter filter, int page, int pageSize)
         {
@@ -243,7 +243,7 @@ namespace BribeRix.Services
 
             // No Index call is made here, so the search runs against the client's default index
             // rather than a per-app index.
-            return EsClient.Search<Employee>(s => s
+            return EsClient.Search<Employee>(s => s.Index("employees")
                     .Query(q => q
                         .Bool(b => b
                             .Must(mustQueryContainerList.ToArray())
@@ -345,7 +345,7 @@ namespace BribeRix.Services
                     defaultQuery
             };
 
-            return EsClient.Search<Employee>(s => s
+            return EsClient.Search<Employee>(s => s.Index("employees")
                     .Query(q => q
                         .Bool(b => b
                             .Must(mustQueryContainerList.ToArray())
@@ -425,7 +425,7 @@ namespace BribeRix.Services
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
             // Like the employee search, this sets no index and uses the client's default one.
-            return EsClient.Search<Event>(s => s
+            return EsClient.Search<Event>(s => s.Index("events*")
                     .Query(q => q
                         .Bool(b => b
                             .Must(mustQueryContainerList.ToArray())
@@ -552,7 +552,7 @@ namespace BribeRix.Services
                     defaultQuery
             };
 
-            return EsClient.Search<Event>(s => s
+            return EsClient.Search<Event>(s => s.Index("events*")
                     .Query(q => q
                         .Bool(b => b
                             .Must(mustQueryContainerList.ToArray())

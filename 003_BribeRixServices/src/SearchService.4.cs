@@ -210,7 +210,7 @@ namespace BribeRix.Services
             sortDescriptor.Field("timestamp", SortOrder.Descending);
             // No index is named here, so NEST sends the search to the client's default index. The
             // same holds for the form text search.
-            return EsClient.Search<Form>(s => s
+            return EsClient.Search<Form>(s => s.Index("forms")
 
                 .Query(q => q.Bool(b => b.
                     Must(mustQueryContainerList.ToArray()))).
@@ -296,7 +296,7 @@ namespace BribeRix.Services
             sortDescriptor.Field("timestamp", SortOrder.Descending);
             // Must clauses are required. The should clause only raises the score of documents that
             // already satisfy every must clause.
-            return EsClient.Search<Form>(s => s
+            return EsClient.Search<Form>(s => s.Index("forms")
                 .Query(q => q.Bool(b => b.
                     Must(mustQueryContainerList.ToArray()).
                     Should(optionalQuery))).
@@ -314,10 +314,10 @@ namespace BribeRix.Services
         /// </summary>
         public SearchResponse MatchAllForum(int AppId, SearchFilter filter, int page, int pageSize)
         {
-            // AppId 16 maps to the bare "forum" index, and other ids are appended: AppId 5 gives
+            // AppId 16 maps to the "forums" index, and other ids are appended: AppId 5 gives
             // "forum5". SearchForum uses the same rule, so both entry points always hit the same
             // index for a given AppId.
-            var indexName = $"forum{(AppId == 16 ? "" : AppId.ToString())}";
+            var indexName = $"forum{(AppId == 16 ? "s" : AppId.ToString())}";
             var result = FilteredMatchAllForum(indexName, filter, page, pageSize);
             return ForumSearchResponse(filter, result, "", page, pageSize);
         }
@@ -364,7 +364,7 @@ namespace BribeRix.Services
         }
         public SearchResponse SearchForum(int AppId, string query, SearchFilter filter, int page, int pageSize)
         {
-            var indexName = $"forum{(AppId == 16 ? "" : AppId.ToString())}";
+            var indexName = $"forum{(AppId == 16 ? "s" : AppId.ToString())}";
             var result = FilteredSearchForum(indexName, query, filter, page, pageSize);
             return ForumSearchResponse(filter, result, query, page, pageSize);
         }
@@ -453,9 +453,9 @@ namespace BribeRix.Services
         /// </summary>
         public SearchResponse MatchAllGraphicApp(int AppId, SearchFilter filter, int page, int pageSize)
         {
-            // AppId 23 maps to the bare "graphicapp" index, and other ids are appended, so AppId 7
+            // AppId 23 maps to the "graphicapps" index, and other ids are appended, so AppId 7
             // gives "graphicapp7".
-            var indexName = $"graphicapp{(AppId == 23 ? "" : AppId.ToString())}";
+            var indexName = $"graphicapp{(AppId == 23 ? "s" : AppId.ToString())}";
             var result = FilteredMatchAllGraphicApp(indexName, filter, page, pageSize);
             return GraphicAppSearchResponse(filter, result, "", page, pageSize);
         }

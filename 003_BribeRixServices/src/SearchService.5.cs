@@ -81,8 +81,8 @@ namespace BribeRix.Services
         public SearchResponse SearchGraphicApp(int AppId, string query, SearchFilter filter, int page, int pageSize)
         {
             //Handles Old and New Graphic apps
-            var indexName = string.Format("graphicapp{0}", AppId == 23 ? "" : AppId.ToString());
-            // AppId 23 maps to the unsuffixed "graphicapp" index. Any other id is appended, so 5
+            var indexName = string.Format("graphicapp{0}", AppId == 23 ? "s" : AppId.ToString());
+            // AppId 23 maps to the "graphicapps" index. Any other id is appended, so 5
             // gives "graphicapp5".
             var response = FilteredSearchGraphicApp(indexName, query, filter, page, pageSize);
             var searchResponse = GraphicAppSearchResponse(filter, response, query, page, pageSize);
@@ -221,7 +221,7 @@ namespace BribeRix.Services
         }
 
         //Function to query based on filters only: returns all results matching the filter conditions
-        private ISearchResponse<Job> FilteredMatchAllJob(SearchFilter filter, int page, int pageSize)
+        private ISearchResponse<Models.Job> FilteredMatchAllJob(SearchFilter filter, int page, int pageSize)
         {
             //construct offset
             int from = (page - 1) * pageSize;
@@ -254,14 +254,14 @@ namespace BribeRix.Services
 
 
             //Sorting
-            var sortDescriptor = new SortDescriptor<Job>();
+            var sortDescriptor = new SortDescriptor<Models.Job>();
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
             // No index is set here, so the request goes to the client's default index. This
             // differs from the app and library searches, which name an index.
-            var result = EsClient.Search<Job>(
-               s => s
+            var result = EsClient.Search<Models.Job>(
+               s => s.Index("jobs")
                    .Query(q => q
                        .Bool(b => b
                            .Must(mustQueryContainerList.ToArray())))
@@ -288,7 +288,7 @@ namespace BribeRix.Services
         /// This follows the same clause layout as the graphic app search, except that no index name
         /// is passed.
         /// </summary>
-        private ISearchResponse<Job> FilteredSearchJob(string query, SearchFilter filter, int page, int pageSize)
+        private ISearchResponse<Models.Job> FilteredSearchJob(string query, SearchFilter filter, int page, int pageSize)
         {
             //Check for phrase query -For Search inside ""
             var multMatchTypeForMustQuery = Nest.TextQueryType.BestFields;
@@ -370,15 +370,15 @@ namespace BribeRix.Services
 
 
             //Sorting
-            var sortDescriptor = new SortDescriptor<Job>();
+            var sortDescriptor = new SortDescriptor<Models.Job>();
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
             // This is optional and only boosts hits that have all terms in one field.
             QueryContainer[] shouldQueryContainerArray = { allTermsMatchQuery };
             // This uses the client's default index, because no Index(...) call is made.
-            var result = EsClient.Search<Job>(
-               s => s
+            var result = EsClient.Search<Models.Job>(
+               s => s.Index("jobs")
                     .Query(q => q
                         .Bool(b => b
                             .Must(mustQueryContainerList.ToArray()).Should(shouldQueryContainerArray)))
@@ -398,8 +398,8 @@ namespace BribeRix.Services
         public SearchResponse MatchAllLibrary(int AppId, SearchFilter filter, int page, int pageSize)
         {
             //Handles Old and New Libraries
-            var indexName = string.Format("library{0}", AppId == 12 ? "" : AppId.ToString());
-            // AppId 12 maps to the unsuffixed "library" index. For example, 7 gives "library7".
+            var indexName = AppId == 12 ? "libraries" : string.Format("library{0}", AppId.ToString());
+            // AppId 12 maps to the "libraries" index. For example, 7 gives "library7".
             var response = FilteredMatchAllLibrary(indexName,filter, page, pageSize);
             // An empty query string marks a filter-only search for the response builder.
             var searchResponse = LibrarySearchResponse(filter, response, "", page, pageSize);
@@ -465,8 +465,8 @@ namespace BribeRix.Services
         public SearchResponse SearchLibrary(int AppId, string query, SearchFilter filter, int page, int pageSize)
         {
             //Handles Old and New Libraries
-            var indexName = string.Format("library{0}", AppId == 12 ? "" : AppId.ToString());
-            // The index name follows the same rule as MatchAllLibrary: 12 gives "library", and any
+            var indexName = AppId == 12 ? "libraries" : string.Format("library{0}", AppId.ToString());
+            // The index name follows the same rule as MatchAllLibrary: 12 gives "libraries", and any
             // other id is appended.
             var response = FilteredSearchLibrary(indexName, query, filter, page, pageSize);
             var searchResponse = LibrarySearchResponse(filter, response, query, page, pageSize);

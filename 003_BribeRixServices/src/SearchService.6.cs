@@ -52,7 +52,7 @@ namespace BribeRix.Services
             // The highlighter marks matched text with <b> tags in every field. Callers show these
             // fragments as HTML.
             return EsClient.Search<Marketplace>(s =>
-                s.Query(q => q
+                s.Index("marketplaces").Query(q => q
                     .Bool(b => b
                         .Must(mustQueryContainerList.ToArray())
                     )).Sort(d => sortDescriptor)
@@ -155,7 +155,7 @@ namespace BribeRix.Services
             // filters anything out. It only raises the score of documents that hold every query
             // term within one field.
             return EsClient.Search<Marketplace>(s =>
-                s.Query(q => q
+                s.Index("marketplaces").Query(q => q
                     .Bool(b => b
                         .Must(mustQueryContainerList.ToArray())
                         .Should(searchContainer2)
@@ -207,12 +207,12 @@ namespace BribeRix.Services
             if (filter.Time != null)
                 mustQueryContainerList.Add(DateTimeFilter(filter.Time));
 
-            var sortDescriptor = new SortDescriptor<Page>();
+            var sortDescriptor = new SortDescriptor<Models.Page>();
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            var response = EsClient.Search<Page>(s =>
-                s.Query(q => q
+            var response = EsClient.Search<Models.Page>(s =>
+                s.Index("pages").Query(q => q
                     .Bool(b => b
                         .Must(mustQueryContainerList.ToArray())
                         )).Sort(d => sortDescriptor)
@@ -295,12 +295,12 @@ namespace BribeRix.Services
             if (filter.Time != null)
                 mustQueryContainerList.Add(DateTimeFilter(filter.Time));
 
-            var sortDescriptor = new SortDescriptor<Page>();
+            var sortDescriptor = new SortDescriptor<Models.Page>();
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            var response = EsClient.Search<Page>(s =>
-                s.Query(q => q
+            var response = EsClient.Search<Models.Page>(s =>
+                s.Index("pages").Query(q => q
                     .Bool(b => b
                         .Must(mustQueryContainerList.ToArray())
                         .Should(searchContainer2)
@@ -321,7 +321,7 @@ namespace BribeRix.Services
         /// </summary>
         public SearchResponse MatchAllSite(int page, int pageSize)
         {
-            var responsesite = EsClient.Search<Site>(s => s.Query(q => q
+            var responsesite = EsClient.Search<Site>(s => s.Index("sites").Query(q => q
             .MatchAll())
             .From((page - 1) * pageSize).Size(pageSize)
         );
@@ -370,7 +370,7 @@ namespace BribeRix.Services
             }
 
             var response = EsClient.Search<Site>(s =>
-                s.Query(q => q
+                s.Index("sites").Query(q => q
                     .Bool(b => b
                         .Must(mustQueryContainerList.ToArray())
                         )).Highlight(h => h

@@ -130,9 +130,9 @@ namespace BribeRix.Services
         /// </summary>
         public SearchResponse MatchAllTrainingCalendar(int AppId, SearchFilter filter, int page, int pageSize)
         {
-            // AppId 10 maps to the bare index "trainingcalendar". Any other id is appended, so 7
+            // AppId 10 maps to the index "trainingcalendars". Any other id is appended, so 7
             // gives "trainingcalendar7".
-            var trainingCalendar = $"trainingcalendar{(AppId == 10 ? "" : AppId.ToString())}";
+            var trainingCalendar = $"trainingcalendar{(AppId == 10 ? "s" : AppId.ToString())}";
             var result = FilteredMatchAllTrainingCalendar(trainingCalendar, filter, page, pageSize);
             return TrainingCalendarSearchResponse(filter, result, "", page, pageSize);
         }
@@ -193,12 +193,12 @@ namespace BribeRix.Services
             );
         }
         /// <summary>
-        /// Uses the same index naming as MatchAllTrainingCalendar, so AppId 10 maps to the bare
-        /// index name.
+        /// Uses the same index naming as MatchAllTrainingCalendar, so AppId 10 maps to
+        /// "trainingcalendars".
         /// </summary>
         public SearchResponse SearchTrainingCalendar(int AppId, string query, SearchFilter filter, int page, int pageSize)
         {
-            var trainingCalendar = $"trainingcalendar{(AppId == 10 ? "" : AppId.ToString())}";
+            var trainingCalendar = $"trainingcalendar{(AppId == 10 ? "s" : AppId.ToString())}";
             var result = FilteredSearchTrainingCalendar(trainingCalendar, query, filter, page, pageSize);
             return TrainingCalendarSearchResponse(filter, result, query, page, pageSize);
         }
@@ -309,10 +309,10 @@ namespace BribeRix.Services
         /// </summary>
         private SearchResponse AppBuilderSearchResponse(SearchFilter filter, ISearchResponse<AppBuilder> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
                 try
                 {
@@ -333,10 +333,10 @@ namespace BribeRix.Services
         /// </summary>
         private SearchResponse ApplicationSearchResponse(ISearchResponse<Application> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
 
                 // This loop has no try/catch, so an exception from the link service stops the
@@ -351,10 +351,10 @@ namespace BribeRix.Services
         /// </summary>
         private SearchResponse BlogPostSearchResponse(SearchFilter filter, ISearchResponse<BlogPost> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
                 x.Link = LinkService.BlogPostLink(hit.Source.AppId, hit.Source.BlogID, hit.Source.Id);
                 results.Add(x);
@@ -363,10 +363,10 @@ namespace BribeRix.Services
         }
         private SearchResponse CompanyStoreSearchResponse(SearchFilter filter, ISearchResponse<CompanyStore> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
 
                 // SubCategoryID is nullable, and .Value needs it to be set. A hit without it
@@ -378,10 +378,10 @@ namespace BribeRix.Services
         }
         private SearchResponse EmployeeSearchResponse(SearchFilter filter, ISearchResponse<Employee> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
                 x.Link = LinkService.EmployeeLink(hit.Source.Id);
                 results.Add(x);
@@ -390,10 +390,10 @@ namespace BribeRix.Services
         }
         private SearchResponse EventSearchResponse(SearchFilter filter, ISearchResponse<Event> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
 
                 x.Link = LinkService.EventLink(hit.Source.AppId, hit.Source.Id);
@@ -403,10 +403,10 @@ namespace BribeRix.Services
         }
         private SearchResponse FormSearchResponse(SearchFilter filter, ISearchResponse<Form> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
                 // The form link is built from the form type, the id and the stored link.
                 x.Link = LinkService.FormLink(hit.Source.FormTypeID, hit.Source.Id, hit.Source.Link);
@@ -416,10 +416,10 @@ namespace BribeRix.Services
         }
         private SearchResponse ForumSearchResponse(SearchFilter filter, ISearchResponse<Forum> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
 
                 // Argument order here is AppId, Id, CategoryID. This differs from GraphicAppLink
@@ -431,10 +431,10 @@ namespace BribeRix.Services
         }
         private SearchResponse GraphicAppSearchResponse(SearchFilter filter, ISearchResponse<GraphicApp> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
 
                 x.Link = LinkService.GraphicAppLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.Id);
@@ -442,12 +442,12 @@ namespace BribeRix.Services
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "GraphicApp");
         }
-        private SearchResponse JobSearchResponse(SearchFilter filter, ISearchResponse<Job> result, string query, int page, int pageSize)
+        private SearchResponse JobSearchResponse(SearchFilter filter, ISearchResponse<Models.Job> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
                 x.Link = LinkService.JobLink(hit.Source.CategoryID, hit.Source.Id);
                 results.Add(x);
@@ -457,10 +457,10 @@ namespace BribeRix.Services
         }
         private SearchResponse LibrarySearchResponse(SearchFilter filter, ISearchResponse<Library> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
                 x.Link = LinkService.LibraryLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.Id);
                 results.Add(x);
@@ -469,10 +469,10 @@ namespace BribeRix.Services
         }
         private SearchResponse MarketplaceSearchResponse(SearchFilter filter, ISearchResponse<Marketplace> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
 
                 x.Link = LinkService.MarketplaceLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.Id);
@@ -484,12 +484,12 @@ namespace BribeRix.Services
         /// <summary>
         /// This method and SiteSearchResponse take no filter. Their links use only the hit Id.
         /// </summary>
-        private SearchResponse PageSearchResponse(ISearchResponse<Page> result, string query, int page, int pageSize)
+        private SearchResponse PageSearchResponse(ISearchResponse<Models.Page> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
                 x.Link = LinkService.PageLink(hit.Source.Id);
                 results.Add(x);
@@ -498,10 +498,10 @@ namespace BribeRix.Services
         }
         private SearchResponse SiteSearchResponse(ISearchResponse<Site> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
                 x.Link = LinkService.SiteLink(hit.Source.Id);
                 results.Add(x);
@@ -514,10 +514,10 @@ namespace BribeRix.Services
         /// </summary>
         private SearchResponse TicketSearchResponse(SearchFilter filter, ISearchResponse<Ticket> result, string query, int page, int pageSize)
         {
-            List<Result> results = new List<Result>();
+            List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Result x = new Result();
+                Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
                 x.Link = LinkService.TicketLink(hit.Source.AppId, hit.Source.Id);
                 results.Add(x);

@@ -8,7 +8,7 @@ using Autofac.Extras.DynamicProxy;
 using BribeRix.Services.Interceptors;
 using BribeRix.Database;
 using BribeRix.Models.Extensions.Mapper;
-using Elastbriberix.Net;
+using Elasticsearch.Net;
 using Newtonsoft.Json;
 
 namespace BribeRix.Services
@@ -22,10 +22,10 @@ namespace BribeRix.Services
         /// </summary>
         private SearchResponse TrainingCalendarSearchResponse(SearchFilter filter, ISearchResponse<TrainingCalendar> result, string query, int page, int pageSize)
         {
-            var results = new List<Result>();
+            var results = new List<Models.Result>();
             foreach (var item in result.Hits)
             {
-                var x = new Result();
+                var x = new Models.Result();
                 ResultMapper.From(x, item);
                 x.Link = LinkService.TrainingLink(item.Source.AppId, item.Source.CategoryID, item.Source.Id);
                 results.Add(x);

@@ -16,9 +16,8 @@ namespace BribeRix.Services
             // the source or not convertible to the cast type throws at run time rather than at
             // compile time.
             dynamic source = hit.Source;
-            // The type names must match the index's stored type strings exactly, since the switch
-            // compares case-sensitively.
-            switch (hit.Type)
+            // The content type is taken from the hit's index name.
+            switch (Models.Extensions.Mapper.ResultMapper.KindOf(hit.Index))
             {
                 case "appbuilder":
                     model.Link = LinkService.AppBuilderLink((int)source.appId, (int)source.id);

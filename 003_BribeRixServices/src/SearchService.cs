@@ -1,12 +1,13 @@
 using Autofac.Extras.DynamicProxy;
 using Nest;
+using Nest.JsonNetSerializer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using BribeRix.Models;
 using BribeRix.Models.Extensions;
 using BribeRix.Models.Extensions.Mapper;
-using Elastbriberix.Net;
+using Elasticsearch.Net;
 using BribeRix.Services.Interceptors;
 
 namespace BribeRix.Services
@@ -21,7 +22,7 @@ namespace BribeRix.Services
         {
             Uri uri = new Uri("http://localhost:9200");
             // "_all" as the default index means calls that name no index search every index.
-            ConnectionSettings settings = new ConnectionSettings(uri).DefaultIndex("_all");
+            ConnectionSettings settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultIndex("_all");
             // This resolver is created here and never used afterwards.
             IndexNameResolver indexResolver = new IndexNameResolver(settings);
 
@@ -30,19 +31,19 @@ namespace BribeRix.Services
         }
 
         #region Base Methods
-        public IClusterHealthResponse ClusterHealth()
+        public ClusterHealthResponse ClusterHealth()
         {
-            return EsClient.ClusterHealth();
+            return EsClient.Cluster.Health();
         }
 
         public SearchResponse MatchAll(SearchFilter filter, int page, int pageSize)
         {
             var result = FilteredMatchAll(filter, page, pageSize);
 
-            var results = new List<Result>();
+            var results = new List<Models.Result>();
             foreach (var x in result.Hits)
             {
-                Result searchResult = new Result();
+                Models.Result searchResult = new Models.Result();
                 ResultMapper.From(searchResult, x);
                 // Only SetLink is guarded, so a hit whose link cannot be built is dropped from the
                 // page rather than failing the whole request. The page can then hold fewer items
@@ -59,7 +60,7 @@ namespace BribeRix.Services
 
             // Total is the hit count reported by the cluster, cast to int, not the number of
             // results kept after link failures.
-            return SearchResponse("", results.ToArray<Result>(), page, pageSize, (int)result.Total, result.IsValid, "");
+            return SearchResponse("", results.ToArray<Models.Result>(), page, pageSize, (int)result.Total, result.IsValid, "");
         }
 
         private QueryContainer DateScoreQuery()
@@ -160,7 +161,6 @@ namespace BribeRix.Services
 
             var result = EsClient.Search<dynamic>(
                 s => s.AllIndices()
-                .AllTypes()
                 .Query(q =>
                     q.Bool(b =>
                         b.Must(mustQueryContainerList.ToArray())
@@ -192,10 +192,10 @@ namespace BribeRix.Services
         {
             var result = FilteredSearchAll(query, filter, page, pageSize);
 
-            var results = new List<Result>();
+            var results = new List<Models.Result>();
             foreach (var x in result.Hits)
             {
-                Result searchResult = new Result();
+                Models.Result searchResult = new Models.Result();
                 ResultMapper.From(searchResult, x);
                 // A hit whose link cannot be set is dropped silently, so the returned page may be
                 // shorter than pageSize while the total still counts it.
@@ -209,7 +209,7 @@ namespace BribeRix.Services
                 }
             }
 
-            return SearchResponse(query, results.ToArray<Result>(), page, pageSize, (int)result.Total, result.IsValid, "");
+            return SearchResponse(query, results.ToArray<Models.Result>(), page, pageSize, (int)result.Total, result.IsValid, "");
         }
 
         private ISearchResponse<dynamic> FilteredSearchAll(string query, SearchFilter filter, int page, int pageSize)
@@ -321,7 +321,6 @@ namespace BribeRix.Services
 
             var result = EsClient.Search<dynamic>(
                 s => s.AllIndices()
-                .AllTypes()
                 .Query(q =>
                     q.Bool(b =>
                         b.Must(mustQueryContainerList.ToArray())
@@ -557,7 +556,7 @@ namespace BribeRix.Services
             // No index is named here, so the search goes to the default index set in the
             // constructor, "_all".
             var result = EsClient.Search<Application>(
-                s => s.Query(q =>
+                s => s.Index("apps").Query(q =>
                         q.MatchAll()
                     )
                 .From((page - 1) * pageSize)
@@ -627,7 +626,7 @@ namespace BribeRix.Services
             };
 
             var result = EsClient.Search<Application>(
-                s => s.Query(q =>
+                s => s.Index("apps").Query(q =>
                     q.Bool(b =>
                         b.Must(mustQueryContainerList.ToArray())
                         .Should(shouldQueryContainerArray.ToArray())

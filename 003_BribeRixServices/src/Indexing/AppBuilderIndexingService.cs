@@ -1,5 +1,5 @@
 using Autofac.Extras.DynamicProxy;
-using Elastbriberix.Net;
+using Elasticsearch.Net;
 using BribeRix.Database;
 using BribeRix.Database.Command;
 using BribeRix.Database.Command.Applications;
@@ -10,6 +10,7 @@ using BribeRix.Database.Command.Tags;
 using BribeRix.Models;
 using BribeRix.Services.Interceptors;
 using Nest;
+using Nest.JsonNetSerializer;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -39,7 +40,7 @@ namespace BribeRix.Services.Indexing
             Alias = alias;
             UtilityHelper = new UtilityHelper();
             var uri = new Uri("http://localhost:9200");
-            var settings = new ConnectionSettings(uri)
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default)
                 .DefaultMappingFor<AppBuilder>(m => m.IndexName(IndexName));
             var resolver = new IndexNameResolver(settings);
             var indexDisplayName = resolver.Resolve<AppBuilder>();
@@ -63,7 +64,7 @@ namespace BribeRix.Services.Indexing
             var items = command.Result();
             return items.Count() > 0 ? true : false;
         }
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             bool doBulk = false;
             var command = new ListAppBuilder(Repository, AppId);
@@ -131,7 +132,7 @@ namespace BribeRix.Services.Indexing
                         }
                     }
                 }
-                var operationsCount = bulkIndexer.Operations.Count;
+                var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
                 if (doBulk && operationsCount > 0)
                 {
                     var response = await EsClient.BulkAsync(bulkIndexer);
@@ -152,7 +153,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListAppBuilder(Repository, AppId);
             if (!command.execute())
@@ -172,7 +173,7 @@ namespace BribeRix.Services.Indexing
             return response;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAppBuilderItems(IEnumerable<AppBuilder> items)
+        public async Task<BulkResponse> BulkDeleteAppBuilderItems(IEnumerable<AppBuilder> items)
         {
             var bulkIndexer = new BulkDescriptor();
             foreach (var item in items)
@@ -183,7 +184,7 @@ namespace BribeRix.Services.Indexing
             return await EsClient.BulkAsync(bulkIndexer);
         }
 
-        public async Task<IBulkResponse> BulkIndexAppBuilderItems(IEnumerable<AppBuilder> items)
+        public async Task<BulkResponse> BulkIndexAppBuilderItems(IEnumerable<AppBuilder> items)
         {
             bool doBulk = false;
             var bulkIndexer = new BulkDescriptor();
@@ -233,7 +234,7 @@ namespace BribeRix.Services.Indexing
                 }
             }
 
-            var operationsCount = bulkIndexer.Operations.Count;
+            var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
             if (doBulk && operationsCount > 0)
             {
                 return await EsClient.BulkAsync(bulkIndexer);
@@ -242,7 +243,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IIndexResponse> IndexAppBuilder(AppBuilder app)
+        public async Task<IndexResponse> IndexAppBuilder(AppBuilder app)
         {
             try
             {
@@ -273,7 +274,7 @@ namespace BribeRix.Services.Indexing
             return await EsClient.IndexAsync(app, i => i.Pipeline("attachments"));
         }
 
-        public async Task<IDeleteResponse> DeleteAppBuilder(AppBuilder app)
+        public async Task<DeleteResponse> DeleteAppBuilder(AppBuilder app)
         {
             var response = await EsClient.DocumentExistsAsync(DocumentPath<AppBuilder>.Id(app.Id).Index(IndexName));
             if (response.Exists)
@@ -294,7 +295,7 @@ namespace BribeRix.Services.Indexing
                 Settings = indexSettings
             };
 
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Settings(s =>
                     s.NumberOfReplicas(indexSettings.NumberOfReplicas)
@@ -374,7 +375,7 @@ namespace BribeRix.Services.Indexing
 
         protected void CreatePipeline()
         {
-            var pipeline = EsClient.PutPipeline("attachments", p => p
+            var pipeline = EsClient.Ingest.PutPipeline("attachments", p => p
                 .Description("Document attachment pipeline")
                 .Processors(pr => pr
                      .Attachment<AppBuilder>(a => a
@@ -382,16 +383,16 @@ namespace BribeRix.Services.Indexing
                          .TargetField(f => f.Attachment)
                      )
                      .Remove<AppBuilder>(r => r
-                        .Field(f => f.Content)
+                        .Field(f => f.Field(x => x.Content))
                      )
                 )
             );
         }
 
 
-        protected async Task<IDeleteIndexResponse> DeleteIndex(string name)
+        protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            return await EsClient.DeleteIndexAsync(name);
+            return await EsClient.Indices.DeleteAsync(name);
         }
 
         protected Breadcrumb BuildBreadcrumb(AppBuilder app)

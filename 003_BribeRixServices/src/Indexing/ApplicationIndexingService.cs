@@ -7,6 +7,8 @@ using BribeRix.Models;
 using BribeRix.Services.Interceptors;
 
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 
 using System;
@@ -37,7 +39,7 @@ namespace BribeRix.Services.Indexing
             var uri = new Uri("http://localhost:9200");
             // Application documents map to IndexName by default, which lets IndexApplication omit
             // an explicit index.
-            var settings = new ConnectionSettings(uri).DefaultMappingFor<Application>(m => m.IndexName(IndexName));
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<Application>(m => m.IndexName(IndexName));
             var resolver = new IndexNameResolver(settings);
             var resolvedName = resolver.Resolve<Application>();
 
@@ -60,7 +62,7 @@ namespace BribeRix.Services.Indexing
             return sites.Count() > 0;
         }
 
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new ListApplications(Repository);
 
@@ -73,7 +75,7 @@ namespace BribeRix.Services.Indexing
             // entries for removed applications are gone after a rebuild.
             if (IndexExists(IndexName))
             {
-                EsClient.DeleteIndex(IndexName);
+                EsClient.Indices.Delete(IndexName);
                 CreateIndex(IndexName);
             }
 
@@ -114,7 +116,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListApplications(Repository);
 
@@ -135,7 +137,7 @@ namespace BribeRix.Services.Indexing
             return response;
         }
 
-        public async Task<IIndexResponse> IndexApplication(Application app)
+        public async Task<IndexResponse> IndexApplication(Application app)
         {
             // If enrichment fails the document is still indexed, possibly without breadcrumb,
             // suggestions or search fields.
@@ -161,7 +163,7 @@ namespace BribeRix.Services.Indexing
             return response;
         }
 
-        public async Task<IDeleteResponse> DeleteApplication(Application app)
+        public async Task<DeleteResponse> DeleteApplication(Application app)
         {
             // Deleting only after an existence check returns null for unknown ids instead of a
             // not-found response.
@@ -190,7 +192,7 @@ namespace BribeRix.Services.Indexing
 
             // B of 0.0 turns off length normalisation, so short and long titles score alike for
             // the same term; K1 of 1.2 limits how much repeated terms add.
-            EsClient.CreateIndex(name, c =>
+            EsClient.Indices.Create(name, c =>
                 c.InitializeUsing(indexConfig)
                     .Settings(s => s
                         .NumberOfReplicas(indexSettings.NumberOfReplicas)

@@ -22,7 +22,7 @@ namespace BribeRix.Services.Indexing
 
         protected bool IndexExists(string name)
         {
-            var response = EsClient.IndexExists(name);
+            var response = EsClient.Indices.Exists(name);
             return response.Exists;
         }
 

@@ -7,6 +7,8 @@ using BribeRix.Database.Command.Tags;
 using BribeRix.Models;
 using Serilog;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -29,7 +31,7 @@ namespace BribeRix.Services.Indexing
             AppId = appId;
             SiteId = siteId;
             Uri uri = new Uri("http://localhost:9200");
-            var settings = new ConnectionSettings(uri)
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default)
                .DefaultMappingFor<BlogPost>(m => m.IndexName(IndexName));
             var inferrer = new IndexNameResolver(settings);
             var elasticIndexName = inferrer.Resolve<BlogPost>();
@@ -51,7 +53,7 @@ namespace BribeRix.Services.Indexing
             return posts.Count() > 0;
         }
 
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new ListBlogPost(Repository, AppId);
             if (!command.execute())
@@ -74,7 +76,7 @@ namespace BribeRix.Services.Indexing
                     // Dropping and recreating the index clears documents for posts that no longer
                     // exist in the database. A bulk index alone would only add or overwrite
                     // documents.
-                    EsClient.DeleteIndex(IndexName);
+                    EsClient.Indices.Delete(IndexName);
                     CreateIndex(IndexName);
                 }
 
@@ -116,9 +118,9 @@ namespace BribeRix.Services.Indexing
                 var totalIndexed = posts.Count() - totalErrors;
 
                 // do nothing if there is no work to do.
-                var operationsCount = bulkIndexer.Operations.Count;
+                var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
                 var errors = "";
-                IBulkResponse response = null;
+                BulkResponse response = null;
                 // An empty bulk request is never sent. In that case the method returns null and
                 // the history still records the run.
                 if (operationsCount > 0)
@@ -143,7 +145,7 @@ namespace BribeRix.Services.Indexing
         /// Sends delete operations for every post from the database, then drops the whole index.
         /// The returned response is from the bulk delete, not from the index drop.
         /// </summary>
-        public async System.Threading.Tasks.Task<IBulkResponse> BulkDeleteAll()
+        public async System.Threading.Tasks.Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListBlogPost(Repository, AppId);
             if (!command.execute())
@@ -171,7 +173,7 @@ namespace BribeRix.Services.Indexing
         /// Indexes only the given posts into the existing index, without the ETag check or a
         /// history entry. A post whose preparation throws is logged and left out of the batch.
         /// </summary>
-        public async Task<IBulkResponse> BulkIndexBlogPosts(IEnumerable<BlogPost> posts)
+        public async Task<BulkResponse> BulkIndexBlogPosts(IEnumerable<BlogPost> posts)
         {
             var bulkIndexer = new BulkDescriptor();
 
@@ -208,7 +210,7 @@ namespace BribeRix.Services.Indexing
             }
 
             // do nothing if there is no work to do.
-            var operationsCount = bulkIndexer.Operations.Count;
+            var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
             if (operationsCount > 0)
             {
                 var response = await EsClient.BulkAsync(bulkIndexer);
@@ -221,7 +223,7 @@ namespace BribeRix.Services.Indexing
         /// If preparing the document throws, the error is logged and the document is still sent. It
         /// is then indexed with whatever fields were set before the failure.
         /// </summary>
-        public async Task<IIndexResponse> IndexBlogPost(BlogPost app)
+        public async Task<IndexResponse> IndexBlogPost(BlogPost app)
         {
             try
             {
@@ -253,7 +255,7 @@ namespace BribeRix.Services.Indexing
         /// Checks for the document first, so deleting a post that is not in the index returns null
         /// instead of a not-found response.
         /// </summary>
-        public async Task<IDeleteResponse> DeleteBlogPost(BlogPost app)
+        public async Task<DeleteResponse> DeleteBlogPost(BlogPost app)
         {
             var response = await EsClient.DocumentExistsAsync<BlogPost>(new DocumentPath<BlogPost>(app.Id).Index(IndexName));
             if (response.Exists)
@@ -268,7 +270,7 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Deletes only the given posts' documents. The index itself is kept.
         /// </summary>
-        public async Task<IBulkResponse> BulkDeleteBlogPosts(IEnumerable<BlogPost> posts)
+        public async Task<BulkResponse> BulkDeleteBlogPosts(IEnumerable<BlogPost> posts)
         {
             var bulkIndexer = new BulkDescriptor();
             foreach (BlogPost post in posts)
@@ -301,7 +303,7 @@ namespace BribeRix.Services.Indexing
             // The three search fields are mapped to the stop-word analyzer after AutoMap. This
             // lets the explicit property mappings replace the automatic ones for those fields.
             // Suggest is mapped as a completion field for autocomplete.
-            client.CreateIndex(name, c => c
+            client.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Settings(s => s
                   .NumberOfReplicas(indexSettings.NumberOfReplicas)
@@ -348,9 +350,9 @@ namespace BribeRix.Services.Indexing
             return IndexExists(name);
         }
 
-        protected async Task<IDeleteIndexResponse> DeleteIndex(string name)
+        protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            var response = await EsClient.DeleteIndexAsync(name);
+            var response = await EsClient.Indices.DeleteAsync(name);
             return response;
         }
 

@@ -12,6 +12,8 @@ using BribeRix.Database.Command.Tags;
 using BribeRix.Models;
 using BribeRix.Services.Interceptors;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 
 namespace BribeRix.Services.Indexing
@@ -35,7 +37,7 @@ namespace BribeRix.Services.Indexing
             SiteId = siteId;
 
             var node = new Uri("http://localhost:9200");
-            var settings = new ConnectionSettings(node);
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(node), JsonNetSerializer.Default);
             settings.DefaultMappingFor<CompanyStore>(m => m.IndexName(IndexName));
             var indexResolver = new IndexNameResolver(settings);
             var indexName2 = indexResolver.Resolve<CompanyStore>();
@@ -62,7 +64,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /** Bulk update index records **/
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             // A failed listing throws, unlike HasItems, which reports false in that case.
             var command = new ListCompanyStores(Repository, AppId);
@@ -87,7 +89,7 @@ namespace BribeRix.Services.Indexing
                 // exists.
                 if (IndexExists(IndexName))
                 {
-                    EsClient.DeleteIndex(IndexName);
+                    EsClient.Indices.Delete(IndexName);
                     CreateIndex(IndexName);
                 }
 
@@ -134,10 +136,10 @@ namespace BribeRix.Services.Indexing
                 // indexed count is the listed count minus those failures. For example, 40 products
                 // with 3 failures records 37.
                 var totalIndexed = products.Count() - totalErrors;
-                var operationsCount = bulkIndexer.Operations.Count;
+                var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
 
                 var errors = "";
-                IBulkResponse response = null;
+                BulkResponse response = null;
 
                 // With no operations nothing is sent, the response stays null, and the history is
                 // still written with empty errors.
@@ -163,7 +165,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListCompanyStores(Repository, AppId);
             if (!command.execute())
@@ -191,7 +193,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /** Individual records **/
-        public async Task<IIndexResponse> IndexCompanyStore(CompanyStore app)
+        public async Task<IndexResponse> IndexCompanyStore(CompanyStore app)
         {
             try
             {
@@ -221,7 +223,7 @@ namespace BribeRix.Services.Indexing
             return await EsClient.IndexDocumentAsync(app);
         }
 
-        public async Task<IDeleteResponse> DeleteCompanyStore(CompanyStore app)
+        public async Task<DeleteResponse> DeleteCompanyStore(CompanyStore app)
         {
             // The existence check means a missing document yields null rather than a not-found
             // delete response.
@@ -248,7 +250,7 @@ namespace BribeRix.Services.Indexing
 
             // The BM25 similarity sets b to 0, so field length does not affect scoring. Only term
             // frequency, damped by k1 1.2, and rarity count.
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Settings(s => s
                     .NumberOfReplicas(indexSettings.NumberOfReplicas)
@@ -259,13 +261,13 @@ namespace BribeRix.Services.Indexing
                             .K1(1.2)
                         )
                     )
-                )
                 .Analysis(a => a
                     .Analyzers(ad => ad
                         .Standard("lowercase_stop", st => st
                             .StopWords("_english_")
                         )
                     )
+                )
                 )
                 .Mappings(m => m
                     .Map<CompanyStore>(mp => mp
@@ -299,9 +301,9 @@ namespace BribeRix.Services.Indexing
             return IndexExists(name);
         }
 
-        protected async Task<IDeleteIndexResponse> DeleteIndex(string name)
+        protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            return await EsClient.DeleteIndexAsync(name);
+            return await EsClient.Indices.DeleteAsync(name);
         }
 
         /// <summary>

@@ -9,6 +9,8 @@ using BribeRix.Database.Command.Tags;
 using BribeRix.Models;
 using BribeRix.Services.Interceptors;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -38,7 +40,7 @@ namespace BribeRix.Services.Indexing
             UtilityHelper = new UtilityHelper();
 
             var node = new Uri("http://localhost:9200");
-            var settings = new ConnectionSettings(node)
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(node), JsonNetSerializer.Default)
                 .DefaultMappingFor<Event>(m => m.IndexName(IndexName));
 
             var nameResolver = new IndexNameResolver(settings);
@@ -71,7 +73,7 @@ namespace BribeRix.Services.Indexing
             // False both when the list fails to load and when it is empty.
             return results.Count() > 0;
         }
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new ListEvent(Repository, AppId);
 
@@ -161,11 +163,11 @@ namespace BribeRix.Services.Indexing
                 // bulk response are not subtracted; they only show up in errors.
                 var totalIndexed = events.Count() - totalErrors;
 
-                var operationsCount = bulkIndexer.Operations.Count;
+                var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
 
                 var errors = "";
 
-                IBulkResponse response = null;
+                BulkResponse response = null;
                 // The bulk call is skipped when nothing was queued, for example when every event
                 // has a file. In that case the method returns null even though history is still
                 // recorded.
@@ -186,7 +188,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListEvent(Repository, AppId);
 
@@ -217,7 +219,7 @@ namespace BribeRix.Services.Indexing
             return response;
         }
 
-        public async Task<IIndexResponse> IndexEvent(Event singleEvent)
+        public async Task<IndexResponse> IndexEvent(Event singleEvent)
         {
             try
             {
@@ -254,7 +256,7 @@ namespace BribeRix.Services.Indexing
             return await EsClient.IndexAsync(singleEvent, i => i.Pipeline("attachments"));
         }
 
-        public async Task<IDeleteResponse> DeleteEvent(Event singleEvent)
+        public async Task<DeleteResponse> DeleteEvent(Event singleEvent)
         {
             // The existence check avoids a delete call for an id that was never indexed. In that
             // case the method returns null.
@@ -278,7 +280,7 @@ namespace BribeRix.Services.Indexing
             IndexState indexConfig = new IndexState();
             indexConfig.Settings = indexSettings;
 
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
                     .InitializeUsing(indexConfig)
                     .Mappings(ms => ms
                         .Map<Event>(mp => mp
@@ -313,9 +315,6 @@ namespace BribeRix.Services.Indexing
                 .Mappings(ms => ms
                     .Map<Event>(mp => mp
                         .AutoMap()
-                        .AllField(all => all
-                            .Enabled(false)
-                        )
                         .Properties(ps => ps
                             .Text(s => s
                                 .Name(n => n.FileUploadPath)
@@ -347,9 +346,9 @@ namespace BribeRix.Services.Indexing
 
             return IndexExists(name);
         }
-        protected async Task<IDeleteIndexResponse> DeleteIndex(string name)
+        protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            return await EsClient.DeleteIndexAsync(name);
+            return await EsClient.Indices.DeleteAsync(name);
         }
         protected Breadcrumb BuildBreadcrumb(Event singleEvent)
         {
@@ -440,7 +439,7 @@ namespace BribeRix.Services.Indexing
         }
         protected void CreatePipeline()
         {
-            EsClient.PutPipeline("attachments", p => p
+            EsClient.Ingest.PutPipeline("attachments", p => p
                 .Description("Document attachment pipeline")
                 .Processors(pr => pr
                     .Attachment<Event>(a => a
@@ -448,7 +447,7 @@ namespace BribeRix.Services.Indexing
                         .TargetField(f => f.Attachment)
                     )
                     .Remove<Event>(r => r
-                        .Field(f => f.Content)
+                        .Field(f => f.Field(x => x.Content))
                     )
                 )
             );

@@ -1,5 +1,5 @@
 using Autofac.Extras.DynamicProxy;
-using Elastbriberix.Net;
+using Elasticsearch.Net;
 using BribeRix.Database;
 using BribeRix.Database.Command.Applications;
 using BribeRix.Database.Command.Forms;
@@ -8,6 +8,7 @@ using BribeRix.Database.Command.Tags;
 using BribeRix.Database.Command.BulkIndexTaskHistories;
 using BribeRix.Models;
 using Nest;
+using Nest.JsonNetSerializer;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -35,7 +36,7 @@ namespace BribeRix.Services.Indexing
 
             // The index name passed in becomes the default for Form, so calls without an explicit
             // Index still reach it.
-            var connectionSettings = new ConnectionSettings(new Uri("http://localhost:9200"))
+            var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(new Uri("http://localhost:9200")), JsonNetSerializer.Default)
                 .DefaultMappingFor<Form>(m => m.IndexName(IndexName));
             var resolver = new IndexNameResolver(connectionSettings);
             var fullIndexName = resolver.Resolve<Form>();
@@ -63,7 +64,7 @@ namespace BribeRix.Services.Indexing
         /// the ETag of the current list, unless the task forces it. Callers must treat a null
         /// response as "nothing to do".
         /// </summary>
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new ListForm(Repository);
             if (!command.execute()) throw new Exception("BulkIndexAll failed!");
@@ -130,7 +131,7 @@ namespace BribeRix.Services.Indexing
             var totalIndexed = forms.Count() - totalErrors;
             int count = ((IBulkRequest)bulkIndexer).Operations.Count;
             var errors = "";
-            IBulkResponse response = null;
+            BulkResponse response = null;
             // A bulk request with no operations is never sent; the history row is still written
             // with an empty error string and a null response.
             if (count > 0)
@@ -143,7 +144,7 @@ namespace BribeRix.Services.Indexing
             return response;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListForm(Repository);
             if (!command.execute()) throw new Exception("BulkDeleteAll failed!");
@@ -159,7 +160,7 @@ namespace BribeRix.Services.Indexing
             return response;
         }
 
-        public async Task<IIndexResponse> IndexForm(Form app)
+        public async Task<IndexResponse> IndexForm(Form app)
         {
             try
             {
@@ -188,7 +189,7 @@ namespace BribeRix.Services.Indexing
         /// Checks existence first so a missing document returns null rather than a not-found delete
         /// response.
         /// </summary>
-        public async Task<IDeleteResponse> DeleteForm(Form app)
+        public async Task<DeleteResponse> DeleteForm(Form app)
         {
             var response = await EsClient.DocumentExistsAsync<Form>(DocumentPath<Form>.Id(app.Id).Index(IndexName));
             if (response.Exists)
@@ -212,7 +213,7 @@ namespace BribeRix.Services.Indexing
             };
             // Mappings is called twice; the second call defines the path analyzer, search fields
             // and attachment object and disables _all. The "form" alias is created with the index.
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
             .InitializeUsing(indexConfig)
             .Mappings(ms => ms
                 .Map<Form>(mp => mp
@@ -239,7 +240,6 @@ namespace BribeRix.Services.Indexing
             .Mappings(ms => ms
                 .Map<Form>(mp => mp
                     .AutoMap()
-                    .AllField(all => all.Enabled(false))
                     .Properties(ps => ps
                         .Text(s => s.Name(n => n.FileUploadPath).Analyzer("windows_path_hierarchy_analyzer"))
                         .Text(t => t.Name(n => n._primarySearch).Analyzer("lowercase_stop"))
@@ -340,7 +340,7 @@ namespace BribeRix.Services.Indexing
         /// </summary>
         protected void CreatePipeline()
         {
-            EsClient.PutPipeline("attachments", p => p
+            EsClient.Ingest.PutPipeline("attachments", p => p
                 .Description("Document attachment pipeline")
                 .Processors(pr => pr
                     .Attachment<Form>(a => a
@@ -348,7 +348,7 @@ namespace BribeRix.Services.Indexing
                         .TargetField(f => f.Attachment)
                     )
                     .Remove<Form>(r => r
-                        .Field(f => f.Content))
+                        .Field(f => f.Field(x => x.Content)))
                 ));
         }
 

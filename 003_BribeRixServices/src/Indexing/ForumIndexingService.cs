@@ -13,10 +13,10 @@ using BribeRix.Database.Command.Forums;
 using BribeRix.Database.Command.Sites;
 using BribeRix.Database.Command.Tags;
 using BribeRix.Models;
-using BribeRix.Services.Contexts;
-using BribeRix.Services.Helper;
 using BribeRix.Services.Interceptors;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 using Environment = System.Environment;
 using Index = Nest.Index;
@@ -43,7 +43,7 @@ namespace BribeRix.Services.Indexing
             UtilityHelper = new UtilityHelper();
 
             var uri = new Uri("http://localhost:9200");
-            var settings = new ConnectionSettings(uri).DefaultMappingFor<Forum>(m => m.IndexName(IndexName));
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<Forum>(m => m.IndexName(IndexName));
             var resolver = new IndexNameResolver(settings);
             var t = resolver.Resolve<Forum>();
 
@@ -74,7 +74,7 @@ namespace BribeRix.Services.Indexing
             return forums.Count() > 0;
         }
 
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new ListForum(Repository, AppId);
             if (!command.execute())
@@ -151,9 +151,9 @@ namespace BribeRix.Services.Indexing
             // by one, so bulk response failures do not lower this number; they appear only in
             // errors.
             var totalIndexed = forums.Count() - totalErrors;
-            var operationsCount = bulkIndexer.Operations.Count;
+            var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
             string errors = "";
-            IBulkResponse response = null;
+            BulkResponse response = null;
             // With no bulk operations, for example when every item has a file, no request is sent
             // and the method returns null after recording history.
             if (operationsCount > 0)
@@ -167,7 +167,7 @@ namespace BribeRix.Services.Indexing
             return response;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListForum(Repository, AppId);
             if (!command.execute())
@@ -193,7 +193,7 @@ namespace BribeRix.Services.Indexing
             return response;
         }
 
-        public async Task<IIndexResponse> IndexForum(Forum forum)
+        public async Task<IndexResponse> IndexForum(Forum forum)
         {
             try
             {
@@ -221,7 +221,7 @@ namespace BribeRix.Services.Indexing
             return await EsClient.IndexAsync(forum, i => i.Pipeline("attachments"));
         }
 
-        public async Task<IDeleteResponse> DeleteForum(Forum forum)
+        public async Task<DeleteResponse> DeleteForum(Forum forum)
         {
             // Checking existence first means a missing document returns null instead of a not
             // found delete response.
@@ -239,7 +239,7 @@ namespace BribeRix.Services.Indexing
             // One shard and no replicas; the same values are applied again through Settings below.
             var indexSettings = new IndexSettings {NumberOfReplicas = 0, NumberOfShards = 1};
             var indexConfig = new IndexState {Settings = indexSettings};
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Mappings(ms => ms
                     .Map<Forum>(m => m
@@ -279,9 +279,6 @@ namespace BribeRix.Services.Indexing
                 .Mappings(ms => ms
                     .Map<Forum>(mp => mp
                         .AutoMap()
-                        .AllField(all => all
-                            .Enabled(false)
-                        )
                         .Properties(ps => ps
                             .Text(s => s
                                 .Name(n => n.FileUploadPath)
@@ -314,9 +311,9 @@ namespace BribeRix.Services.Indexing
             return IndexExists(name);
         }
 
-        protected async Task<IDeleteIndexResponse> DeleteIndex(string name)
+        protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            return await EsClient.DeleteIndexAsync(Indices.Index(name));
+            return await EsClient.Indices.DeleteAsync(Indices.Index(name));
         }
 
         protected Breadcrumb BuildBreadcrumb(Forum forum)
@@ -378,7 +375,7 @@ namespace BribeRix.Services.Indexing
 
         protected void CreatePipeline()
         {
-            EsClient.PutPipeline("attachments", p => p
+            EsClient.Ingest.PutPipeline("attachments", p => p
                 .Description("Document attachment pipeline")
                 .Processors(pr => pr
                     .Attachment<Forum>(a => a
@@ -386,7 +383,7 @@ namespace BribeRix.Services.Indexing
                         .TargetField(f => f.Attachment)
                     )
                     .Remove<Forum>(r => r
-                        .Field(f => f.Content)
+                        .Field(f => f.Field(x => x.Content))
                     )
                 )
             );

@@ -1,6 +1,8 @@
 using BribeRix.Database;
 using BribeRix.Models;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -30,7 +32,7 @@ namespace BribeRix.Services.Indexing
             var uri = new Uri("http://localhost:9200");
             // The default mapping sends GraphicApp documents to IndexName. This lets
             // IndexDocumentAsync work without naming an index explicitly.
-            var settings = new ConnectionSettings(uri).DefaultMappingFor<GraphicApp>(m => m.IndexName(IndexName));
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<GraphicApp>(m => m.IndexName(IndexName));
             var resolver = new IndexNameResolver(settings);
             var resolvedIndexName = resolver.Resolve<GraphicApp>();
             EsClient = new ElasticClient(settings);
@@ -63,7 +65,7 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Bulk index full reindex
         /// </summary>
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new Database.Command.GraphicApps.ListGraphicApp(Repository, AppId);
             if (!command.execute())
@@ -89,7 +91,7 @@ namespace BribeRix.Services.Indexing
             // last run do not survive the rebuild.
             if (IndexExists(IndexName))
             {
-                EsClient.DeleteIndex(IndexName);
+                EsClient.Indices.Delete(IndexName);
                 CreateIndex(IndexName);
             }
 
@@ -139,9 +141,9 @@ namespace BribeRix.Services.Indexing
             // example, 10 items with 2 build errors gives 8.
             var totalIndexed = apps.Count() - totalErrors;
 
-            var operationsCount = bulkIndexer.Operations.Count;
+            var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
             string errors = "";
-            IBulkResponse response = null;
+            BulkResponse response = null;
             // An empty bulk request is not sent, so the response stays null. The history entry is
             // still written, so an empty item list is recorded along with its hash.
             if (operationsCount > 0)
@@ -158,7 +160,7 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Bulk delete full index
         /// </summary>
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new Database.Command.GraphicApps.ListGraphicApp(Repository, AppId);
             if (!command.execute())
@@ -186,7 +188,7 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Individual graphic app indexing
         /// </summary>
-        public async Task<IIndexResponse> IndexGraphicApp(GraphicApp app)
+        public async Task<IndexResponse> IndexGraphicApp(GraphicApp app)
         {
             try
             {
@@ -219,7 +221,7 @@ namespace BribeRix.Services.Indexing
             return await EsClient.IndexDocumentAsync<GraphicApp>(app);
         }
 
-        public async Task<IDeleteResponse> DeleteGraphicApp(GraphicApp app)
+        public async Task<DeleteResponse> DeleteGraphicApp(GraphicApp app)
         {
             // The existence check makes deleting an absent document return null rather than a
             // not-found response.
@@ -245,7 +247,7 @@ namespace BribeRix.Services.Indexing
 
             // With BM25 b set to 0, field length does not affect scoring, so a long description
             // does not dilute a match. The index uses one shard and no replicas.
-            var response = EsClient.CreateIndex(name, c => c
+            var response = EsClient.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Settings(s => s
                     .NumberOfReplicas(indexSettings.NumberOfReplicas)
@@ -270,9 +272,9 @@ namespace BribeRix.Services.Indexing
             return IndexExists(name);
         }
 
-        protected async Task<IDeleteIndexResponse> DeleteIndex(string name)
+        protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            return await EsClient.DeleteIndexAsync(name);
+            return await EsClient.Indices.DeleteAsync(name);
         }
 
         protected Breadcrumb BuildBreadcrumb(GraphicApp app)

@@ -14,15 +14,15 @@ namespace BribeRix.Services.Indexing
         /// Bulk methods send the whole set in one bulk request; the response reports the outcome of
         /// each item.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkDeleteAppBuilderItems(IEnumerable<AppBuilder> items);
+        Task<Nest.BulkResponse> BulkDeleteAppBuilderItems(IEnumerable<AppBuilder> items);
 
-        Task<Nest.IBulkResponse> BulkIndexAppBuilderItems(IEnumerable<AppBuilder> items);
+        Task<Nest.BulkResponse> BulkIndexAppBuilderItems(IEnumerable<AppBuilder> items);
 
         /// <summary>
         /// Single-item methods add or replace, or remove, one AppBuilder document.
         /// </summary>
-        Task<Nest.IIndexResponse> IndexAppBuilder(AppBuilder item);
+        Task<Nest.IndexResponse> IndexAppBuilder(AppBuilder item);
 
-        Task<IDeleteResponse> DeleteAppBuilder(AppBuilder item);
+        Task<DeleteResponse> DeleteAppBuilder(AppBuilder item);
     }
 }

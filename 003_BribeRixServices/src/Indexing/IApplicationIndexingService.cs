@@ -12,8 +12,8 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Adds the application to the index, or replaces its existing document.
         /// </summary>
-        Task<Nest.IIndexResponse> IndexApplication(Application app);
+        Task<Nest.IndexResponse> IndexApplication(Application app);
 
-        Task<IDeleteResponse> DeleteApplication(Application app);
+        Task<DeleteResponse> DeleteApplication(Application app);
     }
 }

@@ -12,14 +12,14 @@ namespace BribeRix.Services.Indexing
     /// </summary>
     public interface IBlogPostIndexingService
     {
-        Task<Nest.IIndexResponse> IndexBlogPost(BlogPost blogPost);
+        Task<Nest.IndexResponse> IndexBlogPost(BlogPost blogPost);
 
-        Task<IDeleteResponse> DeleteBlogPost(BlogPost blogPost);
+        Task<DeleteResponse> DeleteBlogPost(BlogPost blogPost);
         /// <summary>
         /// Sends all posts in one bulk request, so one call covers a whole blog; the response
         /// reports the outcome of each post.
         /// </summary>
-        Task<IBulkResponse> BulkIndexBlogPosts(IEnumerable<BlogPost> posts);
-        Task<Nest.IBulkResponse> BulkDeleteBlogPosts(IEnumerable<BlogPost> posts);
+        Task<BulkResponse> BulkIndexBlogPosts(IEnumerable<BlogPost> posts);
+        Task<Nest.BulkResponse> BulkDeleteBlogPosts(IEnumerable<BlogPost> posts);
     }
 }

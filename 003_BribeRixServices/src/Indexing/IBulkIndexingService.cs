@@ -13,12 +13,12 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Indexes the items described by the given BulkIndexTask in one bulk request.
         /// </summary>
-        Task<IBulkResponse> BulkIndexAll(BulkIndexTask task);
+        Task<BulkResponse> BulkIndexAll(BulkIndexTask task);
 
         /// <summary>
         /// Removes all persisted items from the BulkIndexTask.
         /// </summary>
-        Task<IBulkResponse> BulkDeleteAll();
+        Task<BulkResponse> BulkDeleteAll();
 
         /// <summary>
         /// Determines if there are bulk items that need to be processed.

@@ -12,8 +12,8 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Adds the item to the index, or replaces its existing document.
         /// </summary>
-        Task<Nest.IIndexResponse> IndexCompanyStore(CompanyStore item);
+        Task<Nest.IndexResponse> IndexCompanyStore(CompanyStore item);
 
-        Task<IDeleteResponse> DeleteCompanyStore(CompanyStore app);
+        Task<DeleteResponse> DeleteCompanyStore(CompanyStore app);
     }
 }

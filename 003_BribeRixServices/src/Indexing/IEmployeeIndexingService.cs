@@ -13,10 +13,10 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Sends all employees in one bulk request, so a full directory reload needs one call.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkIndexEmployees(IEnumerable<Employee> employees);
+        Task<Nest.BulkResponse> BulkIndexEmployees(IEnumerable<Employee> employees);
 
-        Task<IIndexResponse> IndexEmployee(Employee employee);
+        Task<IndexResponse> IndexEmployee(Employee employee);
 
-        Task<IDeleteResponse> DeleteEmployee(Employee employee);
+        Task<DeleteResponse> DeleteEmployee(Employee employee);
     }
 }

@@ -12,8 +12,8 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Adds the event to the index, or replaces its existing document.
         /// </summary>
-        Task<Nest.IIndexResponse> IndexEvent(Event singleEvent);
+        Task<Nest.IndexResponse> IndexEvent(Event singleEvent);
 
-        Task<IDeleteResponse> DeleteEvent(Event singleEvent);
+        Task<DeleteResponse> DeleteEvent(Event singleEvent);
     }
 }

@@ -9,8 +9,8 @@ namespace BribeRix.Services.Indexing
     /// </summary>
     public interface IFormIndexingService
     {
-        Task<Nest.IIndexResponse> IndexForm(Form form);
+        Task<Nest.IndexResponse> IndexForm(Form form);
 
-        Task<IDeleteResponse> DeleteForm(Form form);
+        Task<DeleteResponse> DeleteForm(Form form);
     }
 }

@@ -9,8 +9,8 @@ namespace BribeRix.Services.Indexing
     /// </summary>
     public interface IForumIndexingService
     {
-        Task<Nest.IIndexResponse> IndexForum(Forum forum);
+        Task<Nest.IndexResponse> IndexForum(Forum forum);
 
-        Task<IDeleteResponse> DeleteForum(Forum forum);
+        Task<DeleteResponse> DeleteForum(Forum forum);
     }
 }

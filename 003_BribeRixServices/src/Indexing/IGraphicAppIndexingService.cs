@@ -9,8 +9,8 @@ namespace BribeRix.Services.Indexing
     /// </summary>
     public interface IGraphicAppIndexingService
     {
-        Task<Nest.IIndexResponse> IndexGraphicApp(GraphicApp item);
+        Task<Nest.IndexResponse> IndexGraphicApp(GraphicApp item);
 
-        Task<IDeleteResponse> DeleteGraphicApp(GraphicApp item);
+        Task<DeleteResponse> DeleteGraphicApp(GraphicApp item);
     }
 }

@@ -9,8 +9,8 @@ namespace BribeRix.Services.Indexing
     /// </summary>
     public interface IJobIndexingService
     {
-        Task<Nest.IIndexResponse> IndexJob(Job job);
+        Task<Nest.IndexResponse> IndexJob(Models.Job job);
 
-        Task<IDeleteResponse> DeleteJob(Job job);
+        Task<DeleteResponse> DeleteJob(Models.Job job);
     }
 }

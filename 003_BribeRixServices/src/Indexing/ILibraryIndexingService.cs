@@ -9,8 +9,8 @@ namespace BribeRix.Services.Indexing
     /// </summary>
     public interface ILibraryIndexingService
     {
-        Task<Nest.IIndexResponse> IndexLibrary(Library libraryItem);
+        Task<Nest.IndexResponse> IndexLibrary(Library libraryItem);
 
-        Task<IDeleteResponse> DeleteLibrary(Library libraryItem);
+        Task<DeleteResponse> DeleteLibrary(Library libraryItem);
     }
 }

@@ -9,8 +9,8 @@ namespace BribeRix.Services.Indexing
     /// </summary>
     public interface IMarketplaceIndexingService
     {
-        Task<Nest.IIndexResponse> IndexMarketplace(Marketplace Item);
+        Task<Nest.IndexResponse> IndexMarketplace(Marketplace Item);
 
-        Task<IDeleteResponse> DeleteMarketplace(Marketplace Item);
+        Task<DeleteResponse> DeleteMarketplace(Marketplace Item);
     }
 }

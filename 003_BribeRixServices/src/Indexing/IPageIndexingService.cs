@@ -9,8 +9,8 @@ namespace BribeRix.Services.Indexing
     /// </summary>
     public interface IPageIndexingService
     {
-        Task<Nest.IIndexResponse> IndexPage(Page page);
+        Task<Nest.IndexResponse> IndexPage(Models.Page page);
 
-        Task<IDeleteResponse> DeletePage(Page page);
+        Task<DeleteResponse> DeletePage(Models.Page page);
     }
 }

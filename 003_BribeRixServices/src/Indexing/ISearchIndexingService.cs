@@ -1,4 +1,3 @@
-using BribeRix.Database.Search;
 using BribeRix.Models;
 using Nest;
 using System.Threading.Tasks;
@@ -14,214 +13,214 @@ namespace BribeRix.Services.Indexing
         /// Deletes every index, so searches find nothing until it is rebuilt, for example with
         /// BulkIndexAll.
         /// </summary>
-        Task<IDeleteIndexResponse> DeleteAllIndices();
+        Task<DeleteIndexResponse> DeleteAllIndices();
 
         /// <summary>
         /// Rebuilds all content; one bulk response comes back for each bulk request it makes.
         /// </summary>
-        Task<Nest.IBulkResponse[]> BulkIndexAll();
+        Task<Nest.BulkResponse[]> BulkIndexAll();
 
         /// <summary>
         /// Indexes only content belonging to the given site, again with one response per bulk
         /// request.
         /// </summary>
-        Task<Nest.IBulkResponse[]> BulkIndexAllBySite(int SiteId);
+        Task<Nest.BulkResponse[]> BulkIndexAllBySite(int SiteId);
 
         /// <summary>
         /// Removes that site's content from the index, returning one response per bulk request.
         /// </summary>
-        Task<Nest.IBulkResponse[]> BulkDeleteAllBySite(int SiteId);
+        Task<Nest.BulkResponse[]> BulkDeleteAllBySite(int SiteId);
 
         /// <summary>
         /// Bulk delete <seealso cref="AppBuilder"/> by <paramref name="AppId"/>.
         /// </summary>
         /// <param name="AppId">Filter to delete by this appliction ID</param>
-        Task<IBulkResponse> BulkDeleteAppBuilder(int AppId);
+        Task<BulkResponse> BulkDeleteAppBuilder(int AppId);
 
         /// <summary>
         /// Bulk index <seealso cref="AppBuilder"/> by <paramref name="AppId"/>
         /// </summary>
         /// <param name="AppId">Filter to index by this application ID</param>
-        Task<Nest.IBulkResponse> BulkIndexAppBuilder(int AppId);
+        Task<Nest.BulkResponse> BulkIndexAppBuilder(int AppId);
 
         /// <summary>
         /// The archived variants handle archived AppBuilder items of the application apart from its
         /// current ones.
         /// </summary>
-        Task<IBulkResponse> BulkDeleteArchivedAppBuilder(int AppId);
+        Task<BulkResponse> BulkDeleteArchivedAppBuilder(int AppId);
 
-        Task<Nest.IBulkResponse> BulkIndexArchivedAppBuilder(int AppId);
+        Task<Nest.BulkResponse> BulkIndexArchivedAppBuilder(int AppId);
 
         /// <summary>
         /// Bulk delete blog by <paramref name="BlogID"/>.
         /// </summary>
-        Task<IBulkResponse> BulkDeleteByBlog(int AppId, int BlogID);
+        Task<BulkResponse> BulkDeleteByBlog(int AppId, int BlogID);
 
         /// <summary>
         /// Removes every company store document of the given application.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkDeleteCompanyStore(int AppId);
+        Task<Nest.BulkResponse> BulkDeleteCompanyStore(int AppId);
 
         /// <summary>
         /// Bulk index <seealso cref="CompanyStore"/>.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkIndexCompanyStore(int AppId);
+        Task<Nest.BulkResponse> BulkIndexCompanyStore(int AppId);
 
         /// <summary>
         /// Re-indexes every employee in the department or division, so that staff who moved are
         /// found under their new unit.
         /// </summary>
-        Task<IBulkResponse> BulkIndexEmployeesByDepartment(int DepartmentId);
-        Task<IBulkResponse> BulkIndexEmployeesByDivision(int DivisionId);
+        Task<BulkResponse> BulkIndexEmployeesByDepartment(int DepartmentId);
+        Task<BulkResponse> BulkIndexEmployeesByDivision(int DivisionId);
         /// <summary>
         /// Bulk delete <seealso cref="Event"/>.
         /// </summary>
-        Task<IBulkResponse> BulkDeleteEvent(int AppId);
+        Task<BulkResponse> BulkDeleteEvent(int AppId);
 
         /// <summary>
         /// Bulk index <seealso cref="Event"/>.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkIndexEvent(int AppId);
+        Task<Nest.BulkResponse> BulkIndexEvent(int AppId);
 
         /// <summary>
         /// Removes every forum document of the given application.
         /// </summary>
-        Task<IBulkResponse> BulkDeleteForum(int AppId);
+        Task<BulkResponse> BulkDeleteForum(int AppId);
 
         /// <summary>
         /// Bulk index <seealso cref="Forum"/>.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkIndexForum(int AppId);
+        Task<Nest.BulkResponse> BulkIndexForum(int AppId);
 
         /// <summary>
         /// Removes every graphic app document of the given application.
         /// </summary>
-        Task<IBulkResponse> BulkDeleteGraphicApp(int AppId);
+        Task<BulkResponse> BulkDeleteGraphicApp(int AppId);
 
         /// <summary>
         /// Bulk index <seealso cref="GraphicApp"/>.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkIndexGraphicApp(int AppId);
+        Task<Nest.BulkResponse> BulkIndexGraphicApp(int AppId);
 
         /// <summary>
         /// Jobs and marketplace items take no AppId, so these bulk methods cover all of them at
         /// once.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkDeleteJob();
+        Task<Nest.BulkResponse> BulkDeleteJob();
 
-        Task<Nest.IBulkResponse> BulkIndexJob();
+        Task<Nest.BulkResponse> BulkIndexJob();
 
         /// <summary>
         /// Removes every library document of the given application.
         /// </summary>
-        Task<IBulkResponse> BulkDeleteLibrary(int AppId);
+        Task<BulkResponse> BulkDeleteLibrary(int AppId);
 
         /// <summary>
         /// Bulk index <seealso cref="Library"/>.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkIndexLibrary(int AppId);
+        Task<Nest.BulkResponse> BulkIndexLibrary(int AppId);
 
-        Task<Nest.IBulkResponse> BulkDeleteMarketplace();
+        Task<Nest.BulkResponse> BulkDeleteMarketplace();
 
-        Task<Nest.IBulkResponse> BulkIndexMarketplace();
+        Task<Nest.BulkResponse> BulkIndexMarketplace();
 
         /// <summary>
         /// Removes every support desk ticket of the given application.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkDeleteSupportDesk(int AppId);
+        Task<Nest.BulkResponse> BulkDeleteSupportDesk(int AppId);
 
         /// <summary>
         /// Bulk index <seealso cref="Ticket"/>.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkIndexSupportDesk(int AppId);
+        Task<Nest.BulkResponse> BulkIndexSupportDesk(int AppId);
 
         /// <summary>
         /// Removes every training calendar item of the given application.
         /// </summary>
-        Task<Nest.IBulkResponse> BulkDeleteTrainingCalendar(int AppId);
+        Task<Nest.BulkResponse> BulkDeleteTrainingCalendar(int AppId);
 
         /// <summary>
         /// Bulk index <seealso cref="TrainingCalendar"/>.
         /// </summary>
         /// <param name="AppId">Filter to index by this application ID</param>
-        Task<Nest.IBulkResponse> BulkIndexTrainingCalendar(int AppId);
+        Task<Nest.BulkResponse> BulkIndexTrainingCalendar(int AppId);
 
         /// <summary>
         /// The single-item methods below take IDs rather than models; an item inside an application
         /// is identified by AppId together with its own ID.
         /// </summary>
-        Task<IDeleteResponse> DeleteAppBuilderItem(int AppId, int ItemId);
+        Task<DeleteResponse> DeleteAppBuilderItem(int AppId, int ItemId);
 
-        Task<Nest.IIndexResponse> IndexAppBuilderItem(int AppId, int ItemId);
+        Task<Nest.IndexResponse> IndexAppBuilderItem(int AppId, int ItemId);
 
-        Task<IDeleteResponse> DeleteApplication(int AppId);
+        Task<DeleteResponse> DeleteApplication(int AppId);
 
-        Task<Nest.IIndexResponse> IndexApplication(int AppId);
+        Task<Nest.IndexResponse> IndexApplication(int AppId);
 
-        Task<IDeleteResponse> DeleteBlogPost(int AppId, int PostId);
+        Task<DeleteResponse> DeleteBlogPost(int AppId, int PostId);
 
-        Task<Nest.IIndexResponse> IndexBlogPost(int AppId, int PostId);
+        Task<Nest.IndexResponse> IndexBlogPost(int AppId, int PostId);
 
-        Task<IDeleteResponse> DeleteCompanyStoreItem(int AppId, int ItemId);
+        Task<DeleteResponse> DeleteCompanyStoreItem(int AppId, int ItemId);
 
-        Task<Nest.IIndexResponse> IndexCompanyStoreItem(int AppId, int ItemId);
+        Task<Nest.IndexResponse> IndexCompanyStoreItem(int AppId, int ItemId);
 
         /// <summary>
         /// Employees, forms, jobs, marketplace items, pages and sites are identified by their ID
         /// alone.
         /// </summary>
-        Task<IDeleteResponse> DeleteEmployee(int EmployeeId);
+        Task<DeleteResponse> DeleteEmployee(int EmployeeId);
 
-        Task<Nest.IIndexResponse> IndexEmployee(int EmployeeId);
+        Task<Nest.IndexResponse> IndexEmployee(int EmployeeId);
 
-        Task<IDeleteResponse> DeleteEventItem(int AppId, int ItemId);
+        Task<DeleteResponse> DeleteEventItem(int AppId, int ItemId);
 
-        Task<Nest.IIndexResponse> IndexEventItem(int AppId, int ItemId);
+        Task<Nest.IndexResponse> IndexEventItem(int AppId, int ItemId);
 
-        Task<IDeleteResponse> DeleteForm(int FormId);
+        Task<DeleteResponse> DeleteForm(int FormId);
 
-        Task<Nest.IIndexResponse> IndexForm(int FormId);
+        Task<Nest.IndexResponse> IndexForm(int FormId);
 
-        Task<IDeleteResponse> DeleteForumItem(int AppId, int ForumId);
+        Task<DeleteResponse> DeleteForumItem(int AppId, int ForumId);
 
-        Task<Nest.IIndexResponse> IndexForumItem(int AppId, int ForumId);
+        Task<Nest.IndexResponse> IndexForumItem(int AppId, int ForumId);
 
-        Task<IDeleteResponse> DeleteGraphicAppItem(int AppId, int ItemId);
+        Task<DeleteResponse> DeleteGraphicAppItem(int AppId, int ItemId);
 
-        Task<Nest.IIndexResponse> IndexGraphicAppItem(int AppId, int ItemId);
+        Task<Nest.IndexResponse> IndexGraphicAppItem(int AppId, int ItemId);
 
-        Task<IDeleteResponse> DeleteJob(int JobId);
+        Task<DeleteResponse> DeleteJob(int JobId);
 
-        Task<Nest.IIndexResponse> IndexJob(int JobId);
+        Task<Nest.IndexResponse> IndexJob(int JobId);
 
         /// <summary>
         /// Here JobId names the library item within the application, not a job.
         /// </summary>
-        Task<IDeleteResponse> DeleteLibraryItem(int AppId, int JobId);
+        Task<DeleteResponse> DeleteLibraryItem(int AppId, int JobId);
 
-        Task<Nest.IIndexResponse> IndexLibraryItem(int AppId, int JobId);
+        Task<Nest.IndexResponse> IndexLibraryItem(int AppId, int JobId);
 
-        Task<IDeleteResponse> DeleteMarketplaceItem(int ItemId);
+        Task<DeleteResponse> DeleteMarketplaceItem(int ItemId);
 
-        Task<Nest.IIndexResponse> IndexMarketplaceItem(int ItemId);
+        Task<Nest.IndexResponse> IndexMarketplaceItem(int ItemId);
 
-        Task<IDeleteResponse> DeletePage(int PageId);
+        Task<DeleteResponse> DeletePage(int PageId);
 
-        Task<Nest.IIndexResponse> IndexPage(int PageId);
+        Task<Nest.IndexResponse> IndexPage(int PageId);
 
         /// <summary>
         /// Removes the document for the site itself.
         /// </summary>
-        Task<IDeleteResponse> DeleteSite(int SiteId);
+        Task<DeleteResponse> DeleteSite(int SiteId);
 
-        Task<Nest.IIndexResponse> IndexSite(int SiteId);
+        Task<Nest.IndexResponse> IndexSite(int SiteId);
 
-        Task<IDeleteResponse> DeleteSupportDeskTicket(int AppId, int ItemId);
+        Task<DeleteResponse> DeleteSupportDeskTicket(int AppId, int ItemId);
 
-        Task<Nest.IIndexResponse> IndexSupportDeskTicket(int AppId, int ItemId);
+        Task<Nest.IndexResponse> IndexSupportDeskTicket(int AppId, int ItemId);
 
-        Task<IDeleteResponse> DeleteTrainingCalendarItem(int AppId, int ItemId);
+        Task<DeleteResponse> DeleteTrainingCalendarItem(int AppId, int ItemId);
 
-        Task<Nest.IIndexResponse> IndexTrainingCalendarItem(int AppId, int ItemId);
+        Task<Nest.IndexResponse> IndexTrainingCalendarItem(int AppId, int ItemId);
     }
 }

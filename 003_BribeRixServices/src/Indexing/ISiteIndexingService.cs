@@ -12,8 +12,8 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Adds the site to the index, or replaces its existing document.
         /// </summary>
-        Task<Nest.IIndexResponse> IndexSite(Site site);
+        Task<Nest.IndexResponse> IndexSite(Site site);
 
-        Task<IDeleteResponse> DeleteSite(Site site);
+        Task<DeleteResponse> DeleteSite(Site site);
     }
 }

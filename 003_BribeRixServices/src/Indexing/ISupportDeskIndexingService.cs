@@ -12,8 +12,8 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Adds the ticket to the index, or replaces its existing document.
         /// </summary>
-        Task<Nest.IIndexResponse> IndexTicket(Ticket ticket);
+        Task<Nest.IndexResponse> IndexTicket(Ticket ticket);
 
-        Task<IDeleteResponse> DeleteTicket(Ticket ticket);
+        Task<DeleteResponse> DeleteTicket(Ticket ticket);
     }
 }

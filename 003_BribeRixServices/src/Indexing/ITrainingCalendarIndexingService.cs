@@ -13,8 +13,8 @@ namespace BribeRix.Services.Indexing
         /// Adds the item to the index, or replaces its existing document, so searches show its
         /// current values.
         /// </summary>
-        Task<Nest.IIndexResponse> IndexTrainingCalendar(TrainingCalendar trainingCalendar);
+        Task<Nest.IndexResponse> IndexTrainingCalendar(TrainingCalendar trainingCalendar);
 
-        Task<IDeleteResponse> DeleteTrainingCalendar(TrainingCalendar trainingCalendar);
+        Task<DeleteResponse> DeleteTrainingCalendar(TrainingCalendar trainingCalendar);
     }
 }

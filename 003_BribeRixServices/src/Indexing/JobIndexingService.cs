@@ -7,14 +7,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 using BribeRix.Models;
 using Newtonsoft.Json;
 using BribeRix.Services.Interceptors;
 using BribeRix.Database.Command;
 using BribeRix.Database.Command.Applications;
-using BribeRix.Database.Command.Categories;
-using BribeRix.Database.Command.Documents;
 using BribeRix.Database.Command.Jobs;
 using BribeRix.Database.Command.Sites;
 
@@ -36,7 +36,7 @@ namespace BribeRix.Services.Indexing
             Logger = logger;
             IndexName = indexName;
             var poolingConnection = new Uri("http://localhost:9200");
-            var connectionSettings = new ConnectionSettings(poolingConnection).DefaultMappingFor<Models.Job>(m => m.IndexName(IndexName));
+            var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(poolingConnection), JsonNetSerializer.Default).DefaultMappingFor<Models.Job>(m => m.IndexName(IndexName));
             var resolver = new IndexNameResolver(connectionSettings);
             var indexName2 = resolver.Resolve<Models.Job>();
             EsClient = new ElasticClient(connectionSettings);
@@ -60,7 +60,7 @@ namespace BribeRix.Services.Indexing
             return jobs.Count() > 0;
         }
 
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new ListJobs(Repository);
             if (!command.execute())
@@ -85,7 +85,7 @@ namespace BribeRix.Services.Indexing
                 // the bulk request goes to the missing index name.
                 if (IndexExists(IndexName))
                 {
-                    EsClient.DeleteIndex(IndexName);
+                    EsClient.Indices.Delete(IndexName);
                     CreateIndex(IndexName);
                 }
 
@@ -124,9 +124,9 @@ namespace BribeRix.Services.Indexing
                 // bulk request.
                 var totalIndexed = jobs.Count() - totalErrors;
 
-                var operationsCount = bulkIndexer.Operations.Count;
+                var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
                 var errors = "";
-                IBulkResponse response = null;
+                BulkResponse response = null;
 
                 // With no operations there is no bulk call, so the history row is still written
                 // but the method returns null, the same as the unchanged case.
@@ -145,7 +145,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListJobs(Repository);
 
@@ -169,7 +169,7 @@ namespace BribeRix.Services.Indexing
             if (response.IsValid)
             {
                 // delete the index
-                EsClient.DeleteIndex(IndexName);
+                EsClient.Indices.Delete(IndexName);
             }
             return response;
         }
@@ -178,7 +178,7 @@ namespace BribeRix.Services.Indexing
         /// Builds the same derived fields as the bulk path and writes one posting; a failure while
         /// building is only logged, and the posting is still indexed with whatever fields were set.
         /// </summary>
-        public async Task<IIndexResponse> IndexJob(Models.Job job)
+        public async Task<IndexResponse> IndexJob(Models.Job job)
         {
             try
             {
@@ -209,7 +209,7 @@ namespace BribeRix.Services.Indexing
             return await EsClient.IndexDocumentAsync(job);
         }
 
-        public async Task<IDeleteResponse> DeleteJob(Models.Job job)
+        public async Task<DeleteResponse> DeleteJob(Models.Job job)
         {
             // Checking existence first lets a posting that was never indexed return null instead
             // of a not-found delete response.
@@ -238,7 +238,7 @@ namespace BribeRix.Services.Indexing
 
             // BM25 with B set to 0 turns off length normalisation, so short titles score no higher
             // than long ones for the same term matches.
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Settings(s => s
                     .NumberOfReplicas(indexSettings.NumberOfReplicas)

@@ -8,6 +8,8 @@ using BribeRix.Database.Command.Tags;
 using BribeRix.Models;
 using BribeRix.Services.Interceptors;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +35,7 @@ namespace BribeRix.Services.Indexing
             AppId = appId;
             SiteId = siteId;
             var uri = new System.Uri("http://localhost:9200");
-            var connectionSettings = new ConnectionSettings(uri).DefaultMappingFor<Library>(m => m.IndexName(IndexName));
+            var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<Library>(m => m.IndexName(IndexName));
             var resolver = new IndexNameResolver(connectionSettings);
             string s = resolver.Resolve<Library>();
 
@@ -58,7 +60,7 @@ namespace BribeRix.Services.Indexing
             return books.Count() > 0;
         }
 
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             ListLibrary command = new ListLibrary(Repository, AppId);
 
@@ -83,7 +85,7 @@ namespace BribeRix.Services.Indexing
                 // the catalogue do not linger as stale documents.
                 if (IndexExists(IndexName))
                 {
-                    EsClient.DeleteIndex(IndexName);
+                    EsClient.Indices.Delete(IndexName);
                     CreateIndex(IndexName);
                 }
 
@@ -141,9 +143,9 @@ namespace BribeRix.Services.Indexing
                 // Elastbriberix in the bulk response are not subtracted here and appear only in
                 // the recorded errors text.
                 int totalIndexed = books.Count() - totalErrors;
-                var operationsCount = bulkIndexer.Operations.Count;
+                var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
                 var errors = "";
-                IBulkResponse response = null;
+                BulkResponse response = null;
                 // An empty bulk request is not sent, so with no items or every item failing the
                 // response stays null and the history row still records the run.
                 if (operationsCount > 0)
@@ -163,7 +165,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             ListLibrary command = new ListLibrary(Repository, AppId);
 
@@ -187,12 +189,12 @@ namespace BribeRix.Services.Indexing
 
             // Documents are deleted one by one and then the whole index is dropped, so after this
             // call the index no longer exists until recreated.
-            IBulkResponse response = await EsClient.BulkAsync(bulkIndexer);
-            IDeleteIndexResponse deleteIndex = await DeleteIndex(IndexName);
+            BulkResponse response = await EsClient.BulkAsync(bulkIndexer);
+            DeleteIndexResponse deleteIndex = await DeleteIndex(IndexName);
             return response;
         }
 
-        public async Task<IIndexResponse> IndexLibrary(Library app)
+        public async Task<IndexResponse> IndexLibrary(Library app)
         {
             try
             {
@@ -229,11 +231,11 @@ namespace BribeRix.Services.Indexing
             return await EsClient.IndexDocumentAsync(app);
         }
 
-        public async Task<IDeleteResponse> DeleteLibrary(Library app)
+        public async Task<DeleteResponse> DeleteLibrary(Library app)
         {
             // Checking existence first means deleting an item that was never indexed returns null
             // instead of a not-found response.
-            IExistsResponse response = await EsClient.DocumentExistsAsync<Library>(new DocumentPath<Library>(app.Id).Index(IndexName));
+            ExistsResponse response = await EsClient.DocumentExistsAsync<Library>(new DocumentPath<Library>(app.Id).Index(IndexName));
             if (response.Exists)
             {
                 return await EsClient.DeleteAsync<Library>(new DocumentPath<Library>(app.Id).Index(IndexName));
@@ -253,7 +255,7 @@ namespace BribeRix.Services.Indexing
                 Settings = indexSettings
             };
 
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Settings(s => s.NumberOfReplicas(indexSettings.NumberOfReplicas)
                     .NumberOfShards(indexSettings.NumberOfShards)
@@ -301,9 +303,9 @@ namespace BribeRix.Services.Indexing
             return IndexExists(name);
         }
 
-        protected async Task<IDeleteIndexResponse> DeleteIndex(string name)
+        protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            return await EsClient.DeleteIndexAsync(name);
+            return await EsClient.Indices.DeleteAsync(name);
         }
 
         /// <summary>

@@ -8,6 +8,8 @@ using BribeRix.Database.Command.Sites;
 using BribeRix.Database.Command.Tags;
 using BribeRix.Models;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -29,7 +31,7 @@ namespace BribeRix.Services.Indexing
             IndexName = indexName;
 
             var uri = new Uri("http://localhost:9200");
-            var connectionSettings = new ConnectionSettings(uri).DefaultMappingFor<Marketplace>(m => m.IndexName(IndexName));
+            var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<Marketplace>(m => m.IndexName(IndexName));
             var resolver = new IndexNameResolver(connectionSettings);
             var type = resolver.Resolve<Marketplace>();
 
@@ -53,7 +55,7 @@ namespace BribeRix.Services.Indexing
             return (results.Count() > 0);
         }
 
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             // get results from the database
             var command = new ListMarketplace(this.Repository);
@@ -81,7 +83,7 @@ namespace BribeRix.Services.Indexing
                     // The index is deleted and recreated only if it already exists. Recreating it
                     // reapplies the mappings and analyzers from CreateIndex before any documents
                     // are queued.
-                    EsClient.DeleteIndex(IndexName);
+                    EsClient.Indices.Delete(IndexName);
                     CreateIndex(IndexName);
                 }
 
@@ -123,9 +125,9 @@ namespace BribeRix.Services.Indexing
                 // database.
                 int totalIndexed = items.Count() - totalErrors;
 
-                int operationsCount = bulkIndexer.Operations.Count;
+                int operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
                 string errors = "";
-                IBulkResponse response = null;
+                BulkResponse response = null;
                 // When every item failed or the database returned no rows, no bulk request is
                 // sent. The history is still recorded, and the caller gets a null response.
                 if (operationsCount > 0)
@@ -147,7 +149,7 @@ namespace BribeRix.Services.Indexing
             }
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             // get results from the database
             var command = new ListMarketplace(this.Repository);
@@ -166,18 +168,18 @@ namespace BribeRix.Services.Indexing
             }
 
             // A bulk request is sent even when the item list is empty.
-            IBulkResponse response = await EsClient.BulkAsync(bulkIndexer);
+            BulkResponse response = await EsClient.BulkAsync(bulkIndexer);
             // delete index if bulk delete was successful
             if (response.IsValid)
             {
-                EsClient.DeleteIndex(IndexName);
+                EsClient.Indices.Delete(IndexName);
             }
             
             return response;
 
         }
 
-        public async Task<IIndexResponse> IndexMarketplace(Marketplace item)
+        public async Task<IndexResponse> IndexMarketplace(Marketplace item)
         {
             try
             {
@@ -208,7 +210,7 @@ namespace BribeRix.Services.Indexing
             return response;
         }
 
-        public async Task<IDeleteResponse> DeleteMarketplace(Marketplace Item)
+        public async Task<DeleteResponse> DeleteMarketplace(Marketplace Item)
         {
             // The existence check means a listing that is not in the index returns null instead of
             // a delete response.
@@ -242,7 +244,7 @@ namespace BribeRix.Services.Indexing
                 Settings = indexSettings
             };
 
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
               .InitializeUsing(indexConfig)
               .Settings(s => s.NumberOfReplicas(indexSettings.NumberOfReplicas).NumberOfShards(indexSettings.NumberOfShards).Similarity(sd => sd
                   .BM25("default", bm => bm

@@ -12,7 +12,8 @@ using System.Threading.Tasks;
 using Autofac.Extras.DynamicProxy;
 using Serilog;
 using Nest;
-using Elastbriberix.Net;
+using Nest.JsonNetSerializer;
+using Elasticsearch.Net;
 using Breadcrumb = BribeRix.Models.Breadcrumb;
 
 namespace BribeRix.Services.Indexing
@@ -31,8 +32,8 @@ namespace BribeRix.Services.Indexing
             IndexName = indexName;
 
             var node = new Uri("http://localhost:9200");
-            var settings = new ConnectionSettings(node)
-                .DefaultMappingFor<Page>(m => m.IndexName(IndexName));
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(node), JsonNetSerializer.Default)
+                .DefaultMappingFor<Models.Page>(m => m.IndexName(IndexName));
 
             EsClient = new ElasticClient(settings);
 
@@ -50,13 +51,13 @@ namespace BribeRix.Services.Indexing
                 return false;
             }
 
-            IEnumerable<Page> existingRecords = command.Result();
+            IEnumerable<Models.Page> existingRecords = command.Result();
 
             // A failed list query reports no items rather than throwing.
             return existingRecords.Count() > 0;
         }
 
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             ListPage command = new ListPage(Repository);
             if (!command.execute())
@@ -68,7 +69,7 @@ namespace BribeRix.Services.Indexing
             // index is empty.
             if (IndexExists(IndexName))
             {
-                EsClient.DeleteIndex(IndexName);
+                EsClient.Indices.Delete(IndexName);
                 CreateIndex(IndexName);
             }
 
@@ -76,7 +77,7 @@ namespace BribeRix.Services.Indexing
 
             var bulkIndexer = new BulkDescriptor();
 
-            foreach (Page page in pages)
+            foreach (Models.Page page in pages)
             {
                 // A page that fails to build is logged and left out of the batch, so one bad page
                 // does not stop the rest.
@@ -101,7 +102,7 @@ namespace BribeRix.Services.Indexing
                         page._regularSearch = page.PageContent;
                     }
 
-                    bulkIndexer.Index<Page>(i => i
+                    bulkIndexer.Index<Models.Page>(i => i
                         .Document(page)
                         .Id(page.Id)
                         .Index(IndexName)
@@ -113,7 +114,7 @@ namespace BribeRix.Services.Indexing
                 }
             }
 
-            int opertationsCount = bulkIndexer.Operations.Count;
+            int opertationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
 
             // An empty descriptor is not sent; callers get null when there are no pages or every
             // page failed.
@@ -129,7 +130,7 @@ namespace BribeRix.Services.Indexing
         /// Deletes only ids the repository currently lists; documents for pages already gone from
         /// the repository stay in the index.
         /// </summary>
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             ListPage command = new ListPage(Repository);
             if (!command.execute())
@@ -141,21 +142,21 @@ namespace BribeRix.Services.Indexing
 
             var bulkIndexer = new BulkDescriptor();
 
-            foreach (Page page in pages)
+            foreach (Models.Page page in pages)
             {
-                bulkIndexer.Delete<Page>(i => i
+                bulkIndexer.Delete<Models.Page>(i => i
                     .Document(page)
                     .Id(page.Id)
                     .Index(IndexName));
             }
 
             // Sent even when there are no pages, unlike BulkIndexAll.
-            IBulkResponse response = await EsClient.BulkAsync(bulkIndexer);
+            BulkResponse response = await EsClient.BulkAsync(bulkIndexer);
 
             return response;
         }
 
-        public async Task<IIndexResponse> IndexPage(Page page)
+        public async Task<IndexResponse> IndexPage(Models.Page page)
         {
             // Build failures are logged but the page is still indexed, possibly without
             // breadcrumb, suggest or tags.
@@ -189,14 +190,14 @@ namespace BribeRix.Services.Indexing
             return indexResponse;
         }
 
-        public async Task<IDeleteResponse> DeletePage(Page app)
+        public async Task<DeleteResponse> DeletePage(Models.Page app)
         {
             // Checks first so a missing document yields null instead of a not-found delete
             // response.
-            var response = await EsClient.DocumentExistsAsync<Page>(new DocumentPath<Page>(app.Id).Index(IndexName));
+            var response = await EsClient.DocumentExistsAsync<Models.Page>(new DocumentPath<Models.Page>(app.Id).Index(IndexName));
             if (response.Exists)
             {
-                return await EsClient.DeleteAsync<Page>(new DocumentPath<Page>(app.Id).Index(IndexName));
+                return await EsClient.DeleteAsync<Models.Page>(new DocumentPath<Models.Page>(app.Id).Index(IndexName));
             }
 
             return null;
@@ -219,7 +220,7 @@ namespace BribeRix.Services.Indexing
             // long page content is not penalised against short titles. The three search fields use
             // the stop-word analyser defined here, and Suggest is mapped as a completion field for
             // autocomplete.
-            EsClient.CreateIndex(name, c => c            
+            EsClient.Indices.Create(name, c => c            
             .InitializeUsing(indexConfig)
             .Settings(s => s
                           .NumberOfReplicas(settings.NumberOfReplicas)
@@ -239,7 +240,7 @@ namespace BribeRix.Services.Indexing
                           )
             )
             .Mappings(m => m
-                .Map<Page>(mp => mp
+                .Map<Models.Page>(mp => mp
                     .AutoMap()
                     .Properties(ps => ps
                         .Completion(cn => cn
@@ -268,7 +269,7 @@ namespace BribeRix.Services.Indexing
             return IndexExists(name);
         }
 
-        protected Breadcrumb BuildBreadcrumb(Page page)
+        protected Breadcrumb BuildBreadcrumb(Models.Page page)
         {
             var breadcrumb = new Breadcrumb()
             {
@@ -310,7 +311,7 @@ namespace BribeRix.Services.Indexing
             return breadcrumb;
         }
 
-        protected CompletionField BuildSuggest(Page page)
+        protected CompletionField BuildSuggest(Models.Page page)
         {
             var inputList = new List<string>()
             {
@@ -328,7 +329,7 @@ namespace BribeRix.Services.Indexing
             };
         }
 
-        protected string[] BuildTags(Page page)
+        protected string[] BuildTags(Models.Page page)
         {
             var tagList = new List<string>();
 

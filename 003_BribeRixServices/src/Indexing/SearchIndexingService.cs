@@ -29,6 +29,8 @@ using BribeRix.Database.Command.TrainingCalendars;
 using BribeRix.Models;
 using BribeRix.Services.Interceptors;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 
 #endregion Imports
@@ -86,16 +88,16 @@ namespace BribeRix.Services.Indexing
         /// EsClient. Indices.All means every index on that node is deleted, not only this service's
         /// indices.
         /// </summary>
-        public async Task<IDeleteIndexResponse> DeleteAllIndices()
+        public async Task<DeleteIndexResponse> DeleteAllIndices()
         {
             var node = new Uri("http://localhost:9200");
-            var settings = new ConnectionSettings(node);
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(node), JsonNetSerializer.Default);
             this.EsClient = new ElasticClient(settings);
 
-            return await this.EsClient.DeleteIndexAsync(Indices.All);
+            return await this.EsClient.Indices.DeleteAsync(Indices.All);
         }
 
-        public async Task<IBulkResponse[]> BulkIndexAll()
+        public async Task<BulkResponse[]> BulkIndexAll()
         {
             // Every index in the cluster is dropped before rebuilding. Any index not recreated by
             // a service below stays gone after this run.
@@ -110,7 +112,7 @@ namespace BribeRix.Services.Indexing
             // services receive this same instance through BulkIndexAll(indexTask).
             indexTask.Force = true;
 
-            var responses = new List<IBulkResponse>();
+            var responses = new List<BulkResponse>();
 
             var command = new ListAssets(this.Repository);
             // execute returning false aborts the whole rebuild, but only after all indices have
@@ -259,7 +261,7 @@ namespace BribeRix.Services.Indexing
             return responses.ToArray();
         }
 
-        public async Task<IBulkResponse[]> BulkIndexAllBySite(int SiteId)
+        public async Task<BulkResponse[]> BulkIndexAllBySite(int SiteId)
         {
             // The run is recorded under the same "all" label as a full rebuild, but no indices are
             // deleted first.
@@ -268,7 +270,7 @@ namespace BribeRix.Services.Indexing
             var indexTask = taskCommand.Result();
             indexTask.Force = true;
 
-            var responses = new List<IBulkResponse>();
+            var responses = new List<BulkResponse>();
 
             var command = new ListAssetsBySite(this.Repository, SiteId);
             if (!command.execute())
@@ -310,11 +312,11 @@ namespace BribeRix.Services.Indexing
                             break;
 
                         case "TrainingCalendar":
-                            // Unlike BulkIndexAll, the special ids here and in the site-scoped
-                            // methods below map to the bare prefix, for example TrainingCalendar
-                            // 10 to "trainingcalendar". Whichever method registers an id first
+                            // As in BulkIndexAll, the special ids here and in the site-scoped
+                            // methods below map to the plural name, for example TrainingCalendar
+                            // 10 to "trainingcalendars". Whichever method registers an id first
                             // fixes its index name for the life of this instance.
-                            IndexingServices.Add(key, new TrainingCalendarIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("trainingcalendar{0}", a.Id == 10 ? "" : a.Id.ToString()), a.ParentSiteID, a.Id));
+                            IndexingServices.Add(key, new TrainingCalendarIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("trainingcalendar{0}", a.Id == 10 ? "s" : a.Id.ToString()), a.ParentSiteID, a.Id));
                             break;
 
                         case "Library":
@@ -322,7 +324,7 @@ namespace BribeRix.Services.Indexing
                             break;
 
                         case "Forum":
-                            IndexingServices.Add(key, new ForumIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("forum{0}", a.Id == 16 ? "" : a.Id.ToString()), a.ParentSiteID, a.Id));
+                            IndexingServices.Add(key, new ForumIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("forum{0}", a.Id == 16 ? "s" : a.Id.ToString()), a.ParentSiteID, a.Id));
                             break;
 
                         case "Marketplace":
@@ -330,7 +332,7 @@ namespace BribeRix.Services.Indexing
                             break;
 
                         case "GraphicApp":
-                            IndexingServices.Add(key, new GraphicAppIndexingService(this.Repository, this.Logger, String.Format("graphicapp{0}", a.Id == 23 ? "" : a.Id.ToString()), a.ParentSiteID, a.Id));
+                            IndexingServices.Add(key, new GraphicAppIndexingService(this.Repository, this.Logger, String.Format("graphicapp{0}", a.Id == 23 ? "s" : a.Id.ToString()), a.ParentSiteID, a.Id));
                             break;
 
                         case "SupportDesk":
@@ -338,7 +340,7 @@ namespace BribeRix.Services.Indexing
                             break;
 
                         case "CompanyStore":
-                            IndexingServices.Add(key, new CompanyStoreIndexingService(this.Repository, this.Logger, String.Format("companystore{0}", a.Id == 29 ? "" : a.Id.ToString()), a.ParentSiteID, a.Id));
+                            IndexingServices.Add(key, new CompanyStoreIndexingService(this.Repository, this.Logger, String.Format("companystore{0}", a.Id == 29 ? "s" : a.Id.ToString()), a.ParentSiteID, a.Id));
                             break;
 
                         case "BlogPost":
@@ -387,9 +389,9 @@ namespace BribeRix.Services.Indexing
         /// Removes indexed items for every app of the site. No bulk task is recorded, and null
         /// responses from services are dropped.
         /// </summary>
-        public async Task<IBulkResponse[]> BulkDeleteAllBySite(int SiteId)
+        public async Task<BulkResponse[]> BulkDeleteAllBySite(int SiteId)
         {
-            var responses = new List<IBulkResponse>();
+            var responses = new List<BulkResponse>();
 
             var command = new ListAssetsBySite(this.Repository, SiteId);
             if (!command.execute())
@@ -428,7 +430,7 @@ namespace BribeRix.Services.Indexing
                             break;
 
                         case "TrainingCalendar":
-                            IndexingServices.Add(key, new TrainingCalendarIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("trainingcalendar{0}", a.Id == 10 ? "" : a.Id.ToString()), a.ParentSiteID, a.Id));
+                            IndexingServices.Add(key, new TrainingCalendarIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("trainingcalendar{0}", a.Id == 10 ? "s" : a.Id.ToString()), a.ParentSiteID, a.Id));
                             break;
 
                         case "Library":
@@ -436,7 +438,7 @@ namespace BribeRix.Services.Indexing
                             break;
 
                         case "Forum":
-                            IndexingServices.Add(key, new ForumIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("forum{0}", a.Id == 16 ? "" : a.Id.ToString()), a.ParentSiteID, a.Id));
+                            IndexingServices.Add(key, new ForumIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("forum{0}", a.Id == 16 ? "s" : a.Id.ToString()), a.ParentSiteID, a.Id));
                             break;
 
                         case "Marketplace":
@@ -444,7 +446,7 @@ namespace BribeRix.Services.Indexing
                             break;
 
                         case "GraphicApp":
-                            IndexingServices.Add(key, new GraphicAppIndexingService(this.Repository, this.Logger, String.Format("graphicapp{0}", a.Id == 23 ? "" : a.Id.ToString()), a.ParentSiteID, a.Id));
+                            IndexingServices.Add(key, new GraphicAppIndexingService(this.Repository, this.Logger, String.Format("graphicapp{0}", a.Id == 23 ? "s" : a.Id.ToString()), a.ParentSiteID, a.Id));
                             break;
 
                         case "SupportDesk":
@@ -452,7 +454,7 @@ namespace BribeRix.Services.Indexing
                             break;
 
                         case "CompanyStore":
-                            IndexingServices.Add(key, new CompanyStoreIndexingService(this.Repository, this.Logger, String.Format("companystore{0}", a.Id == 29 ? "" : a.Id.ToString()), a.ParentSiteID, a.Id));
+                            IndexingServices.Add(key, new CompanyStoreIndexingService(this.Repository, this.Logger, String.Format("companystore{0}", a.Id == 29 ? "s" : a.Id.ToString()), a.ParentSiteID, a.Id));
                             break;
 
                         case "BlogPost":
@@ -489,7 +491,7 @@ namespace BribeRix.Services.Indexing
             return responses.ToArray();
         }
 
-        public async Task<IBulkResponse> BulkDeleteAppBuilder(int AppId)
+        public async Task<BulkResponse> BulkDeleteAppBuilder(int AppId)
         {
             // The cast is needed because the getter returns the app-builder interface, while
             // BulkDeleteAll comes from the bulk interface.
@@ -498,7 +500,7 @@ namespace BribeRix.Services.Indexing
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkDeleteArchivedAppBuilder(int AppId)
+        public async Task<BulkResponse> BulkDeleteArchivedAppBuilder(int AppId)
         {
             var service = GetAppBuilderIndexingService(AppId);
 
@@ -520,7 +522,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkIndexArchivedAppBuilder(int AppId)
+        public async Task<BulkResponse> BulkIndexArchivedAppBuilder(int AppId)
         {
             var service = GetAppBuilderIndexingService(AppId);
 
@@ -540,7 +542,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkIndexAppBuilder(int AppId)
+        public async Task<BulkResponse> BulkIndexAppBuilder(int AppId)
         {
             var service = (IBulkIndexingService)GetAppBuilderIndexingService(AppId);
 
@@ -554,7 +556,7 @@ namespace BribeRix.Services.Indexing
             return await service.BulkIndexAll(task);
         }
 
-        public async Task<IBulkResponse> BulkDeleteByBlog(int AppId, int BlogID)
+        public async Task<BulkResponse> BulkDeleteByBlog(int AppId, int BlogID)
         {
             var service = GetBlogPostIndexingService(AppId);
 
@@ -576,7 +578,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkIndexByBlog(int AppId, int BlogID)
+        public async Task<BulkResponse> BulkIndexByBlog(int AppId, int BlogID)
         {
             var service = GetBlogPostIndexingService(AppId);
 
@@ -596,14 +598,14 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkDeleteCompanyStore(int AppId)
+        public async Task<BulkResponse> BulkDeleteCompanyStore(int AppId)
         {
             var service = (IBulkIndexingService)GetCompanyStoreIndexingService(AppId);
 
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkIndexCompanyStore(int AppId)
+        public async Task<BulkResponse> BulkIndexCompanyStore(int AppId)
         {
             var service = (IBulkIndexingService)GetCompanyStoreIndexingService(AppId);
 
@@ -619,7 +621,7 @@ namespace BribeRix.Services.Indexing
         /// Reindexes only the department's employees into the shared employee index. Nothing
         /// outside that set is removed.
         /// </summary>
-        public async Task<IBulkResponse> BulkIndexEmployeesByDepartment(int DepartmentId)
+        public async Task<BulkResponse> BulkIndexEmployeesByDepartment(int DepartmentId)
         {
             var service = GetEmployeeIndexingService();
 
@@ -639,7 +641,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkIndexEmployeesByDivision(int DivisionId)
+        public async Task<BulkResponse> BulkIndexEmployeesByDivision(int DivisionId)
         {
             var service = GetEmployeeIndexingService();
 
@@ -660,7 +662,7 @@ namespace BribeRix.Services.Indexing
 
         }
 
-        public async Task<IDeleteResponse> DeleteAppBuilderItem(int AppId, int ItemId)
+        public async Task<DeleteResponse> DeleteAppBuilderItem(int AppId, int ItemId)
         {
             var service = GetAppBuilderIndexingService(AppId);
 
@@ -677,7 +679,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteAppBuilder(app);
         }
 
-        public async Task<IIndexResponse> IndexAppBuilderItem(int AppId, int ItemId)
+        public async Task<IndexResponse> IndexAppBuilderItem(int AppId, int ItemId)
         {
             var service = GetAppBuilderIndexingService(AppId);
 
@@ -692,7 +694,7 @@ namespace BribeRix.Services.Indexing
             return await service.IndexAppBuilder(app);
         }
 
-        public async Task<IDeleteResponse> DeleteApplication(int AppId)
+        public async Task<DeleteResponse> DeleteApplication(int AppId)
         {
             var service = GetApplicationIndexingService();
 
@@ -707,7 +709,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteApplication(app);
         }
 
-        public async Task<IIndexResponse> IndexApplication(int AppId)
+        public async Task<IndexResponse> IndexApplication(int AppId)
         {
             var service = GetApplicationIndexingService();
 
@@ -722,7 +724,7 @@ namespace BribeRix.Services.Indexing
             return await service.IndexApplication(app);
         }
 
-        public async Task<IDeleteResponse> DeleteBlogPost(int AppId, int PostId)
+        public async Task<DeleteResponse> DeleteBlogPost(int AppId, int PostId)
         {
             var service = GetBlogPostIndexingService(AppId);
 
@@ -737,7 +739,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteBlogPost(post);
         }
 
-        public async Task<IIndexResponse> IndexBlogPost(int AppId, int PostId)
+        public async Task<IndexResponse> IndexBlogPost(int AppId, int PostId)
         {
             var service = GetBlogPostIndexingService(AppId);
 
@@ -752,7 +754,7 @@ namespace BribeRix.Services.Indexing
             return await service.IndexBlogPost(post);
         }
 
-        public async Task<IDeleteResponse> DeleteCompanyStoreItem(int AppId, int ItemId)
+        public async Task<DeleteResponse> DeleteCompanyStoreItem(int AppId, int ItemId)
         {
             var service = GetCompanyStoreIndexingService(AppId);
 
@@ -767,7 +769,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteCompanyStore(item);
         }
 
-        public async Task<IIndexResponse> IndexCompanyStoreItem(int AppId, int ItemId)
+        public async Task<IndexResponse> IndexCompanyStoreItem(int AppId, int ItemId)
         {
             var service = GetCompanyStoreIndexingService(AppId);
 
@@ -782,7 +784,7 @@ namespace BribeRix.Services.Indexing
             return await service.IndexCompanyStore(item);
         }
 
-        public async Task<IDeleteResponse> DeleteEmployee(int EmployeeId)
+        public async Task<DeleteResponse> DeleteEmployee(int EmployeeId)
         {
             var service = GetEmployeeIndexingService();
 
@@ -797,7 +799,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteEmployee(employee);
         }
 
-        public async Task<IIndexResponse> IndexEmployee(int EmployeeId)
+        public async Task<IndexResponse> IndexEmployee(int EmployeeId)
         {
             var service = GetEmployeeIndexingService();
 
@@ -812,7 +814,7 @@ namespace BribeRix.Services.Indexing
             return await service.IndexEmployee(employee);
         }
 
-        public async Task<IDeleteResponse> DeleteEventItem(int AppId, int ItemId)
+        public async Task<DeleteResponse> DeleteEventItem(int AppId, int ItemId)
         {
             var service = GetEventIndexingService(AppId);
 
@@ -827,7 +829,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteEvent(item);
         }
 
-        public async Task<IIndexResponse> IndexEventItem(int AppId, int ItemId)
+        public async Task<IndexResponse> IndexEventItem(int AppId, int ItemId)
         {
             var service = GetEventIndexingService(AppId);
 
@@ -842,14 +844,14 @@ namespace BribeRix.Services.Indexing
             return await service.IndexEvent(item);
         }
 
-        public async Task<IBulkResponse> BulkDeleteEvent(int AppId)
+        public async Task<BulkResponse> BulkDeleteEvent(int AppId)
         {
             var service = (IBulkIndexingService)GetEventIndexingService(AppId);
 
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkIndexEvent(int AppId)
+        public async Task<BulkResponse> BulkIndexEvent(int AppId)
         {
             var service = (IBulkIndexingService)GetEventIndexingService(AppId);
 
@@ -861,7 +863,7 @@ namespace BribeRix.Services.Indexing
             return await service.BulkIndexAll(task);
         }
 
-        public async Task<IDeleteResponse> DeleteForm(int FormId)
+        public async Task<DeleteResponse> DeleteForm(int FormId)
         {
             var service = GetFormIndexingService();
 
@@ -876,7 +878,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteForm(form);
         }
 
-        public async Task<IIndexResponse> IndexForm(int FormId)
+        public async Task<IndexResponse> IndexForm(int FormId)
         {
             var service = GetFormIndexingService();
 
@@ -891,7 +893,7 @@ namespace BribeRix.Services.Indexing
             return await service.IndexForm(form);
         }
 
-        public async Task<IDeleteResponse> DeleteForumItem(int AppId, int ForumId)
+        public async Task<DeleteResponse> DeleteForumItem(int AppId, int ForumId)
         {
             var service = GetForumIndexingService(AppId);
 
@@ -906,7 +908,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteForum(forum);
         }
 
-        public async Task<IIndexResponse> IndexForumItem(int AppId, int ForumId)
+        public async Task<IndexResponse> IndexForumItem(int AppId, int ForumId)
         {
             var service = GetForumIndexingService(AppId);
 
@@ -921,14 +923,14 @@ namespace BribeRix.Services.Indexing
             return await service.IndexForum(forum);
         }
 
-        public async Task<IBulkResponse> BulkDeleteForum(int AppId)
+        public async Task<BulkResponse> BulkDeleteForum(int AppId)
         {
             var service = (IBulkIndexingService)GetForumIndexingService(AppId);
 
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkIndexForum(int AppId)
+        public async Task<BulkResponse> BulkIndexForum(int AppId)
         {
             var service = (IBulkIndexingService)GetForumIndexingService(AppId);
 
@@ -940,7 +942,7 @@ namespace BribeRix.Services.Indexing
             return await service.BulkIndexAll(task);
         }
 
-        public async Task<IDeleteResponse> DeleteGraphicAppItem(int AppId, int ItemId)
+        public async Task<DeleteResponse> DeleteGraphicAppItem(int AppId, int ItemId)
         {
             var service = GetGraphicAppIndexingService(AppId);
 
@@ -955,7 +957,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteGraphicApp(item);
         }
 
-        public async Task<IIndexResponse> IndexGraphicAppItem(int AppId, int ItemId)
+        public async Task<IndexResponse> IndexGraphicAppItem(int AppId, int ItemId)
         {
             var service = GetGraphicAppIndexingService(AppId);
 
@@ -970,14 +972,14 @@ namespace BribeRix.Services.Indexing
             return await service.IndexGraphicApp(item);
         }
 
-        public async Task<IBulkResponse> BulkDeleteGraphicApp(int AppId)
+        public async Task<BulkResponse> BulkDeleteGraphicApp(int AppId)
         {
             var service = (IBulkIndexingService)GetGraphicAppIndexingService(AppId);
 
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkIndexGraphicApp(int AppId)
+        public async Task<BulkResponse> BulkIndexGraphicApp(int AppId)
         {
             var service = (IBulkIndexingService)GetGraphicAppIndexingService(AppId);
 
@@ -989,7 +991,7 @@ namespace BribeRix.Services.Indexing
             return await service.BulkIndexAll(task);
         }
 
-        public async Task<IDeleteResponse> DeleteJob(int JobId)
+        public async Task<DeleteResponse> DeleteJob(int JobId)
         {
             var service = GetJobIndexingService();
 
@@ -1004,7 +1006,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteJob(job);
         }
 
-        public async Task<IIndexResponse> IndexJob(int JobId)
+        public async Task<IndexResponse> IndexJob(int JobId)
         {
             var service = GetJobIndexingService();
 
@@ -1022,14 +1024,14 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Jobs have no app id parameter because a single jobs service serves the fixed key "8".
         /// </summary>
-        public async Task<IBulkResponse> BulkDeleteJob()
+        public async Task<BulkResponse> BulkDeleteJob()
         {
             var service = (IBulkIndexingService)GetJobIndexingService();
 
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkIndexJob()
+        public async Task<BulkResponse> BulkIndexJob()
         {
             var service = (IBulkIndexingService)GetJobIndexingService();
 
@@ -1041,7 +1043,7 @@ namespace BribeRix.Services.Indexing
             return await service.BulkIndexAll(task);
         }
 
-        public async Task<IDeleteResponse> DeleteLibraryItem(int AppId, int ItemId)
+        public async Task<DeleteResponse> DeleteLibraryItem(int AppId, int ItemId)
         {
             var service = GetLibraryIndexingService(AppId);
 
@@ -1056,7 +1058,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteLibrary(item);
         }
 
-        public async Task<IIndexResponse> IndexLibraryItem(int AppId, int ItemId)
+        public async Task<IndexResponse> IndexLibraryItem(int AppId, int ItemId)
         {
             var service = GetLibraryIndexingService(AppId);
 
@@ -1071,14 +1073,14 @@ namespace BribeRix.Services.Indexing
             return await service.IndexLibrary(item);
         }
 
-        public async Task<IBulkResponse> BulkDeleteLibrary(int AppId)
+        public async Task<BulkResponse> BulkDeleteLibrary(int AppId)
         {
             var service = (IBulkIndexingService)GetLibraryIndexingService(AppId);
 
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkIndexLibrary(int AppId)
+        public async Task<BulkResponse> BulkIndexLibrary(int AppId)
         {
             var service = (IBulkIndexingService)GetLibraryIndexingService(AppId);
 
@@ -1090,7 +1092,7 @@ namespace BribeRix.Services.Indexing
             return await service.BulkIndexAll(task);
         }
 
-        public async Task<IDeleteResponse> DeleteMarketplaceItem(int ItemId)
+        public async Task<DeleteResponse> DeleteMarketplaceItem(int ItemId)
         {
             var service = GetMarketplaceIndexingService();
 
@@ -1105,7 +1107,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteMarketplace(item);
         }
 
-        public async Task<IIndexResponse> IndexMarketplaceItem(int ItemId)
+        public async Task<IndexResponse> IndexMarketplaceItem(int ItemId)
         {
             var service = GetMarketplaceIndexingService();
 
@@ -1123,14 +1125,14 @@ namespace BribeRix.Services.Indexing
         /// <summary>
         /// Marketplace has one shared service and index, so this clears all marketplace items.
         /// </summary>
-        public async Task<IBulkResponse> BulkDeleteMarketplace()
+        public async Task<BulkResponse> BulkDeleteMarketplace()
         {
             var service = (IBulkIndexingService)GetMarketplaceIndexingService();
 
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkIndexMarketplace()
+        public async Task<BulkResponse> BulkIndexMarketplace()
         {
             var service = (IBulkIndexingService)GetMarketplaceIndexingService();
 
@@ -1142,7 +1144,7 @@ namespace BribeRix.Services.Indexing
             return await service.BulkIndexAll(task);
         }
 
-        public async Task<IDeleteResponse> DeletePage(int PageId)
+        public async Task<DeleteResponse> DeletePage(int PageId)
         {
             var service = GetPageIndexingService();
 
@@ -1157,7 +1159,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeletePage(page);
         }
 
-        public async Task<IIndexResponse> IndexPage(int PageId)
+        public async Task<IndexResponse> IndexPage(int PageId)
         {
             var service = GetPageIndexingService();
 
@@ -1176,7 +1178,7 @@ namespace BribeRix.Services.Indexing
         /// Removes only the site's own document. Its apps and pages stay indexed;
         /// BulkDeleteAllBySite handles those apps.
         /// </summary>
-        public async Task<IDeleteResponse> DeleteSite(int SiteId)
+        public async Task<DeleteResponse> DeleteSite(int SiteId)
         {
             var service = GetSiteIndexingService();
 
@@ -1191,7 +1193,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteSite(site);
         }
 
-        public async Task<IIndexResponse> IndexSite(int SiteId)
+        public async Task<IndexResponse> IndexSite(int SiteId)
         {
             var service = GetSiteIndexingService();
 
@@ -1206,7 +1208,7 @@ namespace BribeRix.Services.Indexing
             return await service.IndexSite(site);
         }
 
-        public async Task<IDeleteResponse> DeleteSupportDeskTicket(int AppId, int ItemId)
+        public async Task<DeleteResponse> DeleteSupportDeskTicket(int AppId, int ItemId)
         {
             var service = GetSupportDeskIndexingService(AppId);
 
@@ -1221,7 +1223,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteTicket(item);
         }
 
-        public async Task<IIndexResponse> IndexSupportDeskTicket(int AppId, int ItemId)
+        public async Task<IndexResponse> IndexSupportDeskTicket(int AppId, int ItemId)
         {
             var service = GetSupportDeskIndexingService(AppId);
 
@@ -1236,14 +1238,14 @@ namespace BribeRix.Services.Indexing
             return await service.IndexTicket(item);
         }
 
-        public async Task<IBulkResponse> BulkDeleteSupportDesk(int AppId)
+        public async Task<BulkResponse> BulkDeleteSupportDesk(int AppId)
         {
             var service = (IBulkIndexingService)GetSupportDeskIndexingService(AppId);
 
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkIndexSupportDesk(int AppId)
+        public async Task<BulkResponse> BulkIndexSupportDesk(int AppId)
         {
             var service = (IBulkIndexingService)GetSupportDeskIndexingService(AppId);
 
@@ -1255,7 +1257,7 @@ namespace BribeRix.Services.Indexing
             return await service.BulkIndexAll(task);
         }
 
-        public async Task<IDeleteResponse> DeleteTrainingCalendarItem(int AppId, int ItemId)
+        public async Task<DeleteResponse> DeleteTrainingCalendarItem(int AppId, int ItemId)
         {
             var service = GetTrainingCalendarIndexingService(AppId);
 
@@ -1270,7 +1272,7 @@ namespace BribeRix.Services.Indexing
             return await service.DeleteTrainingCalendar(item);
         }
 
-        public async Task<IIndexResponse> IndexTrainingCalendarItem(int AppId, int ItemId)
+        public async Task<IndexResponse> IndexTrainingCalendarItem(int AppId, int ItemId)
         {
             var service = GetTrainingCalendarIndexingService(AppId);
 
@@ -1285,14 +1287,14 @@ namespace BribeRix.Services.Indexing
             return await service.IndexTrainingCalendar(item);
         }
 
-        public async Task<IBulkResponse> BulkDeleteTrainingCalendar(int AppId)
+        public async Task<BulkResponse> BulkDeleteTrainingCalendar(int AppId)
         {
             var service = (IBulkIndexingService)GetTrainingCalendarIndexingService(AppId);
 
             return await service.BulkDeleteAll();
         }
 
-        public async Task<IBulkResponse> BulkIndexTrainingCalendar(int AppId)
+        public async Task<BulkResponse> BulkIndexTrainingCalendar(int AppId)
         {
             var service = (IBulkIndexingService)GetTrainingCalendarIndexingService(AppId);
 
@@ -1379,7 +1381,7 @@ namespace BribeRix.Services.Indexing
 
             if (!IndexingServices.ContainsKey(key))
             {
-                IndexingServices.Add(key, new CompanyStoreIndexingService(this.Repository, this.Logger, String.Format("companystore{0}", AppId == 29 ? "" : key), app.ParentSiteID, AppId));
+                IndexingServices.Add(key, new CompanyStoreIndexingService(this.Repository, this.Logger, String.Format("companystore{0}", AppId == 29 ? "s" : key), app.ParentSiteID, AppId));
             }
 
             return (ICompanyStoreIndexingService)IndexingServices[key];
@@ -1444,8 +1446,8 @@ namespace BribeRix.Services.Indexing
                         
             if (!IndexingServices.ContainsKey(key))
             {
-                // Example: AppId 16 gives "forum" and AppId 60 gives "forum60".
-                IndexingServices.Add(key, new ForumIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("forum{0}", AppId == 16 ? "" : key), app.ParentSiteID, AppId));
+                // Example: AppId 16 gives "forums" and AppId 60 gives "forum60".
+                IndexingServices.Add(key, new ForumIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("forum{0}", AppId == 16 ? "s" : key), app.ParentSiteID, AppId));
             }
 
             return (IForumIndexingService)IndexingServices[key];
@@ -1461,7 +1463,7 @@ namespace BribeRix.Services.Indexing
 
             if (!IndexingServices.ContainsKey(key))
             {
-                IndexingServices.Add(key, new GraphicAppIndexingService(this.Repository, this.Logger, String.Format("graphicapp{0}", AppId == 23 ? "" : key), app.ParentSiteID, AppId));
+                IndexingServices.Add(key, new GraphicAppIndexingService(this.Repository, this.Logger, String.Format("graphicapp{0}", AppId == 23 ? "s" : key), app.ParentSiteID, AppId));
             }
 
             return (IGraphicAppIndexingService)IndexingServices[key];
@@ -1490,10 +1492,9 @@ namespace BribeRix.Services.Indexing
             
             if (!IndexingServices.ContainsKey(key))
             {
-                // Here the index name is always "library" plus the id, for example "library12". If
-                // the asset loop registered id 12 first, the cached "libraries" service is
-                // returned instead.
-                IndexingServices.Add(key, new LibraryIndexingService(this.Repository, this.Logger, String.Format("library{0}", key), app.ParentSiteID, AppId));
+                // AppId 12 gives "libraries", any other id "library" plus the id, for example
+                // "library55".
+                IndexingServices.Add(key, new LibraryIndexingService(this.Repository, this.Logger, AppId == 12 ? "libraries" : String.Format("library{0}", key), app.ParentSiteID, AppId));
             }
 
             return (ILibraryIndexingService)IndexingServices[key];
@@ -1566,9 +1567,9 @@ namespace BribeRix.Services.Indexing
 
             if (!IndexingServices.ContainsKey(key))
             {
-                // Example: AppId 10 gives "trainingcalendar" and AppId 40 gives
+                // Example: AppId 10 gives "trainingcalendars" and AppId 40 gives
                 // "trainingcalendar40".
-                IndexingServices.Add(key, new TrainingCalendarIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("trainingcalendar{0}", AppId == 10 ? "" : key), app.ParentSiteID, AppId));
+                IndexingServices.Add(key, new TrainingCalendarIndexingService(this.Repository, this.Logger, new AppSettingService(this.Repository), String.Format("trainingcalendar{0}", AppId == 10 ? "s" : key), app.ParentSiteID, AppId));
             }
 
             return (ITrainingCalendarIndexingService)IndexingServices[key];

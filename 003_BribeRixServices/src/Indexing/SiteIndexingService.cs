@@ -4,6 +4,8 @@ using BribeRix.Database.Command.Sites;
 using BribeRix.Models;
 using BribeRix.Services.Interceptors;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -22,7 +24,7 @@ namespace BribeRix.Services.Indexing
             IndexName = indexName;
 
             var uri = new Uri("http://localhost:9200");
-            var settings = new ConnectionSettings(uri)
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default)
                 .DefaultMappingFor<Site>(m => m
                     .IndexName(IndexName)
                 );
@@ -54,7 +56,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <inheritdoc />
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new ListSite(Repository);
             if (!command.execute())
@@ -66,7 +68,7 @@ namespace BribeRix.Services.Indexing
             // only adds or overwrites documents.
             if (IndexExists(IndexName))
             {
-                EsClient.DeleteIndex(IndexName);
+                EsClient.Indices.Delete(IndexName);
                 CreateIndex(IndexName);
             }
 
@@ -108,7 +110,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <inheritdoc />
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListSite(Repository);
             if (!command.execute())
@@ -135,7 +137,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <inheritdoc />
-        public async Task<IIndexResponse> IndexSite(Site site)
+        public async Task<IndexResponse> IndexSite(Site site)
         {
             try
             {
@@ -158,7 +160,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <inheritdoc />
-        public async Task<IDeleteResponse> DeleteSite(Site site)
+        public async Task<DeleteResponse> DeleteSite(Site site)
         {
             // A site missing from the index yields null instead of a not-found delete response.
             var exists = await EsClient.DocumentExistsAsync(DocumentPath<Site>.Id(site.Id).Index(IndexName));
@@ -182,7 +184,7 @@ namespace BribeRix.Services.Indexing
             {
                 Settings = indexSettings
             };
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Settings(s => s
                     .NumberOfReplicas(indexSettings.NumberOfReplicas)

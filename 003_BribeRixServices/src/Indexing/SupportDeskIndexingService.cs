@@ -8,6 +8,8 @@ using BribeRix.Database.Command.Tickets;
 using BribeRix.Models;
 using BribeRix.Services.Interceptors;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -35,7 +37,7 @@ namespace BribeRix.Services.Indexing
             SiteId = siteId;
 
             var uri = new Uri("http://localhost:9200");
-            var settings = new ConnectionSettings(uri)
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default)
                 .DefaultMappingFor<Ticket>(m => m
                     .IndexName(IndexName)
                 );
@@ -67,7 +69,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <inheritdoc />
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new ListTicket(Repository, AppId);
             if (!command.execute())
@@ -94,7 +96,7 @@ namespace BribeRix.Services.Indexing
                 {
                     // Dropping and recreating the index clears documents for tickets no longer in
                     // the database, since the bulk request below only adds or overwrites.
-                    EsClient.DeleteIndex(IndexName);
+                    EsClient.Indices.Delete(IndexName);
                     CreateIndex(IndexName);
                 }
 
@@ -137,7 +139,7 @@ namespace BribeRix.Services.Indexing
 
                 var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count();
                 var errors = "";
-                var response = default(IBulkResponse);
+                var response = default(BulkResponse);
 
                 if (operationsCount > 0)
                 {
@@ -159,7 +161,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <inheritdoc />
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListTicket(Repository, AppId);
             if (!command.execute())
@@ -189,7 +191,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <inheritdoc />
-        public async Task<IIndexResponse> IndexTicket(Ticket ticket)
+        public async Task<IndexResponse> IndexTicket(Ticket ticket)
         {
             try
             {
@@ -216,7 +218,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <inheritdoc />
-        public async Task<IDeleteResponse> DeleteTicket(Ticket ticket)
+        public async Task<DeleteResponse> DeleteTicket(Ticket ticket)
         {
             // Checking first means a ticket absent from the index yields null rather than a
             // not-found response.
@@ -241,7 +243,7 @@ namespace BribeRix.Services.Indexing
             {
                 Settings = indexSettings
             };
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Settings(s => s
                     .NumberOfReplicas(indexSettings.NumberOfReplicas)
@@ -294,9 +296,9 @@ namespace BribeRix.Services.Indexing
         /// Delete an index by name
         /// </summary>
         /// <param name="name">The name of the index to delete</param>
-        protected async Task<IDeleteIndexResponse> DeleteIndex(string name)
+        protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            return await EsClient.DeleteIndexAsync(name);
+            return await EsClient.Indices.DeleteAsync(name);
         }
 
         /// <summary>

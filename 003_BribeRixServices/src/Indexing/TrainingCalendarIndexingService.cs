@@ -9,6 +9,8 @@ using BribeRix.Database.Command.Tags;
 using BribeRix.Models;
 using BribeRix.Services.Interceptors;
 using Nest;
+using Elasticsearch.Net;
+using Nest.JsonNetSerializer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,7 +49,7 @@ namespace BribeRix.Services.Indexing
 
             // The default mapping sends TrainingCalendar documents to IndexName, which is why
             // IndexTrainingCalendar can call IndexAsync without naming an index.
-            var settings = new ConnectionSettings(new Uri("http://localhost:9200")).DefaultMappingFor<TrainingCalendar>(m => m.IndexName(IndexName));
+            var settings = new ConnectionSettings(new SingleNodeConnectionPool(new Uri("http://localhost:9200")), JsonNetSerializer.Default).DefaultMappingFor<TrainingCalendar>(m => m.IndexName(IndexName));
             var resolver = new IndexNameResolver(settings);
             string calIndexName = resolver.Resolve<TrainingCalendar>();
 
@@ -91,7 +93,7 @@ namespace BribeRix.Services.Indexing
         /// </summary>
         /// <param name="task">Bulk Index Task sent over from Cold Fusion</param>
         /// <returns></returns>
-        public async Task<IBulkResponse> BulkIndexAll(BulkIndexTask task)
+        public async Task<BulkResponse> BulkIndexAll(BulkIndexTask task)
         {
             var command = new ListTrainingCalendar(
                 Repository, AppId);
@@ -189,9 +191,9 @@ namespace BribeRix.Services.Indexing
                 // This counts file items indexed one at a time as well as bulk operations, and it
                 // does not subtract items the bulk response rejects.
                 int totalIndexed = classes.Count() - totalErrors;
-                int operationsCount = bulkIndexer.Operations.Count;
+                int operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
                 string errors = "";
-                IBulkResponse response = null;
+                BulkResponse response = null;
 
                 // The bulk call is skipped when every item had a file or failed; the history is
                 // still written and null is returned.
@@ -214,7 +216,7 @@ namespace BribeRix.Services.Indexing
             return null;
         }
 
-        public async Task<IBulkResponse> BulkDeleteAll()
+        public async Task<BulkResponse> BulkDeleteAll()
         {
             var command = new ListTrainingCalendar(
                 Repository, AppId);
@@ -251,7 +253,7 @@ namespace BribeRix.Services.Indexing
         /// </summary>
         /// <param name="app">Will be a newly created or updated Training Calendar model</param>
         /// <returns></returns>
-        public async Task<IIndexResponse> IndexTrainingCalendar(TrainingCalendar app)
+        public async Task<IndexResponse> IndexTrainingCalendar(TrainingCalendar app)
         {
             try
             {
@@ -307,7 +309,7 @@ namespace BribeRix.Services.Indexing
         /// </summary>
         /// <param name="app">Will be a newly created or updated Training Calendar model</param>
         /// <returns></returns>
-        public async Task<IDeleteResponse> DeleteTrainingCalendar(TrainingCalendar app)
+        public async Task<DeleteResponse> DeleteTrainingCalendar(TrainingCalendar app)
         {
             var response = await EsClient.DocumentExistsAsync<TrainingCalendar>(DocumentPath<TrainingCalendar>.Id(app.Id).Index(IndexName));
             if (response.Exists)
@@ -341,7 +343,7 @@ namespace BribeRix.Services.Indexing
 
             // Mappings is given twice, and both include the Suggest completion field and the
             // analyzers used by the search fields.
-            EsClient.CreateIndex(name, c => c
+            EsClient.Indices.Create(name, c => c
                 .InitializeUsing(indexConfig)
                 .Mappings(m => m
                 .Map<TrainingCalendar>(mp => mp
@@ -369,7 +371,6 @@ namespace BribeRix.Services.Indexing
                 .Mappings(m => m
                 .Map<TrainingCalendar>(mp => mp
                     .AutoMap()
-                    .AllField(all => all.Enabled(false))
                     .Properties(ps => ps
                         .Text(s => s.Name(n => n.FileUploadPath).Analyzer("windows_path_hierarchy_analyzer"))
                         .Text(t => t.Name(n => n._primarySearch).Analyzer("lowercase_stop"))
@@ -386,9 +387,9 @@ namespace BribeRix.Services.Indexing
             return IndexExists(name);
         }
 
-        protected async Task<IDeleteIndexResponse> DeleteIndex(string name)
+        protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            return await EsClient.DeleteIndexAsync(Indices.Index(name));
+            return await EsClient.Indices.DeleteAsync(Indices.Index(name));
         }
 
         protected Breadcrumb BuildBreadcrumb(TrainingCalendar trainingCalendar)
@@ -472,14 +473,14 @@ namespace BribeRix.Services.Indexing
 
         protected void CreatePipeline()
         {
-            EsClient.PutPipeline("attachments", p => p
+            EsClient.Ingest.PutPipeline("attachments", p => p
                 .Description("Document attachment pipeline")
                 .Processors(pr => pr
                     .Attachment<TrainingCalendar>(a => a
                         .Field(f => f.Content)
                         .TargetField(f => f.Attachment))
                      .Remove<TrainingCalendar>(r => r
-                         .Field(f => f.Content))
+                         .Field(f => f.Field(x => x.Content)))
 
                 )
             );

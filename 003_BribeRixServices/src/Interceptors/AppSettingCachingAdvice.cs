@@ -26,6 +26,10 @@ namespace BribeRix.Services.Interceptors
                 // up only once per name.
                 AppSettingCache[settingName] = (AppSetting)invocation.ReturnValue;
             }
+            else
+            {
+                invocation.Proceed();
+            }
         }
     }
 }
