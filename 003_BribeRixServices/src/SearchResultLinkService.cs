@@ -40,6 +40,9 @@ namespace BribeRix.Services
             // The caller's appId overwrites whatever the lookup returned, so every later query and
             // link uses it.
             appBuilder.AppId = appId;
+            var fieldsCommand = new AppBuilderFields(Repository, appId, id);
+            fieldsCommand.execute();
+            appBuilder.Fields = fieldsCommand.Result();
             var intranetRoot = AppSettingService.FindAppSetting("IntranetRoot");
             var detailLink = intranetRoot.Value + $"/Apps/detail_view.cfm?MenuID={appBuilder.AppId}&ID={appBuilder.Id}";
 
@@ -54,7 +57,7 @@ namespace BribeRix.Services
                 {
                     var abField = abFieldQuery.Result();
 
-                    if (abField != null && abField.LinkType.Equals((int)AppBuilderLinkTypes.LinkField) && abField.LinkFieldID != null)
+                    if (abField != null && abField.LinkType.Equals((byte)AppBuilderLinkTypes.LinkField) && abField.LinkFieldID != null)
                     {
                         // The link field's value sits in a column named by its id, e.g.
                         // LinkFieldID 12 reads "FIELD12".
@@ -78,7 +81,7 @@ namespace BribeRix.Services
                             detailLink = apl.LinkAddress;
                         }
                     }
-                    else if (abField != null && abField.LinkType.Equals((int)AppBuilderLinkTypes.UploadedFile) && appBuilder.FileUploadID != null)
+                    else if (abField != null && abField.LinkType.Equals((byte)AppBuilderLinkTypes.UploadedFile) && appBuilder.FileUploadID != null)
                     {
                         var directFilePath = AppSettingService.FindAppSetting("directFilePath");
                         var drive = AppSettingService.FindAppSetting("Drive");
@@ -122,6 +125,9 @@ namespace BribeRix.Services
             appBuilderCommand.execute();
             var appBuilder = appBuilderCommand.Result();
             appBuilder.AppId = appId;
+            var fieldsCommand = new AppBuilderFields(Repository, appId, id);
+            fieldsCommand.execute();
+            appBuilder.Fields = fieldsCommand.Result();
             // Defaults to the same window whenever no link field or uploaded file applies.
             var target = "_self";
 
@@ -140,7 +146,7 @@ namespace BribeRix.Services
                 {
                     var abField = abFieldQuery.Result();
 
-                    if (abField != null && abField.LinkType.Equals((int)AppBuilderLinkTypes.LinkField) && abField.LinkFieldID != null)
+                    if (abField != null && abField.LinkType.Equals((byte)AppBuilderLinkTypes.LinkField) && abField.LinkFieldID != null)
                     {
                         string column = "FIELD" + abField.LinkFieldID.ToString();
                         if (appBuilder.Fields.ContainsKey(column))
@@ -158,7 +164,7 @@ namespace BribeRix.Services
                             target = application.FileLinkTarget;
                         }
                     }
-                    else if (abField != null && abField.LinkType.Equals((int)AppBuilderLinkTypes.UploadedFile) && appBuilder.FileUploadID != null)
+                    else if (abField != null && abField.LinkType.Equals((byte)AppBuilderLinkTypes.UploadedFile) && appBuilder.FileUploadID != null)
                     {
                         target = application.FileLinkTarget;
                     }

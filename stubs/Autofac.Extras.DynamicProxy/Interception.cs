@@ -1,6 +1,7 @@
 // Stand-in for Autofac.Extras.DynamicProxy, which NuGet doesn't serve here: the [Intercept] attribute and
 // EnableInterfaceInterceptors() for Autofac registrations, built on Castle.Core's ProxyGenerator.
 using Autofac.Builder;
+using Autofac.Core.Resolving.Pipeline;
 using Castle.DynamicProxy;
 using System;
 using System.Linq;
@@ -32,20 +33,21 @@ namespace Autofac.Extras.DynamicProxy
         public static IRegistrationBuilder<TLimit, TActivatorData, TStyle> EnableInterfaceInterceptors<TLimit, TActivatorData, TStyle>(
             this IRegistrationBuilder<TLimit, TActivatorData, TStyle> registration)
         {
-            registration.OnActivating(e =>
+            registration.ConfigurePipeline(pipeline => pipeline.Use(PipelinePhase.Activation, (context, next) =>
             {
-                var type = e.Instance.GetType();
+                next(context);
+                var type = context.Instance.GetType();
                 var interfaces = type.GetInterfaces().Where(i => i.IsPublic || i.IsNestedPublic).ToArray();
                 var interceptors = type.GetCustomAttributes(typeof(InterceptAttribute), true)
                     .Concat(interfaces.SelectMany(i => i.GetCustomAttributes(typeof(InterceptAttribute), true)))
                     .Cast<InterceptAttribute>()
-                    .Select(a => (IInterceptor)e.Context.Resolve(a.InterceptorService))
+                    .Select(a => (IInterceptor)context.Resolve(a.InterceptorService))
                     .ToArray();
                 if (interfaces.Length > 0 && interceptors.Length > 0)
                 {
-                    e.ReplaceInstance(Generator.CreateInterfaceProxyWithTarget(interfaces[0], interfaces.Skip(1).ToArray(), e.Instance, interceptors));
+                    context.Instance = Generator.CreateInterfaceProxyWithTarget(interfaces[0], interfaces.Skip(1).ToArray(), context.Instance, interceptors);
                 }
-            });
+            }));
             return registration;
         }
     }
