@@ -57,6 +57,11 @@ namespace BribeRix.Services.Indexing
         Task<BulkResponse> BulkDeleteByBlog(int AppId, int BlogID);
 
         /// <summary>
+        /// Bulk index blog by <paramref name="BlogID"/>.
+        /// </summary>
+        Task<BulkResponse> BulkIndexByBlog(int AppId, int BlogID);
+
+        /// <summary>
         /// Removes every company store document of the given application.
         /// </summary>
         Task<Nest.BulkResponse> BulkDeleteCompanyStore(int AppId);
