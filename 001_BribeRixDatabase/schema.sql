@@ -391,7 +391,6 @@ CREATE TABLE GraphicAppCategories (
 CREATE TABLE Library (
     ID INT,
     UserID INT,
-    CategoryID INT,
     Title NVARCHAR(MAX),
     Location NVARCHAR(MAX),
     Description NVARCHAR(MAX),

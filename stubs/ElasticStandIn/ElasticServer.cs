@@ -236,7 +236,7 @@ namespace ElasticStandIn
                     var holder = Resolve(indexName, false).Select(n => indices[n]).FirstOrDefault(i => i.Documents.ContainsKey(id));
                     if (holder == null)
                         return (404, new JObject { ["_index"] = indexName, ["_type"] = "_doc", ["_id"] = id, ["found"] = false });
-                    return (200, new JObject { ["_index"] = ConcreteName(holder), ["_type"] = "_doc", ["_id"] = id, ["found"] = true, ["_source"] = holder.Documents[id] });
+                    return (200, new JObject { ["_index"] = ConcreteName(holder), ["_type"] = "_doc", ["_id"] = id, ["found"] = true, ["_source"] = holder.Documents[id].DeepClone() });
                 case "DELETE":
                     var deleted = Delete(indexName, id);
                     return (deleted ? 200 : 404, WriteResult(indexName, id, deleted ? "deleted" : "not_found"));
@@ -350,13 +350,15 @@ namespace ElasticStandIn
             var page = new JArray();
             foreach (var hit in sorted.Skip(from).Take(size))
             {
-                var json = new JObject { ["_index"] = hit.index, ["_type"] = "_doc", ["_id"] = hit.id, ["_score"] = hit.score, ["_source"] = hit.source };
+                var source = (JObject)hit.source.DeepClone();
+                var json = new JObject { ["_index"] = hit.index, ["_type"] = "_doc", ["_id"] = hit.id, ["_score"] = hit.score };
                 if (body["highlight"] is JObject highlight && terms.Count > 0)
                 {
-                    var fragments = Highlight(hit.source, terms, (string)highlight["pre_tags"]?.First ?? "<em>", (string)highlight["post_tags"]?.First ?? "</em>");
+                    var fragments = Highlight(source, terms, (string)highlight["pre_tags"]?.First ?? "<em>", (string)highlight["post_tags"]?.First ?? "</em>");
                     if (fragments.Count > 0)
                         json["highlight"] = fragments;
                 }
+                json["_source"] = source;
                 page.Add(json);
             }
 
@@ -623,7 +625,7 @@ namespace ElasticStandIn
                                     ["_type"] = "_doc",
                                     ["_id"] = document.Key,
                                     ["_score"] = (double?)document.Value.SelectToken(field + ".weight") ?? 1.0,
-                                    ["_source"] = document.Value
+                                    ["_source"] = document.Value.DeepClone()
                                 });
                 var chosen = options.OrderByDescending(o => (double)o["_score"]).ThenBy(o => (string)o["text"], StringComparer.Ordinal).AsEnumerable();
                 if ((bool?)completion["skip_duplicates"] == true)

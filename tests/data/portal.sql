@@ -52,8 +52,8 @@ INSERT INTO TrainingCategories (CategoryID, Category) VALUES (1, 'Safety');
 INSERT INTO TrainingCalendar (ID, CategoryID, UserID, Title, Description, Location, Instructor, LinkDesc, DocDesc, FileName, Comments, RegistrantComments, TextFieldOne, TextFieldTwo, TextFieldThree, TextFieldFour, TextFieldFive, DateEntered, Post)
     VALUES (1, 1, 1, 'First aid', 'First aid course', 'Room 1', 'Florence', '', '', NULL, '', '', '', '', '', '', '', '2020-01-01 09:00:00', 'yes');
 INSERT INTO LibraryCategories (CategoryID, Category) VALUES (1, 'Books');
-INSERT INTO Library (ID, UserID, CategoryID, Title, Location, Description, Auth_FirstName, Auth_LastName, Catalogue_Num, Reference_Num, Library_Num, Post, DateEntered)
-    VALUES (1, 1, 1, 'Engine notes', 'Shelf 2', 'Notes on the analytical engine', 'Ada', 'Lovelace', 'C1', 'R1', 'L1', 'yes', '2020-01-01 09:00:00');
+INSERT INTO Library (ID, UserID, Title, Location, Description, Auth_FirstName, Auth_LastName, Catalogue_Num, Reference_Num, Library_Num, Post, DateEntered)
+    VALUES (1, 1, 'Engine notes', 'Shelf 2', 'Notes on the analytical engine', 'Ada', 'Lovelace', 'C1', 'R1', 'L1', 'yes', '2020-01-01 09:00:00');
 INSERT INTO ForumCategories (CategoryID, Category) VALUES (1, 'General');
 INSERT INTO Forum (ID, UserID, CategoryID, ThreadTitle, Thread, DocDesc, FileName, DateEntered, DateRevised, Post) VALUES (1, 1, 1, 'Parking', 'Where to park bicycles', '', NULL, '2020-01-01 09:00:00', NULL, 'yes');
 INSERT INTO GraphicAppCategories (CategoryID, Category, ParentID) VALUES (1, 'Logos', 0);
