@@ -48,6 +48,7 @@ namespace BribeRix.Services
             builder.RegisterType<SearchResultLinkService>().As<ISearchResultLinkService>().EnableInterfaceInterceptors();
             builder.RegisterType<SearchService>().As<ISearchService>().EnableInterfaceInterceptors();
             builder.RegisterType<SearchIndexingService>().As<ISearchIndexingService>().EnableInterfaceInterceptors();
+            builder.RegisterType<SuggestService>().As<ISuggestService>().EnableInterfaceInterceptors();
         }
     }
 }
