@@ -32,7 +32,7 @@ namespace BribeRix.Services
             builder.Register(c => new LoggerConfiguration()
                     .MinimumLevel.ControlledBy(levelSwitch)
                     .WriteTo.Console()
-                    .WriteTo.File(Path.Combine(ConfigurationManager.AppSettings["logLocation"] ?? "logs", "backend.log"))
+                    .WriteTo.File(Path.Combine(ConfigurationManager.AppSettings["logLocation"], "backend.log"))
                     .CreateLogger())
                 .As<ILogger>().SingleInstance();
 
