@@ -95,8 +95,6 @@ namespace IXVONO.Hub.Core.Database.Command
                 return (T)(object)Guid.Parse(value.ToString());
             if (type == typeof(DateTime) && value is string text)
                 return (T)(object)DateTime.Parse(text, CultureInfo.InvariantCulture);
-            if (type == typeof(bool) && value is string flag)
-                return (T)(object)(flag == "1" || flag.Equals("true", StringComparison.OrdinalIgnoreCase));
             return (T)Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
     }
