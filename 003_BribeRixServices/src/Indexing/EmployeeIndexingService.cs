@@ -78,21 +78,7 @@ namespace BribeRix.Services.Indexing
                     CreateIndex(IndexName);
                 }
 
-                var totalErrors = 0;
-                var bulkIndexer = new BulkDescriptor();
-                foreach (var employee in employees)
-                {
-                    try
-                    {
-                        SetSearchFields(employee);
-                        bulkIndexer.Index<Employee>(i => i.Document(employee).Id(employee.Id).Index(IndexName));
-                    }
-                    catch (Exception ex)
-                    {
-                        totalErrors++;
-                        Logger.Error("Employee bulk index all error for app id: " + AppId + " and item id: " + employee.Id + ": " + ex.Message + ex.StackTrace);
-                    }
-                }
+                var bulkIndexer = IndexOperations(employees, out var totalErrors);
 
                 var errors = "";
                 BulkResponse response = null;
@@ -137,6 +123,16 @@ namespace BribeRix.Services.Indexing
         /// </summary>
         public async Task<BulkResponse> BulkIndexEmployees(IEnumerable<Employee> employees)
         {
+            return await EsClient.BulkAsync(IndexOperations(employees, out _));
+        }
+
+        /// <summary>
+        /// One index operation per employee whose search fields could be built; the others are logged and
+        /// counted in errors.
+        /// </summary>
+        protected BulkDescriptor IndexOperations(IEnumerable<Employee> employees, out int errors)
+        {
+            errors = 0;
             var bulkIndexer = new BulkDescriptor();
             foreach (var employee in employees)
             {
@@ -147,10 +143,11 @@ namespace BribeRix.Services.Indexing
                 }
                 catch (Exception ex)
                 {
+                    errors++;
                     Logger.Error("Employee bulk index error for app id: " + AppId + " and item id: " + employee.Id + ": " + ex.Message + ex.StackTrace);
                 }
             }
-            return await EsClient.BulkAsync(bulkIndexer);
+            return bulkIndexer;
         }
 
         public async Task<IndexResponse> IndexEmployee(Employee employee)
