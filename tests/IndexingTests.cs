@@ -42,6 +42,8 @@ namespace BribeRix.Tests
             foreach (var index in KindIndices)
                 Assert.True(cluster.Ids(index)?.Length == 1, index);
             Assert.Equal(14, Count("apps"));
+            Assert.Equal(new[] { "100" }, cluster.Ids("page"));
+            Assert.Equal(14, Count("application"));
             var forum = cluster.Source("forums", "1");
             Assert.Equal("Intranet", (string)forum["breadcrumb"]["path"][0]["key"]);
             Assert.Equal("Parking", (string)forum["suggest"]["input"][0]);
@@ -93,6 +95,8 @@ namespace BribeRix.Tests
             {
                 await job.index(Indexing);
                 Assert.True(cluster.Ids(job.name)?.SequenceEqual(new[] { "1" }), job.name);
+                if (job.name == "employees")
+                    Assert.Contains("Engineering", (string)cluster.Source("employees", "1")["_regularSearch"]);
                 await job.delete(Indexing);
                 Assert.True(Count(job.name) == 0, job.name);
             }

@@ -76,8 +76,8 @@ namespace BribeRix.Services.Indexing
             if (IndexExists(IndexName))
             {
                 EsClient.Indices.Delete(IndexName);
-                CreateIndex(IndexName);
             }
+            CreateIndex(IndexName);
 
             var apps = command.Result();
             var bulkIndexer = new BulkDescriptor();

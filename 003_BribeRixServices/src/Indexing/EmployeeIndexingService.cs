@@ -22,9 +22,8 @@ namespace BribeRix.Services.Indexing
     public class EmployeeIndexingService : BaseIndexingService, IBulkIndexingService, IEmployeeIndexingService
     {
         /// <summary>
-        /// The employee directory has one instance, application 4, on the home site.
+        /// The employee directory has one instance, application 4.
         /// </summary>
-        protected int SiteId = 1;
         protected int AppId = 4;
 
         public EmployeeIndexingService(IRepository repository, ILogger logger, string indexName)
@@ -242,6 +241,7 @@ namespace BribeRix.Services.Indexing
             var department = departmentCommand.Result();
             if (department != null)
             {
+                employee.Department = department.Department;
                 breadcrumb.Path.Add(new KeyValuePair<string, string>(department.Department, string.Format("/EmployeeDirectory/index.cfm?appID={0}&DepartmentID={1}", AppId, department.Id)));
             }
             return breadcrumb;

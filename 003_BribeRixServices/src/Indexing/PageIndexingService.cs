@@ -70,8 +70,8 @@ namespace BribeRix.Services.Indexing
             if (IndexExists(IndexName))
             {
                 EsClient.Indices.Delete(IndexName);
-                CreateIndex(IndexName);
             }
+            CreateIndex(IndexName);
 
             var pages = command.Result();
 

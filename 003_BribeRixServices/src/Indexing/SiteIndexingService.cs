@@ -69,8 +69,8 @@ namespace BribeRix.Services.Indexing
             if (IndexExists(IndexName))
             {
                 EsClient.Indices.Delete(IndexName);
-                CreateIndex(IndexName);
             }
+            CreateIndex(IndexName);
 
             var sites = command.Result();
             var bulkIndexer = new BulkDescriptor();
