@@ -7,6 +7,7 @@ using BribeRix.Database.Command.Events;
 using BribeRix.Database.Command.Forms;
 using BribeRix.Database.Command.Forums;
 using System;
+using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
 
@@ -107,7 +108,8 @@ namespace BribeRix.Tests
         public void PagedByIDAdapterGivesOnePageAndTheTotal()
         {
             for (int id = 1; id <= 5; id++)
-                db.Run($"INSERT INTO Forum (ID, ThreadTitle, DateEntered, Post) VALUES ({id}, 'Thread {id}', '2020-01-01 10:00:00', 'yes')");
+                db.Run("INSERT INTO Forum (ID, ThreadTitle, DateEntered, Post) VALUES (@ID, @ThreadTitle, '2020-01-01 10:00:00', 'yes')",
+                    new SqlParameter("@ID", id), new SqlParameter("@ThreadTitle", $"Thread {id}"));
 
             var page = new PagedByIDAdapter<ListForum>(new ListForum(db.Repository, 16), 2, 2);
             db.Repository.execute(page);

@@ -4,6 +4,7 @@ using BribeRix.Services;
 using BribeRix.Services.Indexing;
 using Serilog;
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -150,10 +151,11 @@ namespace BribeRix.Tests
         private string UploadForumFile(int id, string name, string text)
         {
             var folder = backend.Database.Folder;
-            backend.Database.Run($"UPDATE AppSetting SET Value = '{folder}' WHERE Name IN ('Drive', 'DirectFilePath')");
+            backend.Database.Run("UPDATE AppSetting SET Value = @Folder WHERE Name IN ('Drive', 'DirectFilePath')", new SqlParameter("@Folder", folder));
             Directory.CreateDirectory(Path.Combine(folder, "Forum\\files16"));
             File.WriteAllText(Path.Combine(folder, "Forum\\files16", name), text);
-            backend.Database.Run($"INSERT INTO Forum (ID, UserID, CategoryID, ThreadTitle, Thread, FileName, DateEntered, Post) VALUES ({id}, 1, 1, 'Minutes', 'Meeting minutes', '{name}', '2020-01-01 09:00:00', 'yes')");
+            backend.Database.Run("INSERT INTO Forum (ID, UserID, CategoryID, ThreadTitle, Thread, FileName, DateEntered, Post) VALUES (@ID, 1, 1, 'Minutes', 'Meeting minutes', @FileName, '2020-01-01 09:00:00', 'yes')",
+                new SqlParameter("@ID", id), new SqlParameter("@FileName", name));
             return id.ToString();
         }
 

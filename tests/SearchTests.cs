@@ -3,6 +3,7 @@ using BribeRix.Services;
 using BribeRix.Services.Indexing;
 using Elasticsearch.Net;
 using System;
+using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
 
@@ -91,7 +92,8 @@ namespace BribeRix.Tests
         {
             var ages = new[] { TimeSpan.FromMinutes(30), TimeSpan.FromHours(5), TimeSpan.FromDays(3), TimeSpan.FromDays(20), TimeSpan.FromDays(200) };
             for (int i = 0; i < ages.Length; i++)
-                backend.Database.Run($"INSERT INTO Forum (ID, UserID, CategoryID, ThreadTitle, DateEntered, Post) VALUES ({10 + i}, 1, 1, 'Thread {i}', '{DateTime.Now - ages[i]:yyyy-MM-dd HH:mm:ss}', 'yes')");
+                backend.Database.Run("INSERT INTO Forum (ID, UserID, CategoryID, ThreadTitle, DateEntered, Post) VALUES (@ID, 1, 1, @ThreadTitle, @DateEntered, 'yes')",
+                    new SqlParameter("@ID", 10 + i), new SqlParameter("@ThreadTitle", $"Thread {i}"), new SqlParameter("@DateEntered", DateTime.Now - ages[i]));
             Rebuild();
 
             var counts = new[] { "h", "d", "ww", "m", "yyyy", "all" }.Select(t => Search.MatchAllForum(16, new SearchFilter { Time = t }, 1, 10).Total);
@@ -118,7 +120,8 @@ namespace BribeRix.Tests
         [Fact]
         public void RecentItemsRankAboveOldOnesAtEqualMatch()
         {
-            backend.Database.Run($"INSERT INTO Forum (ID, UserID, CategoryID, ThreadTitle, Thread, DateEntered, Post) VALUES (2, 1, 1, 'Parking', 'Where to park bicycles', '{DateTime.Now.AddDays(-2):yyyy-MM-dd HH:mm:ss}', 'yes')");
+            backend.Database.Run("INSERT INTO Forum (ID, UserID, CategoryID, ThreadTitle, Thread, DateEntered, Post) VALUES (2, 1, 1, 'Parking', 'Where to park bicycles', @DateEntered, 'yes')",
+                new SqlParameter("@DateEntered", DateTime.Now.AddDays(-2)));
             Rebuild();
 
             Assert.Equal(new[] { 2, 1 }, Search.SearchAll("bicycles", new SearchFilter(), 1, 10).SearchResults.Where(r => r.Category == "Forum").Select(r => r.Id));

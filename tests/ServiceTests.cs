@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Serilog.Core;
 using Serilog.Events;
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Security.Claims;
@@ -23,7 +24,7 @@ namespace BribeRix.Tests
 
         public ServiceTests()
         {
-            backend.Database.Run($"INSERT INTO APIKey (ID, ClientName, Credential, Reserved) VALUES (1, 'portal', '{Credential}', 0)");
+            backend.Database.Run("INSERT INTO APIKey (ID, ClientName, Credential, Reserved) VALUES (1, 'portal', @Credential, 0)", new SqlParameter("@Credential", Credential));
         }
 
         public void Dispose() => backend.Dispose();

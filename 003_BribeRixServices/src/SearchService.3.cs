@@ -241,8 +241,6 @@ namespace BribeRix.Services
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            // No Index call is made here, so the search runs against the client's default index
-            // rather than a per-app index.
             return EsClient.Search<Employee>(s => s.Index("employees")
                     .Query(q => q
                         .Bool(b => b
@@ -424,7 +422,7 @@ namespace BribeRix.Services
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            // Like the employee search, this sets no index and uses the client's default one.
+            // The pattern takes the events of every application.
             return EsClient.Search<Event>(s => s.Index("events*")
                     .Query(q => q
                         .Bool(b => b
@@ -574,8 +572,7 @@ namespace BribeRix.Services
             // appended, so AppId 12 searches "events12".
             string indexName = string.Format("events{0}", AppId == 09 ? "" : AppId.ToString());
 
-            // This calls the index-scoped match-all overload, not the three-argument one above
-            // that sets no index.
+            // This calls the index-scoped match-all overload, not the three-argument one above.
             ISearchResponse<Event> eventSearchResponse = FilteredMatchAllEvent(indexName, filter, page, pageSize);
 
             return EventSearchResponse(filter, eventSearchResponse, "", page, pageSize);

@@ -208,8 +208,6 @@ namespace BribeRix.Services
             var sortDescriptor = new SortDescriptor<Form>();
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
-            // No index is named here, so NEST sends the search to the client's default index. The
-            // same holds for the form text search.
             return EsClient.Search<Form>(s => s.Index("forms")
 
                 .Query(q => q.Bool(b => b.

@@ -258,8 +258,6 @@ namespace BribeRix.Services
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            // No index is set here, so the request goes to the client's default index. This
-            // differs from the app and library searches, which name an index.
             var result = EsClient.Search<Models.Job>(
                s => s.Index("jobs")
                    .Query(q => q
@@ -285,8 +283,7 @@ namespace BribeRix.Services
         }
 
         /// <summary>
-        /// This follows the same clause layout as the graphic app search, except that no index name
-        /// is passed.
+        /// This follows the same clause layout as the graphic app search.
         /// </summary>
         private ISearchResponse<Models.Job> FilteredSearchJob(string query, SearchFilter filter, int page, int pageSize)
         {
@@ -376,7 +373,6 @@ namespace BribeRix.Services
 
             // This is optional and only boosts hits that have all terms in one field.
             QueryContainer[] shouldQueryContainerArray = { allTermsMatchQuery };
-            // This uses the client's default index, because no Index(...) call is made.
             var result = EsClient.Search<Models.Job>(
                s => s.Index("jobs")
                     .Query(q => q

@@ -394,8 +394,7 @@ namespace BribeRix.Services
         }
 
         /// <summary>
-        /// Works like FilteredMatchAllMarketplace but targets the given ticket index explicitly and
-        /// does not use the default index.
+        /// Works like FilteredMatchAllMarketplace but targets the given ticket index.
         /// </summary>
         private ISearchResponse<Ticket> FilteredMatchAllTicket(string indexName, SearchFilter filter, int page, int pageSize)
         {

@@ -553,8 +553,6 @@ namespace BribeRix.Services
         /// <returns>SearchResponse object.</returns>
         public SearchResponse MatchAllApplication(int page, int pageSize)
         {
-            // No index is named here, so the search goes to the default index set in the
-            // constructor, "_all".
             var result = EsClient.Search<Application>(
                 s => s.Index("apps").Query(q =>
                         q.MatchAll()

@@ -212,7 +212,7 @@ namespace BribeRix.Services.Indexing
                 Settings = indexSettings
             };
             // Mappings is called twice; the second call defines the path analyzer, search fields
-            // and attachment object and disables _all. The "form" alias is created with the index.
+            // and attachment object. The "form" alias is created with the index.
             EsClient.Indices.Create(name, c => c
             .InitializeUsing(indexConfig)
             .Mappings(ms => ms
