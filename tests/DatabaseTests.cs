@@ -6,6 +6,7 @@ using BribeRix.Database.Command.BulkIndexTasks;
 using BribeRix.Database.Command.Events;
 using BribeRix.Database.Command.Forms;
 using BribeRix.Database.Command.Forums;
+using BribeRix.Database.Command.People;
 using System;
 using System.Data.SqlClient;
 using System.Linq;
@@ -85,6 +86,8 @@ namespace BribeRix.Tests
 
             var history = new AddBulkIndexTaskHistory(db.Repository, task.ID, 16, 12, "etag", "", 0);
             history.execute();
+            var retry = new AddBulkIndexTaskHistory(db.Repository, task.ID + 1, 16, 0, null, "failed", 1);
+            Assert.True(retry.execute());
             var last = new FindLastBulkIndexTaskHistoryForAsset(db.Repository, 16);
             last.execute();
 
@@ -98,10 +101,23 @@ namespace BribeRix.Tests
             Assert.Equal(new DateTime(2024, 2, 3, 10, 15, 30), task.TaskStart);
             Assert.Equal(task.ID + 1, second.Result().ID);
             Assert.Equal(task.ID, history.Result().BulkIndexTaskID);
-            Assert.Equal("etag", last.Result().ETag);
-            Assert.Equal(12, last.Result().ItemCount);
+            Assert.Equal("etag", history.Result().ETag);
+            Assert.Equal(task.ID + 1, last.Result().BulkIndexTaskID);
+            Assert.Null(last.Result().ETag);
             Assert.Equal("http://portal", changed.Value);
             Assert.Equal("http://portal", find.Result().Value);
+        }
+
+        [Fact]
+        public void ListPeopleGivesEveryPersonWithAProfile()
+        {
+            db.Run(@"INSERT INTO Person (PersonID, FirstName, LastName) VALUES (1, 'Ada', 'Lovelace'), (2, 'Alan', 'Turing'), (3, 'No', 'Profile');
+                     INSERT INTO UserProfile (UserID, PersonID, Username, UserDisabled) VALUES (10, 1, 'ada', 0), (20, 2, 'alan', 0)");
+
+            var people = new ListPeople(db.Repository);
+            people.execute();
+
+            Assert.Equal(new[] { "Ada", "Alan" }, people.Result().Select(p => p.FirstName).OrderBy(n => n));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using BribeRix.Database.Command.BulkIndexTaskHistories;
 using BribeRix.Models;
 using BribeRix.Services;
 using Jose;
@@ -170,6 +171,8 @@ namespace BribeRix.Tests
         {
             backend.Get<IConfigService>().ChangeLogLevel(new AppSetting { Name = "LogLevel", Value = "4" });
             backend.Get<IAPIKeyService>().FindAPIKeyByClientName("portal");
+            var history = new AddBulkIndexTaskHistory(backend.Get<BribeRix.Database.IRepository>(), 1, 16, 0, null, "no ETag", 1);
+            Assert.True(history.execute());
 
             var log = Path.Combine("logs", "backend.log");
             string text;
@@ -179,6 +182,7 @@ namespace BribeRix.Tests
             Assert.Contains("Begin: calling method FindAPIKeyByClientName", text);
             Assert.Contains("Executing: BribeRix.Database.Command.APIKeys.FindAPIKeyByClientName SQL:", text);
             Assert.Contains("'portal'", text);
+            Assert.Contains("Executing: BribeRix.Database.Command.BulkIndexTaskHistories.AddBulkIndexTaskHistory SQL:", text);
         }
     }
 }

@@ -34,7 +34,8 @@ namespace IXVONO.Hub.Core.Database.Repository
                 using (var sql = connection.CreateCommand())
                 {
                     sql.CommandText = ToSQLite(command.getQuery());
-                    foreach (var p in command.getParameters())
+                    // as under SqlClient, a parameter whose Value is null is not supplied, and the query fails
+                    foreach (var p in command.getParameters().Where(p => p.Value != null))
                     {
                         sql.Parameters.AddWithValue(p.ParameterName, ToSQLite(p.Value));
                     }
@@ -87,8 +88,6 @@ namespace IXVONO.Hub.Core.Database.Repository
         {
             switch (value)
             {
-                case null:
-                    return DBNull.Value;
                 case DateTime date:
                     return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                 case Guid guid:

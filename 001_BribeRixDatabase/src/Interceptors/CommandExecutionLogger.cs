@@ -55,9 +55,8 @@ namespace BribeRix.Database.Interceptors
             SqlParameter[] parameters = command.getParameters();
             foreach (SqlParameter param in parameters)
             {
-                // Plain text replacement: @Id also matches inside @IdList, and a null Value throws
-                // here.
-                queryWithoutTabs = queryWithoutTabs.Replace(param.ParameterName, "'" + param.Value.ToString() + "'");
+                // Plain text replacement: @Id also matches inside @IdList; a null Value is logged as ''.
+                queryWithoutTabs = queryWithoutTabs.Replace(param.ParameterName, "'" + param.Value?.ToString() + "'");
             }
             return queryWithoutTabs;
         }

@@ -31,7 +31,7 @@ namespace BribeRix.Database.Command.BulkIndexTaskHistories
         public override SqlParameter[] getParameters()
         {
             // A SqlParameter whose Value is null is treated as not supplied and the command fails.
-            // DBNull.Value sends SQL NULL instead, so a run without errors can still be recorded.
+            // DBNull.Value sends SQL NULL instead, so a run without errors or ETag can still be recorded.
             var p3 = Errors != null ?
                 new SqlParameter("@Errors", Errors) :
                 new SqlParameter("@Errors", System.DBNull.Value);
@@ -43,7 +43,7 @@ namespace BribeRix.Database.Command.BulkIndexTaskHistories
                 new SqlParameter("@BulkIndexTaskID", BulkIndexTaskID),
                 new SqlParameter("@AssetID", AssetID),
                 new SqlParameter("@ItemCount", ItemCount),
-                new SqlParameter("@ETag", ETag),
+                new SqlParameter("@ETag", (object)ETag ?? System.DBNull.Value),
                 p3,
                 new SqlParameter("@ErrorCount", ErrorCount)
             };

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 namespace BribeRix.Database.Command.BulkIndexTaskHistories
 {
     /// <summary>
-    /// Looks up the history of an asset by AssetID and maps a single row.
+    /// Looks up the history of an asset by AssetID and maps its last row.
     /// </summary>
     public class FindLastBulkIndexTaskHistoryForAsset: BaseCommand
     {
@@ -34,13 +34,15 @@ namespace BribeRix.Database.Command.BulkIndexTaskHistories
                     FROM 
                         BulkIndexTaskHistory
                     WHERE
-                        AssetID = @AssetID;";
+                        AssetID = @AssetID
+                    ORDER BY
+                        ID DESC;";
 
             return sql;
         }
 
         /// <summary>
-        /// Only the first row the server returns is mapped, and the query specifies no ordering.
+        /// Only the first row the server returns is mapped: the newest, as rows come newest first.
         /// When the asset has no history, a default-constructed model is returned.
         /// </summary>
         public BulkIndexTaskHistory Result()

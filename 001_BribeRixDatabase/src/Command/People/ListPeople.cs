@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using BribeRix.Models;
 using BribeRix.Database.Extensions.Mapper;
@@ -34,19 +35,16 @@ namespace BribeRix.Database.Command.People
         }
 
         /// <summary>
-        /// Only the first returned row is mapped, although the query returns every person with a
-        /// profile. Returns null if there are none.
+        /// Every person with a profile, one model per returned row; empty if there are none.
         /// </summary>
-        public Person Result()
+        public IEnumerable<Person> Result()
         {
-            Person model = new Person();
             foreach (var r in results())
             {
+                Person model = new Person();
                 PersonMapper.From(model, this);
-                return model;
+                yield return model;
             }
-
-            return null;
         }
     }
 }
