@@ -58,17 +58,21 @@ namespace BribeRix.Tests
         [Fact]
         public async Task SiteJobsDeleteAndIndexTheSitesApplications()
         {
-            await Indexing.BulkIndexAll();
+            var indexing = Indexing;
+            await indexing.BulkIndexAll();
 
-            await Indexing.BulkDeleteAllBySite(1);
+            await indexing.BulkDeleteAllBySite(1);
             Assert.Equal(0, Count("forums") + Count("events") + Count("documents32"));
             Assert.Equal(1, Count("sites"));
 
-            await Indexing.BulkIndexAllBySite(1);
+            // the same services index again, into indices created anew with their aliases
+            await indexing.BulkIndexAllBySite(1);
             Assert.Equal(new[] { "1" }, cluster.Ids("forums"));
             Assert.Equal(new[] { "1" }, cluster.Ids("documents32"));
+            foreach (var alias in new[] { "employee", "form", "job", "event", "trainingcalendar", "library", "forum", "marketplace", "graphicapp", "ticket", "companystore", "blogpost", "appbuilder", "document" })
+                Assert.True(Count(alias) == 1, alias);
 
-            await Indexing.DeleteAllIndices();
+            await indexing.DeleteAllIndices();
             Assert.Equal(0, Count("_all"));
         }
 
@@ -188,14 +192,20 @@ namespace BribeRix.Tests
         [Fact]
         public async Task AFailingItemIsCountedWhileTheOthersAreIndexed()
         {
-            backend.Database.Run("INSERT INTO Forum (ID, UserID, CategoryID, ThreadTitle, Thread, DateEntered, Post) VALUES (2, 1, 99, 'Lost', 'No such category', '2020-01-01 09:00:00', 'yes')");
+            backend.Database.Run(@"INSERT INTO Forum (ID, UserID, CategoryID, ThreadTitle, Thread, DateEntered, Post) VALUES (2, 1, 99, 'Lost', 'No such category', '2020-01-01 09:00:00', 'yes');
+                INSERT INTO JobPostings (ID, CategoryID, UserID, Title, DateEntered, Post) VALUES (2, 99, 1, 'Lost', '2020-01-01 09:00:00', 'yes')");
 
             await Indexing.BulkIndexForum(16);
+            await Indexing.BulkIndexJob();
 
             Assert.Equal(new[] { "1" }, cluster.Ids("forums"));
-            var history = backend.Database.Run("SELECT ItemCount, ErrorCount FROM BulkIndexTaskHistory WHERE AssetID = 16").Rows.Rows[0];
-            Assert.Equal(1, history["ItemCount"]);
-            Assert.Equal(1, history["ErrorCount"]);
+            Assert.Equal(new[] { "1" }, cluster.Ids("jobs"));
+            foreach (var assetId in new[] { 16, 8 })
+            {
+                var history = backend.Database.Run("SELECT ItemCount, ErrorCount FROM BulkIndexTaskHistory WHERE AssetID = @AssetID", new SqlParameter("@AssetID", assetId)).Rows.Rows[0];
+                Assert.Equal(1, history["ItemCount"]);
+                Assert.Equal(1, history["ErrorCount"]);
+            }
         }
 
         [Fact]

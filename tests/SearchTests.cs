@@ -143,6 +143,7 @@ namespace BribeRix.Tests
         [Fact]
         public void EachKindIsSearchedOnItsOwn()
         {
+            backend.Database.Run("INSERT INTO CompanyStore (Id, UserID, CategoryID, ProductName, Description, DateEntered, Post, DeletionFlag) VALUES (2, 1, 1, 'Coffee filter', 'No subcategory', '2020-01-01 09:00:00', 'yes', 0)");
             Rebuild();
             var filter = new SearchFilter();
             var searches = new (string category, string title, string link, Func<ISearchService, SearchResponse> matchAll, Func<ISearchService, SearchResponse> search)[]

@@ -369,9 +369,8 @@ namespace BribeRix.Services
                 Models.Result x = new Models.Result();
                 ResultMapper.From(x, hit);
 
-                // SubCategoryID is nullable, and .Value needs it to be set. A hit without it
-                // throws and ends the whole response.
-                x.Link = LinkService.CompanyStoreLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.SubCategoryID.Value, hit.Source.Id);
+                // SubCategoryID is nullable; a hit without it links with subcategory 0.
+                x.Link = LinkService.CompanyStoreLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.SubCategoryID.GetValueOrDefault(), hit.Source.Id);
                 results.Add(x);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "CompanyStore");

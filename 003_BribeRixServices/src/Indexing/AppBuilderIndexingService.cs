@@ -81,6 +81,10 @@ namespace BribeRix.Services.Indexing
             var totalErrors = 0;
             if (history.ItemCount != apps.Count() || history.ETag != hash || task.Force)
             {
+                if (!IndexExists(IndexName))
+                {
+                    CreateIndex(IndexName);
+                }
                 var bulkIndexer = new BulkDescriptor();
                 apps = apps.OrderBy(app => app.Id);
                 Logger.Debug($"Reordered items by item ID for app: {AppId}");
@@ -90,7 +94,8 @@ namespace BribeRix.Services.Indexing
                     {
                         try
                         {
-                            await IndexAppBuilder(app);
+                            var single = await IndexAppBuilder(app);
+                            if (!single.IsValid) throw new Exception(single.DebugInformation);
                         }
                         catch (Exception e)
                         {
@@ -194,7 +199,8 @@ namespace BribeRix.Services.Indexing
                 {
                     try
                     {
-                        await IndexAppBuilder(item);
+                        var single = await IndexAppBuilder(item);
+                        if (!single.IsValid) throw new Exception(single.DebugInformation);
                     }
                     catch (Exception ex)
                     {

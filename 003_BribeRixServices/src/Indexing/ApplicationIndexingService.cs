@@ -133,7 +133,7 @@ namespace BribeRix.Services.Indexing
             foreach (var app in apps)
                 bulkIndexer.Delete<Application>(i => i.Document(app).Id(app.Id).Index(IndexName));
 
-            var response = await EsClient.BulkAsync(bulkIndexer);
+            var response = ((IBulkRequest)bulkIndexer).Operations.Count > 0 ? await EsClient.BulkAsync(bulkIndexer) : null;
             return response;
         }
 

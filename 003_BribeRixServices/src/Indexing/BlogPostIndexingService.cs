@@ -77,8 +77,8 @@ namespace BribeRix.Services.Indexing
                     // exist in the database. A bulk index alone would only add or overwrite
                     // documents.
                     EsClient.Indices.Delete(IndexName);
-                    CreateIndex(IndexName);
                 }
+                CreateIndex(IndexName);
 
                 var bulkIndexer = new BulkDescriptor();
 

@@ -85,13 +85,12 @@ namespace BribeRix.Services.Indexing
             if ((history.ItemCount != products.Count() || history.ETag != hash) || task.Force)
             {
                 // The index is dropped and recreated so documents for items no longer in the
-                // catalogue do not survive the rebuild. This happens only if the index already
-                // exists.
+                // catalogue do not survive the rebuild; a missing index is created all the same.
                 if (IndexExists(IndexName))
                 {
                     EsClient.Indices.Delete(IndexName);
-                    CreateIndex(IndexName);
                 }
+                CreateIndex(IndexName);
 
                 var bulkIndexer = new BulkDescriptor();
                 foreach (var product in products)

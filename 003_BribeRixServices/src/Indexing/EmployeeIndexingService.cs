@@ -74,8 +74,8 @@ namespace BribeRix.Services.Indexing
                 if (IndexExists(IndexName))
                 {
                     EsClient.Indices.Delete(IndexName);
-                    CreateIndex(IndexName);
                 }
+                CreateIndex(IndexName);
 
                 var bulkIndexer = IndexOperations(employees, out var totalErrors);
 
@@ -110,7 +110,7 @@ namespace BribeRix.Services.Indexing
             }
 
             var response = await EsClient.BulkAsync(bulkIndexer);
-            if (response.IsValid)
+            if (response.IsValid || !command.Result().Any())
             {
                 EsClient.Indices.Delete(IndexName);
             }

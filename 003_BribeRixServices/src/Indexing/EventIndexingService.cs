@@ -97,6 +97,10 @@ namespace BribeRix.Services.Indexing
             // history.
             if (!(history.ItemCount == events.Count() && history.ETag == hash) || task.Force)
             {
+                if (!IndexExists(IndexName))
+                {
+                    CreateIndex(IndexName);
+                }
                 var bulkIndexer = new BulkDescriptor();
 
                 foreach (var e in events)
@@ -107,7 +111,8 @@ namespace BribeRix.Services.Indexing
                     {
                         try
                         {
-                            await IndexEvent(e);
+                            var single = await IndexEvent(e);
+                            if (!single.IsValid) throw new Exception(single.DebugInformation);
                         }
                         catch (Exception ex)
                         {

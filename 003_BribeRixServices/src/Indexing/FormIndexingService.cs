@@ -81,6 +81,9 @@ namespace BribeRix.Services.Indexing
                 task.Force == false)
                 return null;
 
+            if (!IndexExists(IndexName))
+                CreateIndex(IndexName);
+
             var bulkIndexer = new BulkDescriptor();
 
             // Forms with a file go through IndexForm one at a time, so their attachment is read
@@ -91,7 +94,8 @@ namespace BribeRix.Services.Indexing
                 {
                     try
                     {
-                        await IndexForm(form);
+                        var single = await IndexForm(form);
+                        if (!single.IsValid) throw new Exception(single.DebugInformation);
                     }
                     catch (Exception ex)
                     {
@@ -126,8 +130,8 @@ namespace BribeRix.Services.Indexing
                 }
             }
 
-            // Counts every form not in error as indexed, including those sent individually, whose
-            // responses are not checked here.
+            // Counts every form not in error as indexed, including those sent individually; an
+            // invalid response to one of those counts as an error.
             var totalIndexed = forms.Count() - totalErrors;
             int count = ((IBulkRequest)bulkIndexer).Operations.Count;
             var errors = "";

@@ -95,6 +95,11 @@ namespace BribeRix.Services.Indexing
                 return null;
             }
 
+            if (!IndexExists(IndexName))
+            {
+                CreateIndex(IndexName);
+            }
+
             var bulkIndexer = new BulkDescriptor();
             foreach (var forum in forums)
             {
@@ -104,7 +109,8 @@ namespace BribeRix.Services.Indexing
                 {
                     try
                     {
-                        await IndexForum(forum);
+                        var single = await IndexForum(forum);
+                        if (!single.IsValid) throw new Exception(single.DebugInformation);
                     }
                     catch (Exception excn)
                     {

@@ -81,13 +81,12 @@ namespace BribeRix.Services.Indexing
             if ((history.ItemCount != jobs.Count() || history.ETag != hash) || task.Force)
             {
                 // An existing index is dropped and recreated so postings removed from the database
-                // do not survive the rebuild; if the index is missing, nothing is created here and
-                // the bulk request goes to the missing index name.
+                // do not survive the rebuild; a missing index is created all the same.
                 if (IndexExists(IndexName))
                 {
                     EsClient.Indices.Delete(IndexName);
-                    CreateIndex(IndexName);
                 }
+                CreateIndex(IndexName);
 
                 var bulkIndexer = new BulkDescriptor();
 
@@ -109,19 +108,18 @@ namespace BribeRix.Services.Indexing
                             job._secondarySearch = job.Qualifications;
                         }
                         // Extract all other searchable fields
-                        var regularFields = new string[] { job.Company, job.Department, job.Division, job.Qualifications, job.Hours };
+                        var regularFields = new string[] { job.Company, job.Department, job.Division, job.JobPostingNumber, job.Hours };
                         job._regularSearch = string.Join(" ", regularFields);
                         
                         bulkIndexer.Index<Models.Job>(i => i.Document(job).Id(job.Id).Index(IndexName));
                     }
                     catch (Exception ex)
                     {
+                        totalErrors++;
                         Logger.Error("Job bulk index all error for app id: " + job.AppId + " and item id: " + job.Id + ": " + ex.Message + ex.StackTrace);
                     }
                 }
-                // totalErrors is never incremented by the catch below, so this always equals the
-                // full posting count, even when a posting failed to build and was left out of the
-                // bulk request.
+                // Postings that failed to build were left out of the bulk request and are not counted.
                 var totalIndexed = jobs.Count() - totalErrors;
 
                 var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
@@ -164,9 +162,9 @@ namespace BribeRix.Services.Indexing
 
             // perform the bulk delete
             var response = await EsClient.BulkAsync(bulkIndexer);
-            // The index is dropped only after every delete succeeded; on a failed bulk response
-            // the index and any remaining documents stay.
-            if (response.IsValid)
+            // The index is dropped only after every delete succeeded, or when there was none; on a
+            // failed bulk response the index and any remaining documents stay.
+            if (response.IsValid || !jobs.Any())
             {
                 // delete the index
                 EsClient.Indices.Delete(IndexName);

@@ -86,8 +86,8 @@ namespace BribeRix.Services.Indexing
                 if (IndexExists(IndexName))
                 {
                     EsClient.Indices.Delete(IndexName);
-                    CreateIndex(IndexName);
                 }
+                CreateIndex(IndexName);
 
                 var bulkIndexer = new BulkDescriptor();
 

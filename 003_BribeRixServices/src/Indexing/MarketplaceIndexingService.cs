@@ -80,12 +80,11 @@ namespace BribeRix.Services.Indexing
                 // delete and recreate the index
                 if (IndexExists(IndexName))
                 {
-                    // The index is deleted and recreated only if it already exists. Recreating it
-                    // reapplies the mappings and analyzers from CreateIndex before any documents
-                    // are queued.
+                    // An existing index is deleted; creating it below reapplies the mappings and
+                    // analyzers from CreateIndex before any documents are queued.
                     EsClient.Indices.Delete(IndexName);
-                    CreateIndex(IndexName);
                 }
+                CreateIndex(IndexName);
 
                 var bulkIndexer = new BulkDescriptor();
                 foreach (var item in items)
@@ -169,8 +168,8 @@ namespace BribeRix.Services.Indexing
 
             // A bulk request is sent even when the item list is empty.
             BulkResponse response = await EsClient.BulkAsync(bulkIndexer);
-            // delete index if bulk delete was successful
-            if (response.IsValid)
+            // delete index if bulk delete was successful or there was nothing to delete
+            if (response.IsValid || !items.Any())
             {
                 EsClient.Indices.Delete(IndexName);
             }

@@ -97,8 +97,8 @@ namespace BribeRix.Services.Indexing
                     // Dropping and recreating the index clears documents for tickets no longer in
                     // the database, since the bulk request below only adds or overwrites.
                     EsClient.Indices.Delete(IndexName);
-                    CreateIndex(IndexName);
                 }
+                CreateIndex(IndexName);
 
                 var bulkIndexer = new BulkDescriptor();
                 foreach (var ticket in tickets)

@@ -121,6 +121,10 @@ namespace BribeRix.Services.Indexing
 
             if ((history.ItemCount != classes.Count() || history.ETag != hash) || task.Force == true)
             {
+                if (!IndexExists(IndexName))
+                {
+                    CreateIndex(IndexName);
+                }
                 var bulkIndexer = new BulkDescriptor();
                 foreach (var app in classes)
                 {
@@ -129,7 +133,8 @@ namespace BribeRix.Services.Indexing
                     {
                         try
                         {
-                            await IndexTrainingCalendar(app);
+                            var single = await IndexTrainingCalendar(app);
+                            if (!single.IsValid) throw new Exception(single.DebugInformation);
                         }
                         catch (Exception ex)
                         {
@@ -238,8 +243,7 @@ namespace BribeRix.Services.Indexing
             }
 
             var response = await EsClient.BulkAsync(bulkIndexer);
-            // The index is deleted after the bulk delete, so later indexing needs a new service
-            // instance whose constructor recreates the index.
+            // The index is deleted after the bulk delete; a later bulk index creates it again.
             var deleteIndex = await DeleteIndex(IndexName);
 
             return response;
