@@ -27,12 +27,12 @@ namespace BribeRix.Database.Command.Apps
         public override string getQuery()
         {
             // AppID 31 uses the default table (AppbuilderData); other apps use a table suffixed with their AppID
-            string suffex = string.Empty;
+            string suffix = string.Empty;
             if (AppID != 31)
-                suffex = AppID.ToString();
+                suffix = AppID.ToString();
             string q = string.Format(
                 "SELECT * FROM AppbuilderData{0} WHERE Post = 'yes' AND ID = @ItemID",
-                suffex
+                suffix
             );
             return q;
         }

@@ -33,8 +33,8 @@ namespace BribeRix.Database.Command.Apps
         /// </summary>
         public override string getQuery()
         {
-            string AppTypeID = string.Empty;
-            if (AppID != 31) AppTypeID = AppID.ToString();
+            string suffix = string.Empty;
+            if (AppID != 31) suffix = AppID.ToString();
 
             // Timestamp prefers DateModified clamped to the range from the lower bound to now.
             // When DateModified is null it uses DateEntered the same way, and a null DateEntered
@@ -52,7 +52,7 @@ namespace BribeRix.Database.Command.Apps
                 END as Timestamp
                 FROM AppbuilderData{0} ab
                 LEFT JOIN AppBuilderFileUpload afu ON afu.FileUploadID = ab.FileUploadID
-                WHERE ab.Post = 'yes' AND ID = @ItemID", AppTypeID);
+                WHERE ab.Post = 'yes' AND ID = @ItemID", suffix);
 
             return Query;
         }

@@ -28,8 +28,8 @@ namespace BribeRix.Database.Command.Apps
         /// </summary>
         public override string getQuery()
         {
-            string AppTypeID = string.Empty;
-            if (AppID != 31) AppTypeID = AppID.ToString();
+            string suffix = string.Empty;
+            if (AppID != 31) suffix = AppID.ToString();
 
             // DateModified is tried first, and DateEntered only when it is null. Either date is
             // clamped between the lower bound and now, and a record with both dates null gets the
@@ -47,7 +47,7 @@ namespace BribeRix.Database.Command.Apps
                 END as Timestamp
                 FROM AppbuilderData{0} ab
                 LEFT JOIN AppBuilderFileUpload afu ON afu.FileUploadID = ab.FileUploadID
-                WHERE ab.Post = 'yes'", AppTypeID);
+                WHERE ab.Post = 'yes'", suffix);
 
             return Query;
         }

@@ -30,9 +30,9 @@ namespace BribeRix.Database.Command.Apps
         /// </summary>
         public override string getQuery()
         {
-            string suffex = string.Empty;
+            string suffix = string.Empty;
             if (AppID != 31)
-                suffex = AppID.ToString();
+                suffix = AppID.ToString();
             // The CASE picks the first matching branch. DateModified wins when it lies in range,
             // and it is clamped to the lower bound or to now when it falls outside. DateEntered is
             // consulted only when DateModified is NULL, since NULL fails every comparison. The
@@ -49,7 +49,7 @@ namespace BribeRix.Database.Command.Apps
             + " ELSE CAST(GETDATE() AS SMALLDATETIME) "
             + " END as Timestamp " 
             + " FROM AppbuilderData{0} ab LEFT JOIN AppBuilderFileUpload afu ON afu.FileUploadID = ab.FileUploadID WHERE ab.ArchiveDate IS NOT NULL AND ab.ArchiveDate < GETDATE()", 
-            suffex);
+            suffix);
             return q;
         }
 

@@ -32,8 +32,8 @@ namespace BribeRix.Database.Command.Blogs
         /// </summary>
         public override string getQuery()
         {
-            string AppTypeID = string.Empty;
-            if (AppID != 30) AppTypeID = AppID.ToString();
+            string suffix = string.Empty;
+            if (AppID != 30) suffix = AppID.ToString();
 
             // A null Created or Published date matches no earlier branch and becomes GETDATE().
             // Dates before the lower bound are raised to it, and future dates drop to now.
@@ -55,7 +55,7 @@ namespace BribeRix.Database.Command.Blogs
                 FROM Blogs{0} b
                 INNER JOIN BlogPosts{0} bp on b.BlogID = bp.BlogID
                 LEFT JOIN BlogPostDocuments bpd ON bpd.MenuID = {1} AND bpd.BlogID = b.BlogID AND bpd.PostID = bp.PostID
-                WHERE b.Display = 1 AND bp.Pending = 0 AND bp.PostID = @PostID", AppTypeID, AppID);
+                WHERE b.Display = 1 AND bp.Pending = 0 AND bp.PostID = @PostID", suffix, AppID);
 
             return Query;
         }

@@ -28,8 +28,8 @@ namespace BribeRix.Database.Command.Blogs
         /// </summary>
         public override string getQuery()
         {
-            string AppTypeID = string.Empty;
-            if (AppID != 30) AppTypeID = AppID.ToString();
+            string suffix = string.Empty;
+            if (AppID != 30) suffix = AppID.ToString();
 
             // The date CASEs clamp values into the range from the lower bound to now, and a null
             // date becomes now. The document join can repeat a post once per attached file.
@@ -51,7 +51,7 @@ namespace BribeRix.Database.Command.Blogs
                 FROM Blogs{0} b
                 INNER JOIN BlogPosts{0} bp on b.BlogID = bp.BlogID
                 LEFT JOIN BlogPostDocuments bpd ON bpd.MenuID = {1} AND bpd.BlogID = b.BlogID AND bpd.PostID = bp.PostID
-                WHERE b.Display = 1 AND bp.Pending = 0", AppTypeID, AppID);
+                WHERE b.Display = 1 AND bp.Pending = 0", suffix, AppID);
 
             return Query;
         }

@@ -34,8 +34,8 @@ namespace BribeRix.Database.Command.Blogs
         /// </summary>
         public override string getQuery()
         {
-            string AppTypeID = string.Empty;
-            if (AppID != 30) AppTypeID = AppID.ToString();
+            string suffix = string.Empty;
+            if (AppID != 30) suffix = AppID.ToString();
 
             // AppID is an int, so formatting it into the SQL yields digits only. BlogID is passed
             // as a parameter. Created and Published are each clamped between the lower bound and
@@ -58,7 +58,7 @@ namespace BribeRix.Database.Command.Blogs
                 FROM Blogs{0} b
                 INNER JOIN BlogPosts{0} bp on b.BlogID = bp.BlogID
                 LEFT JOIN BlogPostDocuments bpd ON bpd.MenuID = {1} AND bpd.BlogID = b.BlogID AND bpd.PostID = bp.PostID
-                WHERE b.BlogID = @BlogID", AppTypeID, AppID);
+                WHERE b.BlogID = @BlogID", suffix, AppID);
 
             return Query;
         }

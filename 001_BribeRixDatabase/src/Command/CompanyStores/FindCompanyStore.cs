@@ -30,12 +30,12 @@ namespace BribeRix.Database.Command.CompanyStores
 
         public override string getQuery()
         {
-            string strAppID = string.Empty;
+            string suffix = string.Empty;
 
             // Application 29 reads the unsuffixed CompanyStore table; any other id is appended to
             // the table name, e.g. AppID 30 reads CompanyStore30.
             if (this.AppID != 29)
-                strAppID = this.AppID.ToString();
+                suffix = this.AppID.ToString();
 
             // Branch order matters. A non-null UpdatedOn always decides Timestamp, clamped between
             // the lower bound and now. When UpdatedOn is null, every comparison on it is unknown,
@@ -52,7 +52,7 @@ namespace BribeRix.Database.Command.CompanyStores
                                          ELSE CAST(GETDATE() AS SMALLDATETIME) 
                                     END as Timestamp, cs.CategoryID, cs.SubcategoryID, cs.Manufacturer, cs.Brand, cs.Supplier, cs.Warranty, cs.Location, cs.DeliveryInstructions, cs.AdministrationNotes, cs.FileDesc, cs.FileName 
                                     FROM CompanyStore{0} cs 
-                                    WHERE cs.Post = 'yes' AND cs.DeletionFlag = 0 and Id = @ItemID", strAppID);
+                                    WHERE cs.Post = 'yes' AND cs.DeletionFlag = 0 and Id = @ItemID", suffix);
 
             return s;
         }
@@ -100,15 +100,15 @@ namespace BribeRix.Database.Command.CompanyStores
 
         public override string getQuery()
         {
-            string strAppID = string.Empty;
+            string suffix = string.Empty;
 
             // Uses the same table-suffix rule as the products: 29 reads CompanyStoreCategories,
             // and any other id is appended to the name.
             if (this.AppID != 29)
-                strAppID = this.AppID.ToString();
+                suffix = this.AppID.ToString();
 
             // The aliases Id and Name let the shared Category mapper read the row.
-            var s = string.Format(@"SELECT CategoryID As Id, Category AS Name FROM CompanyStoreCategories{0} WHERE CategoryID = @CategoryID", strAppID);
+            var s = string.Format(@"SELECT CategoryID As Id, Category AS Name FROM CompanyStoreCategories{0} WHERE CategoryID = @CategoryID", suffix);
 
             return s;
         }
@@ -155,16 +155,16 @@ namespace BribeRix.Database.Command.CompanyStores
 
         public override string getQuery()
         {
-            string strAppID = string.Empty;
+            string suffix = string.Empty;
 
             // Uses the same suffix rule: 29 reads CompanyStoreSubCategories, and other ids are
             // appended.
             if (this.AppID != 29)
-                strAppID = this.AppID.ToString();
+                suffix = this.AppID.ToString();
 
             // The columns are aliased to Id and Name, so subcategories map to the same Category
             // model as categories.
-            var s = string.Format(@"SELECT SubCategoryID As Id, SubCategory AS Name FROM CompanyStoreSubCategories{0} WHERE SubCategoryID = @SubCategoryID", strAppID);
+            var s = string.Format(@"SELECT SubCategoryID As Id, SubCategory AS Name FROM CompanyStoreSubCategories{0} WHERE SubCategoryID = @SubCategoryID", suffix);
 
             return s;
         }

@@ -26,12 +26,12 @@ namespace BribeRix.Database.Command.CompanyStores
 
         public override string getQuery()
         {
-            string strAppID = string.Empty;
+            string suffix = string.Empty;
 
             // Application 29 reads the unsuffixed CompanyStore table. Other ids are appended, e.g.
             // AppID 30 reads CompanyStore30.
             if (this.AppID != 29)
-                strAppID = this.AppID.ToString();
+                suffix = this.AppID.ToString();
 
             // The Timestamp rule matches FindCompanyStore: UpdatedOn first, then DateEntered when
             // UpdatedOn is null, clamped between the lower bound and now. Keep both queries in
@@ -47,7 +47,7 @@ namespace BribeRix.Database.Command.CompanyStores
                                          ELSE CAST(GETDATE() AS SMALLDATETIME) 
                                     END as Timestamp, cs.CategoryID, cs.SubcategoryID, cs.Manufacturer, cs.Brand, cs.Supplier, cs.Warranty, cs.Location, cs.DeliveryInstructions, cs.AdministrationNotes, cs.FileDesc, cs.FileName 
                                     FROM CompanyStore{0} cs 
-                                    WHERE cs.Post = 'yes' AND cs.DeletionFlag = 0", strAppID);
+                                    WHERE cs.Post = 'yes' AND cs.DeletionFlag = 0", suffix);
 
             return s;
         }

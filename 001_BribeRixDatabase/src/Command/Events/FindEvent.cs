@@ -29,12 +29,12 @@ namespace BribeRix.Database.Command.Events
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // AppID 9 reads the unsuffixed Events table, and other values are appended.
             if (AppID != 9)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
             // Timestamp falls back to the lower bound when DateEntered is null or too early, and
@@ -58,7 +58,7 @@ namespace BribeRix.Database.Command.Events
                                         SubCategoryID 
                                         FROM Events{0} 
                                         WHERE Post = 'yes' 
-                                        AND ID = @EventID", appID);
+                                        AND ID = @EventID", suffix);
 
             return query;
         }

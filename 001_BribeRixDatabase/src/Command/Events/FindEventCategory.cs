@@ -29,16 +29,16 @@ namespace BribeRix.Database.Command.Events
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // 9 means the unsuffixed EventsCategories table. Any other AppID is appended, so 4
             // reads EventsCategories4.
             if (AppID != 9)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
-            string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM EventsCategories{0} WHERE CategoryID = @CategoryID", appID);
+            string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM EventsCategories{0} WHERE CategoryID = @CategoryID", suffix);
 
             return query;
         }

@@ -29,18 +29,18 @@ namespace BribeRix.Database.Command.Events
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // 9 means the unsuffixed EventsSubCategories table. Any other AppID is appended to the
             // name.
             if (AppID != 9)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
             // Aliasing SubCategoryID to Id and SubCategory to Name lets the shared CategoryMapper
             // read this row.
-            string query = string.Format("SELECT SubCategoryID As Id, SubCategory AS Name FROM EventsSubCategories{0} WHERE SubCategoryID = @SubCategoryID", appID);
+            string query = string.Format("SELECT SubCategoryID As Id, SubCategory AS Name FROM EventsSubCategories{0} WHERE SubCategoryID = @SubCategoryID", suffix);
 
             return query;
         }

@@ -30,12 +30,12 @@ namespace BribeRix.Database.Command.Events
         /// </summary>
         public override string getQuery()
         {
-            string strAppID = string.Empty;
+            string suffix = string.Empty;
 
             // Application 9 reads the unsuffixed Events table; any other id reads a suffixed
             // table, e.g. AppID 12 reads Events12.
             if (this.AppID != 9)
-                strAppID = this.AppID.ToString();
+                suffix = this.AppID.ToString();
 
             // The CASE keeps Timestamp between the lower bound and now. A null DateEntered takes
             // the lower bound, and a future date becomes GETDATE(). The SMALLDATETIME cast rounds
@@ -48,7 +48,7 @@ namespace BribeRix.Database.Command.Events
                                             WHEN DateEntered > GETDATE() THEN CAST(GETDATE() AS SMALLDATETIME) ELSE CAST(GETDATE() AS SMALLDATETIME) 
                                         END as Timestamp,
                                     CategoryID, SubCategoryID
-                                    FROM Events{0} WHERE Post = 'yes'", strAppID);
+                                    FROM Events{0} WHERE Post = 'yes'", suffix);
 
             return s;
         }

@@ -29,13 +29,13 @@ namespace BribeRix.Database.Command.Forums
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // AppID 16 reads the unsuffixed Forum table, and other values are appended to the
             // name.
             if (AppID != 16)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
             // DateRevised is checked first. When it is null, its comparisons are all unknown, so
@@ -61,7 +61,7 @@ namespace BribeRix.Database.Command.Forums
                                         f.CategoryID 
                                         FROM Forum{0} f
                                         WHERE f.Post = 'yes'
-                                        and ID = @ForumID", appID);
+                                        and ID = @ForumID", suffix);
 
             return query;
         }

@@ -29,16 +29,16 @@ namespace BribeRix.Database.Command.Forums
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // 16 means the unsuffixed ForumCategories table. Any other AppID is appended, so 3
             // reads ForumCategories3.
             if (AppID != 16)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
-            string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM ForumCategories{0} WHERE CategoryID = @CategoryID", appID);
+            string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM ForumCategories{0} WHERE CategoryID = @CategoryID", suffix);
 
             return query;
         }

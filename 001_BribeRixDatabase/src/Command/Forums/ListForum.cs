@@ -27,12 +27,12 @@ namespace BribeRix.Database.Command.Forums
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // The table suffix rule matches FindForum: 16 means no suffix.
             if (AppID != 16)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
             // The timestamp uses DateRevised when it is not null and DateEntered otherwise, each
@@ -57,7 +57,7 @@ namespace BribeRix.Database.Command.Forums
                                             END as Timestamp, 
                                         f.CategoryID 
                                         FROM Forum{0} f
-                                        WHERE f.Post = 'yes'", appID);
+                                        WHERE f.Post = 'yes'", suffix);
 
             return query;
         }

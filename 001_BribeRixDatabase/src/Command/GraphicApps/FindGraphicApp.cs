@@ -29,13 +29,13 @@ namespace BribeRix.Database.Command.GraphicApps
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // AppID 23 maps to the unsuffixed GraphicApp table. Any other value becomes a suffix,
             // so 5 reads GraphicApp5. Only ItemID is sent as a parameter.
             if (AppID != 23)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
             // Timestamp is clamped to the range from LowerBoundAcceptableDate to GETDATE(), and a
@@ -61,7 +61,7 @@ namespace BribeRix.Database.Command.GraphicApps
                                         g.Caption
                                         FROM GraphicApp{0} g
                                         WHERE g.Post = 'yes'
-                                        and g.ID = @ItemID", appID);
+                                        and g.ID = @ItemID", suffix);
 
             return query;
         }

@@ -27,13 +27,13 @@ namespace BribeRix.Database.Command.GraphicApps
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // The table suffix rule matches FindGraphicApp: 23 means no suffix, and any other
             // AppID is appended.
             if (AppID != 23)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
             // Keep the columns in step with FindGraphicApp, because both go through
@@ -57,7 +57,7 @@ namespace BribeRix.Database.Command.GraphicApps
                                             END as Timestamp,
                                         g.Caption
                                         FROM GraphicApp{0} g
-                                        WHERE g.Post = 'yes'", appID);
+                                        WHERE g.Post = 'yes'", suffix);
 
             return query;
         }

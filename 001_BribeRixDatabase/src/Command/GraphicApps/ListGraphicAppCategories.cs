@@ -31,12 +31,12 @@ namespace BribeRix.Database.Command.GraphicApps
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // Both category and item tables take the same suffix, with 23 meaning none.
             if (AppID != 23)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
             // The recursive CTE starts at the item's category at Level 0 and climbs ParentID
@@ -57,7 +57,7 @@ namespace BribeRix.Database.Command.GraphicApps
                                                 CategoryID AS Id, 
                                                 Category AS Name
 							                FROM ParentFolders
-							                ORDER BY [Level] DESC", appID);
+							                ORDER BY [Level] DESC", suffix);
             return query;
         }
 

@@ -28,11 +28,11 @@ namespace BribeRix.Database.Command.Libraries
         }
         public override string getQuery()
         {
-            string currentAppID = string.Empty;
+            string suffix = string.Empty;
             // Instance 12 reads the unsuffixed Library table; other IDs are appended, e.g. AppID 4
             // reads Library4.
             if (AppID != 12)
-                currentAppID = AppID.ToString();
+                suffix = AppID.ToString();
             
             // LibraryAuthor joins first and last name with a space. Under default SQL Server
             // settings it is null if either part is null.
@@ -45,7 +45,7 @@ namespace BribeRix.Database.Command.Libraries
             " ELSE CAST(GETDATE() AS SMALLDATETIME) " +
             " END as Timestamp, " +
             " Auth_FirstName, Auth_LastName, Auth_FirstName + ' ' + Auth_LastName AS LibraryAuthor, Post, Catalogue_Num, Reference_Num, Library_Num" +
-            " FROM Library{0} WHERE Post = 'yes' and ID = @ItemID", currentAppID);
+            " FROM Library{0} WHERE Post = 'yes' and ID = @ItemID", suffix);
 
             return query;
         }

@@ -28,12 +28,12 @@ namespace BribeRix.Database.Command.Libraries
         }
         public override string getQuery()
         {
-            string currentAppID = string.Empty;
+            string suffix = string.Empty;
             // The unsuffixed LibraryCategories table belongs to instance 12, as for library items.
             if (AppID != 12)
-                currentAppID = AppID.ToString();
+                suffix = AppID.ToString();
 
-            string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM LibraryCategories{0} WHERE CategoryID = @CategoryID", currentAppID);
+            string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM LibraryCategories{0} WHERE CategoryID = @CategoryID", suffix);
             return query;
         }
         /// <summary>

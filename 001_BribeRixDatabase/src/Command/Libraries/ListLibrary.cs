@@ -28,13 +28,13 @@ namespace BribeRix.Database.Command.Libraries
 
         public override string getQuery()
         {
-            string appID = string.Empty;
+            string suffix = string.Empty;
 
             // AppID 12 reads the unsuffixed Library table; any other AppID is appended to the
             // table name, so 7 reads Library7.
             if (AppID != 12)
             {
-                appID = AppID.ToString();
+                suffix = AppID.ToString();
             }
 
             // The CASE keeps Timestamp between LowerBoundAcceptableDate and the current time. Null
@@ -62,7 +62,7 @@ namespace BribeRix.Database.Command.Libraries
                                         Reference_Num, 
                                         Library_Num 
                                         FROM Library{0} 
-                                        WHERE Post = 'yes'", appID);
+                                        WHERE Post = 'yes'", suffix);
 
             return query;
         }

@@ -30,11 +30,11 @@ namespace BribeRix.Database.Command.Tickets
 
         public override string getQuery()
         {
-            string currentAppID = string.Empty;
+            string suffix = string.Empty;
             // For this table set the unsuffixed instance is 27, not 10; other IDs are appended,
             // e.g. AppID 3 reads SDForms3.
             if (AppID != 27)
-                currentAppID = AppID.ToString();
+                suffix = AppID.ToString();
 
             // CASE branches are tried in order, so a non-null DateUpdate always decides the
             // timestamp. The CreatedDate branches apply only when DateUpdate is null, and a null
@@ -53,7 +53,7 @@ namespace BribeRix.Database.Command.Tickets
             " ELSE CAST(GETDATE() AS SMALLDATETIME) " +
             " END as Timestamp " +
             " FROM SDForms{0} f" +
-            " WHERE f.Publish = 'yes' AND f.FormID = @ItemID", currentAppID);
+            " WHERE f.Publish = 'yes' AND f.FormID = @ItemID", suffix);
 
             return query;
         }

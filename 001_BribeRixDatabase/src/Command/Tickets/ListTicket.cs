@@ -27,10 +27,10 @@ namespace BribeRix.Database.Command.Tickets
 
         public override string getQuery()
         {
-            string currentAppID = string.Empty;
+            string suffix = string.Empty;
             // Instance 27 uses the unsuffixed SDForms table; other IDs are appended to the name.
             if (AppID != 27)
-                currentAppID = AppID.ToString();
+                suffix = AppID.ToString();
 
             // The order of the WHEN clauses matters: any non-null DateUpdate wins, and CreatedDate
             // is used only when DateUpdate is null.
@@ -48,7 +48,7 @@ namespace BribeRix.Database.Command.Tickets
             " ELSE CAST(GETDATE() AS SMALLDATETIME) " +
             " END as Timestamp " +
             " FROM SDForms{0} f" +
-            " WHERE f.Publish = 'yes'", currentAppID);
+            " WHERE f.Publish = 'yes'", suffix);
             return query;
         }
 

@@ -29,11 +29,11 @@ namespace BribeRix.Database.Command.TrainingCalendars
         }
         public override string getQuery()
         {
-            string currentAppID = string.Empty;
+            string suffix = string.Empty;
             // Instance 10 uses the unsuffixed tables; any other instance reads tables named with
             // its ID appended, e.g. AppID 5 gives TrainingCalendar5 and TrainingCategories5.
             if (AppID != 10)
-                currentAppID = AppID.ToString();
+                suffix = AppID.ToString();
 
             // The timestamp is kept between the lower bound date and now: null or older dates
             // become the lower bound, future dates become the current time. The inner join drops
@@ -51,7 +51,7 @@ namespace BribeRix.Database.Command.TrainingCalendars
                 " t.TextFieldOne, t.TextFieldTwo, t.TextFieldThree, t.TextFieldFour, t.TextFieldFive" +
                 " FROM TrainingCalendar{0} t" +
                 " INNER JOIN TrainingCategories{0} tc on t.CategoryID = tc.CategoryID" +
-                " WHERE t.Post = 'yes' AND ID = @ItemID", currentAppID);
+                " WHERE t.Post = 'yes' AND ID = @ItemID", suffix);
 
             return query;
         }

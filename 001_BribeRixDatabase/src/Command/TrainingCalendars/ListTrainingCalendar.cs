@@ -27,11 +27,11 @@ namespace BribeRix.Database.Command.TrainingCalendars
 
         public override string getQuery()
         {
-            string currentAppID = string.Empty;
+            string suffix = string.Empty;
             // Instance 10 maps to the unsuffixed table names; other instances append their ID, so
             // AppID 7 reads TrainingCalendar7.
             if (AppID != 10)
-                currentAppID = AppID.ToString();
+                suffix = AppID.ToString();
 
             // Events without a matching category row are left out by the inner join. Each
             // timestamp falls between the lower bound date and now.
@@ -49,7 +49,7 @@ namespace BribeRix.Database.Command.TrainingCalendars
                 " FROM TrainingCalendar{0} t" +
                 " INNER JOIN TrainingCategories{0} tc on t.CategoryID = tc.CategoryID" +
                 " WHERE t.Post = 'yes'",
-                currentAppID);
+                suffix);
             return query;
         }
 
