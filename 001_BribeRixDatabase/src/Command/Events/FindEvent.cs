@@ -70,7 +70,7 @@ namespace BribeRix.Database.Command.Events
         {
             Event model = new Event();
 
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Database.Extensions.Mapper.EventMapper.From(model, this);
                 return model;

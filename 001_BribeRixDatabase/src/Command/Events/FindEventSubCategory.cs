@@ -52,7 +52,7 @@ namespace BribeRix.Database.Command.Events
         {
             Category model = new Category();
 
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Database.Extensions.Mapper.CategoryMapper.From(model, this);
                 return model;

@@ -65,7 +65,7 @@ namespace BribeRix.Database.Command.Forms
         {
             Models.Form model = new Models.Form();
 
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Database.Extensions.Mapper.FormMapper.From(model, this);
                 return model;

@@ -55,7 +55,7 @@ namespace BribeRix.Database.Command.Forms
 
         public IEnumerable<Models.Form> Result()
         {
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Models.Form model = new Models.Form();
                 Database.Extensions.Mapper.FormMapper.From(model, this);

@@ -49,7 +49,7 @@ namespace BribeRix.Database.Command.Forms
 
         public IEnumerable<Category> Result()
         {
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Category model = new Category();
                 Database.Extensions.Mapper.CategoryMapper.From(model, this);

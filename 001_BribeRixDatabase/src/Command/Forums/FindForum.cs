@@ -73,7 +73,7 @@ namespace BribeRix.Database.Command.Forums
         {
             Forum model = new Forum();
 
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Database.Extensions.Mapper.ForumMapper.From(model, this);
                 return model;

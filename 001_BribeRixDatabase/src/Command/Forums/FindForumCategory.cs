@@ -50,7 +50,7 @@ namespace BribeRix.Database.Command.Forums
         {
             Category model = new Category();
 
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Database.Extensions.Mapper.CategoryMapper.From(model, this);
                 return model;

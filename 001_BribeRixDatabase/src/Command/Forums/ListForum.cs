@@ -64,7 +64,7 @@ namespace BribeRix.Database.Command.Forums
 
         public IEnumerable<Forum> Result()
         {
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Forum model = new Forum();
                 Database.Extensions.Mapper.ForumMapper.From(model, this);

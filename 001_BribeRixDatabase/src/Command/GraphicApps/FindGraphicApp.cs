@@ -73,7 +73,7 @@ namespace BribeRix.Database.Command.GraphicApps
         {
             GraphicApp model = new GraphicApp();
 
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Database.Extensions.Mapper.GraphicAppMapper.From(model, this);
                 return model;

@@ -64,7 +64,7 @@ namespace BribeRix.Database.Command.GraphicApps
 
         public IEnumerable<GraphicApp> Result()
         {
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 GraphicApp model = new GraphicApp();
                 Database.Extensions.Mapper.GraphicAppMapper.From(model, this);

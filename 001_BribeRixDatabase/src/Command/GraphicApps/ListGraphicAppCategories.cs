@@ -63,7 +63,7 @@ namespace BribeRix.Database.Command.GraphicApps
 
         public IEnumerable<Category> Result()
         {
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Category model = new Category();
                 Database.Extensions.Mapper.CategoryMapper.From(model, this);

@@ -62,7 +62,7 @@ namespace BribeRix.Database.Command.Jobs
         {
             Models.Job model = new Models.Job();
 
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Database.Extensions.Mapper.JobMapper.From(model, this);
                 return model;

@@ -38,7 +38,7 @@ namespace BribeRix.Database.Command.Jobs
         {
             Models.Category model = new Models.Category();
 
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Database.Extensions.Mapper.CategoryMapper.From(model, this);
                 return model;

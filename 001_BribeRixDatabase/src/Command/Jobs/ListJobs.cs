@@ -53,7 +53,7 @@ namespace BribeRix.Database.Command.Jobs
         public IEnumerable<Job> Result()
         {
             // Models are yielded lazily, so the query runs only once the caller enumerates.
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Job model = new Job();
                 Database.Extensions.Mapper.JobMapper.From(model, this);

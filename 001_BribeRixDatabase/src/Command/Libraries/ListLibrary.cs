@@ -71,7 +71,7 @@ namespace BribeRix.Database.Command.Libraries
         {
             // The loop variable goes unused; each step advances the reader, and the mapper reads
             // the current row from this command.
-            foreach (int is_Result in results())
+            foreach (int i in results())
             {
                 Library model = new Library();
                 Database.Extensions.Mapper.LibraryMapper.From(model, this);
