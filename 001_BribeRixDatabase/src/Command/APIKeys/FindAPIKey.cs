@@ -6,7 +6,7 @@ using BribeRix.Database.Extensions.Mapper;
 namespace BribeRix.Database.Command.APIKeys 
 {
     /// <summary>
-    /// Matches a key on both client name and credential.
+    /// Matches a app on both client name and credential.
     /// </summary>
     public class FindAPIKey : BaseCommand
     {

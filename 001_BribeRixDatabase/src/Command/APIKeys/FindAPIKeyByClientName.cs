@@ -5,7 +5,7 @@ using BribeRix.Database.Extensions.Mapper;
 namespace BribeRix.Database.Command.APIKeys
 {
     /// <summary>
-    /// Looks a key up by client name alone.
+    /// Looks a app up by client name alone.
     /// </summary>
     public class FindAPIKeyByClientName : BaseCommand
     {

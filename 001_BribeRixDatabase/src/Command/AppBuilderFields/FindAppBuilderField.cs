@@ -5,7 +5,7 @@ using BribeRix.Database.Extensions.Mapper;
 namespace BribeRix.Database.Command.AppBuilderFields
 {
     /// <summary>
-    /// Loads one field definition by FieldID, aliasing FieldID to Id for the mapper.
+    /// Loads one appBuilder definition by FieldID, aliasing FieldID to Id for the mapper.
     /// </summary>
     public class FindAppBuilderField : BaseCommand
     {

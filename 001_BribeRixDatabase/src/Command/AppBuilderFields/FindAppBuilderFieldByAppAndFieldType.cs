@@ -4,7 +4,7 @@ using BribeRix.Database.Extensions.Mapper;
 
 namespace BribeRix.Database.Command.AppBuilderFields{
     /// <summary>
-    /// Finds a field of the given type within one app; the app is matched through the MenuID
+    /// Finds a appBuilder of the given type within one app; the app is matched through the MenuID
     /// column.
     /// </summary>
     public class FindAppBuilderFieldByAppAndFieldType : BaseCommand
@@ -72,7 +72,7 @@ namespace BribeRix.Database.Command.AppBuilderFields{
         }
 
         /// <summary>
-        /// Only the first row is mapped. Returns null when the app has no field of this type.
+        /// Only the first row is mapped. Returns null when the app has no appBuilder of this type.
         /// </summary>
         public AppBuilderField Result()
         {

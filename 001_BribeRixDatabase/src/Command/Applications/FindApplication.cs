@@ -5,7 +5,7 @@ using BribeRix.Database.Extensions.Mapper;
 namespace BribeRix.Database.Command.Applications
 {
     /// <summary>
-    /// Loads one application together with its asset and type data.
+    /// Loads one appBuilder together with its asset and type data.
     /// </summary>
     public class FindApplication : BaseCommand
     {
@@ -58,7 +58,7 @@ namespace BribeRix.Database.Command.Applications
         }
 
         /// <summary>
-        /// Returns null when no application has this ID.
+        /// Returns null when no appBuilder has this ID.
         /// </summary>
         public Application Result()
         {

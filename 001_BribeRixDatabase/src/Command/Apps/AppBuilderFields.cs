@@ -30,11 +30,10 @@ namespace BribeRix.Database.Command.Apps
             string suffix = string.Empty;
             if (AppID != 31)
                 suffix = AppID.ToString();
-            string q = string.Format(
+            return string.Format(
                 "SELECT * FROM AppbuilderData{0} WHERE Post = 'yes' AND ID = @ItemID",
                 suffix
             );
-            return q;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace BribeRix.Database.Command.Apps
             // Timestamp prefers DateModified clamped to the range from the lower bound to now.
             // When DateModified is null it uses DateEntered the same way, and a null DateEntered
             // becomes the lower bound. Only records with Post = 'yes' match.
-            string Query = string.Format(@"SELECT ab.Id, ab.Title, ab.OneLineDesc as description, ab.CategoryID, ab.FileUploadID, ab.UserID, afu.FileName, afu.FileType, 
+            return string.Format(@"SELECT ab.Id, ab.Title, ab.OneLineDesc as description, ab.CategoryID, ab.FileUploadID, ab.UserID, afu.FileName, afu.FileType, 
                 CASE
 	                WHEN ab.DateModified BETWEEN '" + LowerBoundAcceptableDate + @"' and GETDATE() THEN CAST(ab.DateModified AS SMALLDATETIME)
 	                WHEN ab.DateModified < '" + LowerBoundAcceptableDate + @"' THEN CAST('" + LowerBoundAcceptableDate + @"' AS SMALLDATETIME)
@@ -53,8 +53,6 @@ namespace BribeRix.Database.Command.Apps
                 FROM AppbuilderData{0} ab
                 LEFT JOIN AppBuilderFileUpload afu ON afu.FileUploadID = ab.FileUploadID
                 WHERE ab.Post = 'yes' AND ID = @ItemID", suffix);
-
-            return Query;
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace BribeRix.Database.Command.Apps
             // DateModified is tried first, and DateEntered only when it is null. Either date is
             // clamped between the lower bound and now, and a record with both dates null gets the
             // lower bound.
-            string Query = string.Format(@"SELECT ab.Id, ab.Title, ab.OneLineDesc as description, ab.CategoryID, ab.FileUploadID, ab.UserID, afu.FileName, afu.FileType, 
+            return string.Format(@"SELECT ab.Id, ab.Title, ab.OneLineDesc as description, ab.CategoryID, ab.FileUploadID, ab.UserID, afu.FileName, afu.FileType, 
                 CASE
 	                WHEN ab.DateModified BETWEEN '" + LowerBoundAcceptableDate + @"' and GETDATE() THEN CAST(ab.DateModified AS SMALLDATETIME)
 	                WHEN ab.DateModified < '" + LowerBoundAcceptableDate + @"' THEN CAST('" + LowerBoundAcceptableDate + @"' AS SMALLDATETIME)
@@ -48,8 +48,6 @@ namespace BribeRix.Database.Command.Apps
                 FROM AppbuilderData{0} ab
                 LEFT JOIN AppBuilderFileUpload afu ON afu.FileUploadID = ab.FileUploadID
                 WHERE ab.Post = 'yes'", suffix);
-
-            return Query;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace BribeRix.Database.Command.Apps
             // The recursive part climbs ParentID links, so Level grows toward the root and
             // ordering by Level DESC gives root first. A record with no matching category yields
             // no rows.
-            string q = string.Format(
+            return string.Format(
                 "WITH ParentFolders AS (SELECT c.CategoryID, c.Category, c.ParentID, 0 AS [Level] FROM AppBuilderCategories{0} c " +
                 "INNER JOIN AppBuilderData{0} d ON c.CategoryID = d.CategoryID " +
                 "WHERE d.ID = @ItemID " +
@@ -48,8 +48,6 @@ namespace BribeRix.Database.Command.Apps
                 "INNER JOIN ParentFolders p ON c.CategoryID = p.ParentID) " +
                 "SELECT CategoryID AS Id, Category AS Name FROM ParentFolders ORDER BY [Level] DESC" 
             , suffix);
-
-            return q;
         }
 
         public IEnumerable<Category> Result()

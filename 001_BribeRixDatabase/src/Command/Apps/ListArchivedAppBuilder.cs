@@ -37,7 +37,7 @@ namespace BribeRix.Database.Command.Apps
             // and it is clamped to the lower bound or to now when it falls outside. DateEntered is
             // consulted only when DateModified is NULL, since NULL fails every comparison. The
             // result is always cast to SMALLDATETIME.
-            string q = string.Format(
+            return string.Format(
             "SELECT ab.Id, ab.Title, ab.OneLineDesc as description, ab.CategoryID, ab.FileUploadID, ab.UserID, afu.FileName, afu.FileType, " +
             " CASE WHEN ab.DateModified BETWEEN '" + AppSettings.Constants.LowerBoundAcceptableDate + "' and GETDATE() THEN CAST(ab.DateModified AS SMALLDATETIME) "
             + " WHEN ab.DateModified < '" + AppSettings.Constants.LowerBoundAcceptableDate + "' THEN CAST('" + AppSettings.Constants.LowerBoundAcceptableDate + "' AS SMALLDATETIME) "
@@ -50,7 +50,6 @@ namespace BribeRix.Database.Command.Apps
             + " END as Timestamp " 
             + " FROM AppbuilderData{0} ab LEFT JOIN AppBuilderFileUpload afu ON afu.FileUploadID = ab.FileUploadID WHERE ab.ArchiveDate IS NOT NULL AND ab.ArchiveDate < GETDATE()", 
             suffix);
-            return q;
         }
 
         /// <summary>

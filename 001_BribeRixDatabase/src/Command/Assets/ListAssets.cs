@@ -27,7 +27,7 @@ namespace BribeRix.Database.Command.Assets
             // Model stays null for an AppTypeID not listed here, such as 5. Type 31 splits on
             // BaseAssetID, and a null BaseAssetID counts as AppBuilder because ISNULL turns it
             // into 0. An asset with no Application row takes its type title instead.
-            string Query = $@"SELECT
+            return $@"SELECT
 	                    a.AssetID AS Id,
 	                    at.Title AS Type,
 	                    a.Title,
@@ -76,8 +76,6 @@ namespace BribeRix.Database.Command.Assets
                     AND a.AssetID NOT IN (18,28)
                     AND (app.Template IS NULL OR app.Template = 0)
                     ORDER BY AppTypeId ASC, at.Title DESC";
-
-            return Query;
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace BribeRix.Database.Command.Assets
             // Model is null for an unlisted AppTypeID. For type 31, BaseAssetID 2000001 means
             // Document, and anything else, including null, means AppBuilder. Assets with no
             // Application row use the asset type title.
-            string Query = $@"SELECT
+            return $@"SELECT
 	                    a.AssetID AS Id,
 	                    at.Title AS Type,
 	                    a.Title,
@@ -82,8 +82,6 @@ namespace BribeRix.Database.Command.Assets
                     AND a.AssetID NOT IN (18,28)
                     AND (app.Template IS NULL OR app.Template = 0)
                     ORDER BY AppTypeId ASC, at.Title DESC";
-
-            return Query;
         }
 
         /// <summary>

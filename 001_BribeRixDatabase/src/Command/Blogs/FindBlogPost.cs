@@ -37,7 +37,7 @@ namespace BribeRix.Database.Command.Blogs
 
             // A null Created or Published date matches no earlier branch and becomes GETDATE().
             // Dates before the lower bound are raised to it, and future dates drop to now.
-            string Query = string.Format(@"SELECT b.blogID, b.title as blogTitle, b.description, b.display, bp.PostID as ID, bp.UserID, bp.PostTitle as Title, 
+            return string.Format(@"SELECT b.blogID, b.title as blogTitle, b.description, b.display, bp.PostID as ID, bp.UserID, bp.PostTitle as Title, 
                 CASE
 	                WHEN bp.Created BETWEEN '" + LowerBoundAcceptableDate + @"' and GETDATE() THEN CAST(bp.Created AS SMALLDATETIME)
 	                WHEN bp.Created < '" + LowerBoundAcceptableDate + @"' THEN CAST('" + LowerBoundAcceptableDate + @"' AS SMALLDATETIME)
@@ -56,8 +56,6 @@ namespace BribeRix.Database.Command.Blogs
                 INNER JOIN BlogPosts{0} bp on b.BlogID = bp.BlogID
                 LEFT JOIN BlogPostDocuments bpd ON bpd.MenuID = {1} AND bpd.BlogID = b.BlogID AND bpd.PostID = bp.PostID
                 WHERE b.Display = 1 AND bp.Pending = 0 AND bp.PostID = @PostID", suffix, AppID);
-
-            return Query;
         }
 
         /// <summary>

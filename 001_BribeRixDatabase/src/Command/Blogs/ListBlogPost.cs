@@ -33,7 +33,7 @@ namespace BribeRix.Database.Command.Blogs
 
             // The date CASEs clamp values into the range from the lower bound to now, and a null
             // date becomes now. The document join can repeat a post once per attached file.
-            string Query = string.Format(@"SELECT b.blogID, b.title as blogTitle, b.description, b.display, bp.PostID as ID, bp.UserID, bp.PostTitle as Title, 
+            return string.Format(@"SELECT b.blogID, b.title as blogTitle, b.description, b.display, bp.PostID as ID, bp.UserID, bp.PostTitle as Title, 
                 CASE
 	                WHEN bp.Created BETWEEN '" + LowerBoundAcceptableDate + @"' and GETDATE() THEN CAST(bp.Created AS SMALLDATETIME)
 	                WHEN bp.Created < '" + LowerBoundAcceptableDate + @"' THEN CAST('" + LowerBoundAcceptableDate + @"' AS SMALLDATETIME)
@@ -52,8 +52,6 @@ namespace BribeRix.Database.Command.Blogs
                 INNER JOIN BlogPosts{0} bp on b.BlogID = bp.BlogID
                 LEFT JOIN BlogPostDocuments bpd ON bpd.MenuID = {1} AND bpd.BlogID = b.BlogID AND bpd.PostID = bp.PostID
                 WHERE b.Display = 1 AND bp.Pending = 0", suffix, AppID);
-
-            return Query;
         }
 
         /// <summary>

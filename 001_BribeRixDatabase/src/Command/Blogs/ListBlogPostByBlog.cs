@@ -40,7 +40,7 @@ namespace BribeRix.Database.Command.Blogs
             // AppID is an int, so formatting it into the SQL yields digits only. BlogID is passed
             // as a parameter. Created and Published are each clamped between the lower bound and
             // now. A null date falls through to ELSE and becomes now.
-            string Query = string.Format(@"SELECT b.blogID, b.title as blogTitle, b.description, b.display, bp.PostID as ID, bp.UserID, bp.PostTitle as Title, 
+            return string.Format(@"SELECT b.blogID, b.title as blogTitle, b.description, b.display, bp.PostID as ID, bp.UserID, bp.PostTitle as Title, 
                 CASE
 	                WHEN bp.Created BETWEEN '" + LowerBoundAcceptableDate + @"' and GETDATE() THEN CAST(bp.Created AS SMALLDATETIME)
 	                WHEN bp.Created < '" + LowerBoundAcceptableDate + @"' THEN CAST('" + LowerBoundAcceptableDate + @"' AS SMALLDATETIME)
@@ -59,8 +59,6 @@ namespace BribeRix.Database.Command.Blogs
                 INNER JOIN BlogPosts{0} bp on b.BlogID = bp.BlogID
                 LEFT JOIN BlogPostDocuments bpd ON bpd.MenuID = {1} AND bpd.BlogID = b.BlogID AND bpd.PostID = bp.PostID
                 WHERE b.BlogID = @BlogID", suffix, AppID);
-
-            return Query;
         }
 
         /// <summary>

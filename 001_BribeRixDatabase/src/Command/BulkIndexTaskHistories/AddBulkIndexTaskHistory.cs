@@ -52,12 +52,10 @@ namespace BribeRix.Database.Command.BulkIndexTaskHistories
         public override string getQuery()
         {
 
-            string sql = @"INSERT BulkIndexTaskHistory (BulkIndexTaskID, AssetID, ItemCount, ETag, Errors, ErrorCount) 
+            return @"INSERT BulkIndexTaskHistory (BulkIndexTaskID, AssetID, ItemCount, ETag, Errors, ErrorCount) 
                     OUTPUT INSERTED.*                        
                     VALUES 
                         (@BulkIndexTaskID, @AssetID, @ItemCount, @ETag, @Errors, @ErrorCount);";
-
-            return sql;
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace BribeRix.Database.Command.BulkIndexTaskHistories
         {
 
             // SELECT * means any columns added to the table are also passed to the mapper.
-            string sql = @"SELECT 
+            return @"SELECT 
                         *
                     FROM 
                         BulkIndexTaskHistory
@@ -37,8 +37,6 @@ namespace BribeRix.Database.Command.BulkIndexTaskHistories
                         AssetID = @AssetID
                     ORDER BY
                         ID DESC;";
-
-            return sql;
         }
 
         /// <summary>

@@ -35,12 +35,10 @@ namespace BribeRix.Database.Command.BulkIndexTasks
         public override string getQuery()
         {
 
-            string sql = @"INSERT BulkIndexTask (Type, TaskStart) 
+            return @"INSERT BulkIndexTask (Type, TaskStart) 
                     OUTPUT INSERTED.*                        
                     VALUES 
                         (@Type, @TaskStart);";
-
-            return sql;
         }
 
         /// <summary>

@@ -32,12 +32,10 @@ namespace BribeRix.Database.Command.BulkIndexTasks
         public override string getQuery()
         {
 
-            string sql = @"UPDATE BulkIndexTask 
+            return @"UPDATE BulkIndexTask 
                     SET TaskEnd = @TaskEnd 
                     WHERE
                         ID = @ID;";
-
-            return sql;
         }
 
         /// <summary>

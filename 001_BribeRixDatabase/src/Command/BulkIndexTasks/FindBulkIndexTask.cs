@@ -28,14 +28,12 @@ namespace BribeRix.Database.Command.BulkIndexTasks
         public override string getQuery()
         {
 
-            string sql = @"SELECT 
+            return @"SELECT 
                         ID, Type, TaskStart, TaskEnd
                     FROM 
                         BulkIndexTask
                     WHERE
                         ID = @ID;";
-
-            return sql;
         }
 
         /// <summary>

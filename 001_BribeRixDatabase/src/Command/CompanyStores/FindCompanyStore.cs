@@ -41,7 +41,7 @@ namespace BribeRix.Database.Command.CompanyStores
             // the lower bound and now. When UpdatedOn is null, every comparison on it is unknown,
             // so evaluation falls through to the DateEntered branches. A null DateEntered then
             // takes the lower bound.
-            var s = string.Format(@"SELECT cs.productNumber, cs.Id, cs.UserID, cs.ProductName AS title, cs.Description, cs.OneLineDesc, 
+            return string.Format(@"SELECT cs.productNumber, cs.Id, cs.UserID, cs.ProductName AS title, cs.Description, cs.OneLineDesc, 
                                     CASE WHEN cs.UpdatedOn BETWEEN '" + Constants.LowerBoundAcceptableDate + @"' and GETDATE() THEN CAST(cs.UpdatedOn AS SMALLDATETIME) 
                                          WHEN cs.UpdatedOn < '" + Constants.LowerBoundAcceptableDate + @"' THEN CAST('" + Constants.LowerBoundAcceptableDate + @"' AS SMALLDATETIME) 
                                          WHEN cs.UpdatedOn > GETDATE() THEN CAST(GETDATE() AS SMALLDATETIME) 
@@ -53,8 +53,6 @@ namespace BribeRix.Database.Command.CompanyStores
                                     END as Timestamp, cs.CategoryID, cs.SubcategoryID, cs.Manufacturer, cs.Brand, cs.Supplier, cs.Warranty, cs.Location, cs.DeliveryInstructions, cs.AdministrationNotes, cs.FileDesc, cs.FileName 
                                     FROM CompanyStore{0} cs 
                                     WHERE cs.Post = 'yes' AND cs.DeletionFlag = 0 and Id = @ItemID", suffix);
-
-            return s;
         }
 
         /// <summary>
@@ -108,9 +106,7 @@ namespace BribeRix.Database.Command.CompanyStores
                 suffix = this.AppID.ToString();
 
             // The aliases Id and Name let the shared Category mapper read the row.
-            var s = string.Format(@"SELECT CategoryID As Id, Category AS Name FROM CompanyStoreCategories{0} WHERE CategoryID = @CategoryID", suffix);
-
-            return s;
+            return string.Format(@"SELECT CategoryID As Id, Category AS Name FROM CompanyStoreCategories{0} WHERE CategoryID = @CategoryID", suffix);
         }
 
         /// <summary>
@@ -164,9 +160,7 @@ namespace BribeRix.Database.Command.CompanyStores
 
             // The columns are aliased to Id and Name, so subcategories map to the same Category
             // model as categories.
-            var s = string.Format(@"SELECT SubCategoryID As Id, SubCategory AS Name FROM CompanyStoreSubCategories{0} WHERE SubCategoryID = @SubCategoryID", suffix);
-
-            return s;
+            return string.Format(@"SELECT SubCategoryID As Id, SubCategory AS Name FROM CompanyStoreSubCategories{0} WHERE SubCategoryID = @SubCategoryID", suffix);
         }
 
         /// <summary>

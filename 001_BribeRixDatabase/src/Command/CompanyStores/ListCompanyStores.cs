@@ -36,7 +36,7 @@ namespace BribeRix.Database.Command.CompanyStores
             // The Timestamp rule matches FindCompanyStore: UpdatedOn first, then DateEntered when
             // UpdatedOn is null, clamped between the lower bound and now. Keep both queries in
             // step so single and bulk indexing produce the same dates.
-            var s = string.Format(@" SELECT cs.productNumber, cs.Id, cs.UserID, cs.ProductName AS title, cs.Description, cs.OneLineDesc, 
+            return string.Format(@" SELECT cs.productNumber, cs.Id, cs.UserID, cs.ProductName AS title, cs.Description, cs.OneLineDesc, 
                                     CASE WHEN cs.UpdatedOn BETWEEN '" + Constants.LowerBoundAcceptableDate + @"' and GETDATE() THEN CAST(cs.UpdatedOn AS SMALLDATETIME) 
                                          WHEN cs.UpdatedOn < '" + Constants.LowerBoundAcceptableDate + @"' THEN CAST('" + Constants.LowerBoundAcceptableDate + @"' AS SMALLDATETIME) 
                                          WHEN cs.UpdatedOn > GETDATE() THEN CAST(GETDATE() AS SMALLDATETIME) 
@@ -48,8 +48,6 @@ namespace BribeRix.Database.Command.CompanyStores
                                     END as Timestamp, cs.CategoryID, cs.SubcategoryID, cs.Manufacturer, cs.Brand, cs.Supplier, cs.Warranty, cs.Location, cs.DeliveryInstructions, cs.AdministrationNotes, cs.FileDesc, cs.FileName 
                                     FROM CompanyStore{0} cs 
                                     WHERE cs.Post = 'yes' AND cs.DeletionFlag = 0", suffix);
-
-            return s;
         }
 
         /// <summary>

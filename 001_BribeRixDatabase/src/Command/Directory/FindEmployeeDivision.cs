@@ -25,15 +25,13 @@ namespace BribeRix.Database.Command.Directory
 
         public override string getQuery()
         {
-            string Query = @"SELECT 
+            return @"SELECT 
                         DivisionID as Id,
                         Division,
                         DepartmentID,
                         Advertise
                     FROM EmployeeDivision
                     WHERE DivisionID = @DivisionID";
-
-            return Query;
         }
 
         /// <summary>

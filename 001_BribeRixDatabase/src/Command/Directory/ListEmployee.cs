@@ -26,7 +26,9 @@ namespace BribeRix.Database.Command.Directory
             // The CASE branches are tried in order. A ModifiedDate in range wins. An out-of-range
             // ModifiedDate is clamped to the lower bound or to now. CreatedDate is only consulted
             // when ModifiedDate is null. A null CreatedDate after that falls to the lower bound.
-            string   Query = $@"SELECT
+            // ISNULL in the WHERE keeps employees with no UserProfile row. The LEFT JOIN gives
+            // them a null UserDisabled, which counts as enabled.
+            return $@"SELECT
 			            p.personID,
 			            p.firstName,
 			            p.lastName,
@@ -68,10 +70,6 @@ namespace BribeRix.Database.Command.Directory
 			            LEFT JOIN UserProfile up ON up.PersonID = p.PersonID
                     LEFT JOIN EmployeeDepartment ed ON e.DepartmentID = ed.DepartmentID
                     WHERE ISNULL(up.UserDisabled,0) = 0";
-
-            // ISNULL in the WHERE keeps employees with no UserProfile row. The LEFT JOIN gives
-            // them a null UserDisabled, which counts as enabled.
-            return Query;
         }
 
         /// <summary>

@@ -21,13 +21,11 @@ namespace BribeRix.Database.Command.Directory
 
         public override string getQuery()
         {
-            string Query = @"SELECT 
+            return @"SELECT 
                         DepartmentID as Id,
                         Department,
                         Advertise
                     FROM EmployeeDepartment";
-
-            return Query;
         }
 
         /// <summary>

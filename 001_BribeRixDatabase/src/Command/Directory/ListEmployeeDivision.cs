@@ -21,14 +21,12 @@ namespace BribeRix.Database.Command.Directory
 
         public override string getQuery()
         {
-            string Query = @"SELECT
+            return @"SELECT
                         DivisionID as Id,
                         Division,
                         DepartmentID,
                         Advertise
                     FROM EmployeeDivision";
-
-            return Query;
         }
 
         /// <summary>

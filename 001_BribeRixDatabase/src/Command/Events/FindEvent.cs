@@ -39,7 +39,7 @@ namespace BribeRix.Database.Command.Events
 
             // Timestamp falls back to the lower bound when DateEntered is null or too early, and
             // to GETDATE() when it is in the future.
-            string query = string.Format(@"SELECT 
+            return string.Format(@"SELECT 
                                         id, 
                                         UserID, 
                                         Title, 
@@ -59,8 +59,6 @@ namespace BribeRix.Database.Command.Events
                                         FROM Events{0} 
                                         WHERE Post = 'yes' 
                                         AND ID = @EventID", suffix);
-
-            return query;
         }
 
         /// <summary>

@@ -38,9 +38,7 @@ namespace BribeRix.Database.Command.Events
                 suffix = AppID.ToString();
             }
 
-            string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM EventsCategories{0} WHERE CategoryID = @CategoryID", suffix);
-
-            return query;
+            return string.Format("SELECT CategoryID As Id, Category AS Name FROM EventsCategories{0} WHERE CategoryID = @CategoryID", suffix);
         }
 
         /// <summary>

@@ -40,9 +40,7 @@ namespace BribeRix.Database.Command.Events
 
             // Aliasing SubCategoryID to Id and SubCategory to Name lets the shared CategoryMapper
             // read this row.
-            string query = string.Format("SELECT SubCategoryID As Id, SubCategory AS Name FROM EventsSubCategories{0} WHERE SubCategoryID = @SubCategoryID", suffix);
-
-            return query;
+            return string.Format("SELECT SubCategoryID As Id, SubCategory AS Name FROM EventsSubCategories{0} WHERE SubCategoryID = @SubCategoryID", suffix);
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace BribeRix.Database.Command.Events
             // The CASE keeps Timestamp between the lower bound and now. A null DateEntered takes
             // the lower bound, and a future date becomes GETDATE(). The SMALLDATETIME cast rounds
             // to the minute.
-            var s = string.Format(@"SELECT id, UserID, Title, OneLineDesc, Description, DocDesc, FileName, 
+            return string.Format(@"SELECT id, UserID, Title, OneLineDesc, Description, DocDesc, FileName, 
                                         CASE 
                                             WHEN DateEntered IS NULL THEN CAST('" + Constants.LowerBoundAcceptableDate + @"' AS SMALLDATETIME) 
                                             WHEN DateEntered BETWEEN '" + Constants.LowerBoundAcceptableDate + @"' and GETDATE() THEN CAST(DateEntered AS SMALLDATETIME) 
@@ -49,8 +49,6 @@ namespace BribeRix.Database.Command.Events
                                         END as Timestamp,
                                     CategoryID, SubCategoryID
                                     FROM Events{0} WHERE Post = 'yes'", suffix);
-
-            return s;
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace BribeRix.Database.Command.Forums
             // DateRevised is checked first. When it is null, its comparisons are all unknown, so
             // evaluation falls through to the DateEntered branches. A revised thread therefore
             // takes its clamped revision date, and an unrevised one takes its clamped entry date.
-            string query = string.Format(@"SELECT 
+            return string.Format(@"SELECT 
                                         f.ID as Id, 
                                         f.UserID, 
                                         f.ThreadTitle AS Title, 
@@ -62,8 +62,6 @@ namespace BribeRix.Database.Command.Forums
                                         FROM Forum{0} f
                                         WHERE f.Post = 'yes'
                                         and ID = @ForumID", suffix);
-
-            return query;
         }
 
         /// <summary>

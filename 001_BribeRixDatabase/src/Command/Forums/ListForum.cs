@@ -38,7 +38,7 @@ namespace BribeRix.Database.Command.Forums
             // The timestamp uses DateRevised when it is not null and DateEntered otherwise, each
             // clamped to the range from the lower bound to now. Keep this in step with FindForum,
             // because both use ForumMapper.
-            string query = string.Format(@"SELECT 
+            return string.Format(@"SELECT 
                                         f.ID as Id, 
                                         f.UserID, 
                                         f.ThreadTitle AS Title, 
@@ -58,8 +58,6 @@ namespace BribeRix.Database.Command.Forums
                                         f.CategoryID 
                                         FROM Forum{0} f
                                         WHERE f.Post = 'yes'", suffix);
-
-            return query;
         }
 
         public IEnumerable<Forum> Result()

@@ -41,7 +41,7 @@ namespace BribeRix.Database.Command.GraphicApps
             // Timestamp is clamped to the range from LowerBoundAcceptableDate to GETDATE(), and a
             // null DateEntered falls back to the lower bound. OneLineDesc is aliased to
             // Description for the mapper.
-            string query = string.Format(
+            return string.Format(
                         @"SELECT 
                                         g.ID, 
                                         g.UserID, 
@@ -62,8 +62,6 @@ namespace BribeRix.Database.Command.GraphicApps
                                         FROM GraphicApp{0} g
                                         WHERE g.Post = 'yes'
                                         and g.ID = @ItemID", suffix);
-
-            return query;
         }
 
         /// <summary>

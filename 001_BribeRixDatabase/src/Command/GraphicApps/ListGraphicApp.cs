@@ -38,7 +38,7 @@ namespace BribeRix.Database.Command.GraphicApps
 
             // Keep the columns in step with FindGraphicApp, because both go through
             // GraphicAppMapper.
-            string query = string.Format(
+            return string.Format(
                         @"SELECT 
                                         g.ID, 
                                         g.UserID, 
@@ -58,8 +58,6 @@ namespace BribeRix.Database.Command.GraphicApps
                                         g.Caption
                                         FROM GraphicApp{0} g
                                         WHERE g.Post = 'yes'", suffix);
-
-            return query;
         }
 
         public IEnumerable<GraphicApp> Result()

@@ -42,7 +42,7 @@ namespace BribeRix.Database.Command.GraphicApps
             // The recursive CTE starts at the item's category at Level 0 and climbs ParentID
             // links. Ordering by Level descending puts the root first. A cycle in ParentID would
             // recurse until SQL Server's recursion limit stops the query.
-            string query = string.Format(@"WITH ParentFolders AS
+            return string.Format(@"WITH ParentFolders AS
 							                (
 							                    SELECT c.CategoryID, c.Category, c.ParentID, 0 AS [Level]
 							                    FROM GraphicAppCategories{0} c 
@@ -58,7 +58,6 @@ namespace BribeRix.Database.Command.GraphicApps
                                                 Category AS Name
 							                FROM ParentFolders
 							                ORDER BY [Level] DESC", suffix);
-            return query;
         }
 
         public IEnumerable<Category> Result()

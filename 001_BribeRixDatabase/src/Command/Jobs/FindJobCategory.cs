@@ -26,9 +26,7 @@ namespace BribeRix.Database.Command.Jobs
 
         public override string getQuery()
         {
-            string query = "SELECT CategoryID As Id, Category AS Name FROM JobPostingCategories WHERE CategoryID = @CategoryID";
-
-            return query;
+            return "SELECT CategoryID As Id, Category AS Name FROM JobPostingCategories WHERE CategoryID = @CategoryID";
         }
 
         /// <summary>

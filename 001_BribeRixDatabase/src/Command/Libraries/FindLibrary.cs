@@ -36,7 +36,7 @@ namespace BribeRix.Database.Command.Libraries
             
             // LibraryAuthor joins first and last name with a space. Under default SQL Server
             // settings it is null if either part is null.
-            string query = string.Format(
+            return string.Format(
             @"SELECT ID as Id, UserID, Title, Location, Description, " +
             " CASE WHEN DateEntered IS NULL THEN CAST('" + Constants.LowerBoundAcceptableDate + "' AS SMALLDATETIME) " +
             " WHEN DateEntered BETWEEN '" + Constants.LowerBoundAcceptableDate + "' and GETDATE() THEN CAST(DateEntered AS SMALLDATETIME) " +
@@ -46,8 +46,6 @@ namespace BribeRix.Database.Command.Libraries
             " END as Timestamp, " +
             " Auth_FirstName, Auth_LastName, Auth_FirstName + ' ' + Auth_LastName AS LibraryAuthor, Post, Catalogue_Num, Reference_Num, Library_Num" +
             " FROM Library{0} WHERE Post = 'yes' and ID = @ItemID", suffix);
-
-            return query;
         }
         /// <summary>
         /// Returns null when the item is missing or not posted.

@@ -33,8 +33,7 @@ namespace BribeRix.Database.Command.Libraries
             if (AppID != 12)
                 suffix = AppID.ToString();
 
-            string query = string.Format("SELECT CategoryID As Id, Category AS Name FROM LibraryCategories{0} WHERE CategoryID = @CategoryID", suffix);
-            return query;
+            return string.Format("SELECT CategoryID As Id, Category AS Name FROM LibraryCategories{0} WHERE CategoryID = @CategoryID", suffix);
         }
         /// <summary>
         /// Returns null when the category is not found.

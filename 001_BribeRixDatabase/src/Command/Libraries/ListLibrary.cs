@@ -41,7 +41,7 @@ namespace BribeRix.Database.Command.Libraries
             // or earlier dates become the lower bound, and future dates become GETDATE(). The
             // bound is spliced into the SQL text, so it must stay a date literal that SQL Server
             // can parse.
-            string query = string.Format(@"SELECT 
+            return string.Format(@"SELECT 
                                         ID as Id, 
                                         UserID, 
                                         Title, 
@@ -63,8 +63,6 @@ namespace BribeRix.Database.Command.Libraries
                                         Library_Num 
                                         FROM Library{0} 
                                         WHERE Post = 'yes'", suffix);
-
-            return query;
         }
 
         public IEnumerable<Library> Result()

@@ -26,8 +26,7 @@ namespace BribeRix.Database.Command.Marketplaces
         }
         public override string getQuery()
         {
-            string query = $"SELECT CategoryID As Id, Category AS Name FROM MarketplaceCategories WHERE CategoryID = @CategoryID";
-            return query;
+            return $"SELECT CategoryID As Id, Category AS Name FROM MarketplaceCategories WHERE CategoryID = @CategoryID";
         }
         /// <summary>
         /// Returns null when the category ID is unknown.

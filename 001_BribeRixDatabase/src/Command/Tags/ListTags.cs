@@ -34,7 +34,7 @@ namespace BribeRix.Database.Command.Tags
         /// </summary>
         public override string getQuery()
         {
-            string sql = @"SELECT 
+            return @"SELECT 
                         ID,
                         MenuID,
                         TagID,
@@ -43,8 +43,6 @@ namespace BribeRix.Database.Command.Tags
                     FROM TagID
                     WHERE MenuID = @AppID 
                     AND ItemID = @ItemID";
-
-            return sql;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace BribeRix.Database.Command.Tickets
             // CASE branches are tried in order, so a non-null DateUpdate always decides the
             // timestamp. The CreatedDate branches apply only when DateUpdate is null, and a null
             // CreatedDate then gives the lower bound.
-            string query = string.Format(
+            return string.Format(
             @"SELECT f.FormID AS Id, f.UserID, f.FormTitle AS Title, f.FormDescription AS Description, " +
             " CASE " +
             " WHEN f.DateUpdate BETWEEN '" + Constants.LowerBoundAcceptableDate + "' and GETDATE() THEN CAST(f.DateUpdate AS SMALLDATETIME) " +
@@ -54,8 +54,6 @@ namespace BribeRix.Database.Command.Tickets
             " END as Timestamp " +
             " FROM SDForms{0} f" +
             " WHERE f.Publish = 'yes' AND f.FormID = @ItemID", suffix);
-
-            return query;
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace BribeRix.Database.Command.Tickets
 
             // The order of the WHEN clauses matters: any non-null DateUpdate wins, and CreatedDate
             // is used only when DateUpdate is null.
-            string query = string.Format(
+            return string.Format(
             @"SELECT f.FormID AS Id, f.UserID, f.FormTitle AS Title, f.FormDescription AS Description, " +
             " CASE " +
             " WHEN f.DateUpdate BETWEEN '" + Constants.LowerBoundAcceptableDate + "' and GETDATE() THEN CAST(f.DateUpdate AS SMALLDATETIME) " +
@@ -49,7 +49,6 @@ namespace BribeRix.Database.Command.Tickets
             " END as Timestamp " +
             " FROM SDForms{0} f" +
             " WHERE f.Publish = 'yes'", suffix);
-            return query;
         }
 
         /// <summary>

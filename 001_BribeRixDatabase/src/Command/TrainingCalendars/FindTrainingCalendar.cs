@@ -38,7 +38,7 @@ namespace BribeRix.Database.Command.TrainingCalendars
             // The timestamp is kept between the lower bound date and now: null or older dates
             // become the lower bound, future dates become the current time. The inner join drops
             // events whose category row is absent.
-            string query = string.Format(
+            return string.Format(
                 "SELECT t.ID as Id, t.Title, t.Description, t.CategoryID, t.UserID, " +
                 " CASE " +
                 " WHEN t.DateEntered IS NULL THEN CAST('" + Constants.LowerBoundAcceptableDate + "' AS SMALLDATETIME) " +
@@ -52,8 +52,6 @@ namespace BribeRix.Database.Command.TrainingCalendars
                 " FROM TrainingCalendar{0} t" +
                 " INNER JOIN TrainingCategories{0} tc on t.CategoryID = tc.CategoryID" +
                 " WHERE t.Post = 'yes' AND ID = @ItemID", suffix);
-
-            return query;
         }
         /// <summary>
         /// Returns null when no posted row matches; otherwise only the first row is mapped.

@@ -35,7 +35,7 @@ namespace BribeRix.Database.Command.TrainingCalendars
 
             // Events without a matching category row are left out by the inner join. Each
             // timestamp falls between the lower bound date and now.
-            string query = string.Format(
+            return string.Format(
             @"SELECT t.ID as Id, t.Title, t.Description, t.CategoryID, t.UserID, " +
                 " CASE " +
                 " WHEN t.DateEntered IS NULL THEN CAST('" + Constants.LowerBoundAcceptableDate + "' AS SMALLDATETIME) " +
@@ -50,7 +50,6 @@ namespace BribeRix.Database.Command.TrainingCalendars
                 " INNER JOIN TrainingCategories{0} tc on t.CategoryID = tc.CategoryID" +
                 " WHERE t.Post = 'yes'",
                 suffix);
-            return query;
         }
 
         /// <summary>
