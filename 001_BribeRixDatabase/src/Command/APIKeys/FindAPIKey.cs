@@ -6,7 +6,7 @@ using BribeRix.Database.Extensions.Mapper;
 namespace BribeRix.Database.Command.APIKeys 
 {
     /// <summary>
-    /// Matches a app on both client name and credential.
+    /// Matches a key on both client name and credential.
     /// </summary>
     public class FindAPIKey : BaseCommand
     {
@@ -45,11 +45,11 @@ namespace BribeRix.Database.Command.APIKeys
         /// </summary>
         public APIKey Result()
         {
-            var app = new APIKey();
+            var key = new APIKey();
             foreach (int i in results())
             {
-                APIKeyMapper.From(app, this);
-                return app;
+                APIKeyMapper.From(key, this);
+                return key;
             }
             return null;
         }

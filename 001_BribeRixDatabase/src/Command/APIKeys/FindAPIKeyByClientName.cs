@@ -5,7 +5,7 @@ using BribeRix.Database.Extensions.Mapper;
 namespace BribeRix.Database.Command.APIKeys
 {
     /// <summary>
-    /// Looks a app up by client name alone.
+    /// Looks a key up by client name alone.
     /// </summary>
     public class FindAPIKeyByClientName : BaseCommand
     {
@@ -41,11 +41,11 @@ namespace BribeRix.Database.Command.APIKeys
         /// </summary>
         public APIKey Result()
         {
-            var app = new APIKey();
+            var key = new APIKey();
             foreach (int i in results())
             {
-                APIKeyMapper.From(app, this);
-                return app;
+                APIKeyMapper.From(key, this);
+                return key;
             }
             return null;
         }

@@ -5,7 +5,7 @@ using BribeRix.Database.Extensions.Mapper;
 namespace BribeRix.Database.Command.AppBuilderFields
 {
     /// <summary>
-    /// Loads one appBuilder definition by FieldID, aliasing FieldID to Id for the mapper.
+    /// Loads one field definition by FieldID, aliasing FieldID to Id for the mapper.
     /// </summary>
     public class FindAppBuilderField : BaseCommand
     {
@@ -72,11 +72,11 @@ namespace BribeRix.Database.Command.AppBuilderFields
         /// </summary>
         public AppBuilderField Result()
         {
-            var appBuilder = new AppBuilderField();
+            var field = new AppBuilderField();
             foreach (int i in base.results())
             {
-                AppBuilderFieldMapper.From(appBuilder, this);
-                return appBuilder;
+                AppBuilderFieldMapper.From(field, this);
+                return field;
             }
             return null;
         }

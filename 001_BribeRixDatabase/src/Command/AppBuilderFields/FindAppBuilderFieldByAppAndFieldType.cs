@@ -4,7 +4,7 @@ using BribeRix.Database.Extensions.Mapper;
 
 namespace BribeRix.Database.Command.AppBuilderFields{
     /// <summary>
-    /// Finds a appBuilder of the given type within one app; the app is matched through the MenuID
+    /// Finds a field of the given type within one app; the app is matched through the MenuID
     /// column.
     /// </summary>
     public class FindAppBuilderFieldByAppAndFieldType : BaseCommand
@@ -72,15 +72,15 @@ namespace BribeRix.Database.Command.AppBuilderFields{
         }
 
         /// <summary>
-        /// Only the first row is mapped. Returns null when the app has no appBuilder of this type.
+        /// Only the first row is mapped. Returns null when the app has no field of this type.
         /// </summary>
         public AppBuilderField Result()
         {
-            var appBuilder = new AppBuilderField();
+            var field = new AppBuilderField();
             foreach (int i in base.results())
             {
-                AppBuilderFieldMapper.From(appBuilder, this);
-                return appBuilder;
+                AppBuilderFieldMapper.From(field, this);
+                return field;
             }
             return null;
         }

@@ -5,7 +5,7 @@ using BribeRix.Database.Extensions.Mapper;
 namespace BribeRix.Database.Command.Applications
 {
     /// <summary>
-    /// Loads one appBuilder together with its asset and type data.
+    /// Loads one application together with its asset and type data.
     /// </summary>
     public class FindApplication : BaseCommand
     {
@@ -58,15 +58,15 @@ namespace BribeRix.Database.Command.Applications
         }
 
         /// <summary>
-        /// Returns null when no appBuilder has this ID.
+        /// Returns null when no application has this ID.
         /// </summary>
         public Application Result()
         {
-            Application appBuilder = new Application();
+            Application application = new Application();
             foreach (int i in base.results())
             {
-                ApplicationMapper.From(appBuilder, this);
-                return appBuilder;
+                ApplicationMapper.From(application, this);
+                return application;
             }
             return null;
         }

@@ -32,7 +32,7 @@ namespace BribeRix.Database.Command.BulkIndexTaskHistories
         {
             // A SqlParameter whose Value is null is treated as not supplied and the command fails.
             // DBNull.Value sends SQL NULL instead, so a run without errors or ETag can still be recorded.
-            var p3 = Errors != null ?
+            var errorsParameter = Errors != null ?
                 new SqlParameter("@Errors", Errors) :
                 new SqlParameter("@Errors", System.DBNull.Value);
 
@@ -44,7 +44,7 @@ namespace BribeRix.Database.Command.BulkIndexTaskHistories
                 new SqlParameter("@AssetID", AssetID),
                 new SqlParameter("@ItemCount", ItemCount),
                 new SqlParameter("@ETag", (object)ETag ?? System.DBNull.Value),
-                p3,
+                errorsParameter,
                 new SqlParameter("@ErrorCount", ErrorCount)
             };
         }
