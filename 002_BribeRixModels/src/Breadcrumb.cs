@@ -13,12 +13,12 @@ namespace BribeRix.Models
         /// </summary>
         public string ToSearchPath()
         {
-            var sp = "";
+            var searchPath = "";
             foreach (var p in Path)
             {
-                sp += p.Key + " ";
+                searchPath += p.Key + " ";
             }
-            return sp;
+            return searchPath;
         }
     }
 }

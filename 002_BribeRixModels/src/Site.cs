@@ -18,7 +18,7 @@ namespace BribeRix.Models
         /// </summary>
         public CompletionField Suggest { get; set; }
 
-        //These are maintained as a nomenclature of normalized properties (_primarySearch, _secondarySearch, etc.) in order to hide internal elasticsesarch response mapping.
+        //These are maintained as a nomenclature of normalized properties (_primarySearch, _secondarySearch, etc.) in order to hide internal elasticsearch response mapping.
         //From a client's perspective, they are interacting with a hypothetical 'table' that just has certain fields that are `searchable`, i.e. 'the primary field for searching is the Title property', 'and Description is also searchable, but at a lower priority'
         public string _primarySearch { get; set; }
         public string _secondarySearch { get; set; }

@@ -6,7 +6,7 @@ using Nest;
 namespace BribeRix.Models.Extensions.Mapper
 {
     /// <summary>
-    /// Extension methods that fill a Result from an Elastbriberix hit, one overload per document
+    /// Extension methods that fill a Result from an Elasticsearch hit, one overload per document
     /// type plus a dynamic overload that switches on the kind its index name gives. Each overload writes Id,
     /// Category, Title, Text, dates, Link, LinkTarget, Breadcrumb and TableID, so a caller can
     /// reuse one Result instance and still overwrite those fields.
@@ -118,15 +118,14 @@ namespace BribeRix.Models.Extensions.Mapper
                     category = "Event";
                     text = hit.Source.description;
                     model.Title = hit.Source.title;
-                    // Both branches give the same value once the dynamic binder converts it. A
-                    // null categoryID assigns null, which needs CategoryID to be a nullable int.
-                    model.CategoryID = hit.Source.categoryID == null ? (int?)null : hit.Source.categoryID;
+                    // A null categoryID assigns null, which needs CategoryID to be a nullable int.
+                    model.CategoryID = hit.Source.categoryID;
                     break;
                 case "form":
                     category = "Form";
                     text = hit.Source.description;
                     model.Title = hit.Source.title;
-                    model.CategoryID = hit.Source.categoryID == null ? (int?)null : hit.Source.categoryID;
+                    model.CategoryID = hit.Source.categoryID;
                     break;
                 case "forum":
                     category = "Forum";
@@ -212,7 +211,7 @@ namespace BribeRix.Models.Extensions.Mapper
             model.Text = text;
             // appId is passed through as is, including null. TableID must accept whatever type
             // appId holds at run time, or the dynamic binder throws.
-            model.TableID = hit.Source.appId != null ? hit.Source.appId : null;
+            model.TableID = hit.Source.appId;
         }
         #endregion
 
@@ -307,7 +306,7 @@ namespace BribeRix.Models.Extensions.Mapper
         }
 
         /// <summary>
-        /// Map StoreItem
+        /// Map CompanyStore
         /// </summary>
         /// <param name="model"></param>
         /// <param name="hit"></param>
