@@ -181,7 +181,7 @@ namespace BribeRix.Services
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            // Because must clauses are present, Elastbriberix treats this should clause as
+            // Because must clauses are present, Elasticsearch treats this should clause as
             // optional. Matching it adds score but is not required.
             QueryContainer[] shouldQueryContainerArray = new[]
             {

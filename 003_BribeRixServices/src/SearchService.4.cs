@@ -72,7 +72,7 @@ namespace BribeRix.Services
         {
             var queryType = TextQueryType.BestFields;
             // A query wrapped in double quotes is run as a phrase. The quotes stay in the text
-            // sent to Elastbriberix. A lone quote character also passes both checks. A null query
+            // sent to Elasticsearch. A lone quote character also passes both checks. A null query
             // throws here, so callers must pass a non-null string.
             if (query.StartsWith("\"") && query.EndsWith("\""))
             {

@@ -31,7 +31,7 @@ namespace BribeRix.Services
             if (filter.Author.HasValue)
                 mustQueryContainerList.Add(authorSearchContainer);
 
-            // Joining the tags with spaces makes one match query. It uses Elastbriberix's default
+            // Joining the tags with spaces makes one match query. It uses Elasticsearch's default
             // OR operator, so a document carrying any one of the tags passes.
             if (filter.Tags != null && filter.Tags.Length > 0)
                 mustQueryContainerList.Add(new MatchQuery
@@ -79,7 +79,7 @@ namespace BribeRix.Services
         {
             var textQueryType = TextQueryType.BestFields;
             // A query wrapped in double quotes switches the main clause to phrase matching. The
-            // quotes themselves stay in the text sent to Elastbriberix.
+            // quotes themselves stay in the text sent to Elasticsearch.
             if (query.StartsWith("\"") && query.EndsWith("\""))
             {
                 textQueryType = TextQueryType.Phrase;

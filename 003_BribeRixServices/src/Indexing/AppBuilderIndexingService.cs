@@ -306,7 +306,7 @@ namespace BribeRix.Services.Indexing
                 .Settings(s =>
                     s.NumberOfReplicas(indexSettings.NumberOfReplicas)
                      .NumberOfShards(indexSettings.NumberOfShards)
-                     .Similarity(sim => sim // Set similarity BM25 https://elastbriberix-doc.readthedocs.io/en/latest/guide/en/elastbriberix/guide/2.x/pluggable-similarites.html#configuration-0
+                     .Similarity(sim => sim // Set similarity BM25 https://elasticsearch-doc.readthedocs.io/en/latest/guide/en/elasticsearch/guide/2.x/pluggable-similarites.html#configuration-0
                         .BM25("default", bm =>
                              bm.B(0.0)
                             .K1(1.2)
@@ -529,7 +529,7 @@ namespace BribeRix.Services.Indexing
                                 return;
                             }
 
-                            //Conversion to Base64 is currently required by elastbriberix https://github.com/elastic/elastbriberix/issues/29774
+                            //Conversion to Base64 is currently required by elasticsearch https://github.com/elastic/elasticsearch/issues/29774
                             app.Content = Convert.ToBase64String(File.ReadAllBytes(path));
                         }
                     }

@@ -254,7 +254,7 @@ namespace BribeRix.Services.Indexing
             catch (Exception ex)
             {
                 // The original message and stack trace are folded into the new exception's text.
-                // Failures while building the fields never reach Elastbriberix.
+                // Failures while building the fields never reach Elasticsearch.
                 throw new Exception("Event individual index error for app id: " + singleEvent.AppId + " and item id: " + singleEvent.Id + ": " + ex.Message + ex.StackTrace);
             }
 

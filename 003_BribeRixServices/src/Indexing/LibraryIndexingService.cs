@@ -140,7 +140,7 @@ namespace BribeRix.Services.Indexing
                     }
                 }
                 // Counts only items whose field preparation threw; failures reported by
-                // Elastbriberix in the bulk response are not subtracted here and appear only in
+                // Elasticsearch in the bulk response are not subtracted here and appear only in
                 // the recorded errors text.
                 int totalIndexed = books.Count() - totalErrors;
                 var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;

@@ -330,7 +330,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <summary>
-        /// Build the suggest field for the Elastbriberix 'suggest' field type. This is a separate field that is used only for autocomplete
+        /// Build the suggest field for the Elasticsearch 'suggest' field type. This is a separate field that is used only for autocomplete
         /// or suggest search features.
         /// </summary>
         /// <param name="app">Ticket to build the suggest field for</param>

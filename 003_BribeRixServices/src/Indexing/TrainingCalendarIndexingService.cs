@@ -88,7 +88,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <summary>
-        /// Bulk index all Training Calendar items at once using the Elastbriberix Bulk API
+        /// Bulk index all Training Calendar items at once using the Elasticsearch Bulk API
         /// This will be called by the ScheduledTask service
         /// </summary>
         /// <param name="task">Bulk Index Task sent over from Cold Fusion</param>
@@ -252,7 +252,7 @@ namespace BribeRix.Services.Indexing
 
         #region ITrainingCalendarIndexingService interface
         /// <summary>
-        /// Indexe Training Calendar individually, such after a record is updated/created and we want to reindex the Eleastbriberix Index
+        /// Indexe Training Calendar individually, such after a record is updated/created and we want to reindex the Elasticsearch Index
         /// This will be called by the CF Service class
         /// </summary>
         /// <param name="app">Will be a newly created or updated Training Calendar model</param>
@@ -308,7 +308,7 @@ namespace BribeRix.Services.Indexing
         }
 
         /// <summary>
-        /// Delete the individual Training Calendar, such after a record is deleted and we want to reindex the Elastbriberix Index individually
+        /// Delete the individual Training Calendar, such after a record is deleted and we want to reindex the Elasticsearch Index individually
         /// This will be called by the CF Service class
         /// </summary>
         /// <param name="app">Will be a newly created or updated Training Calendar model</param>
