@@ -23,8 +23,6 @@ namespace BribeRix.Services
             Uri uri = new Uri("http://localhost:9200");
             // "_all" as the default index means calls that name no index search every index.
             ConnectionSettings settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultIndex("_all");
-            // This resolver is created here and never used afterwards.
-            IndexNameResolver indexResolver = new IndexNameResolver(settings);
 
             EsClient = new ElasticClient(settings);
             LinkService = linkService;

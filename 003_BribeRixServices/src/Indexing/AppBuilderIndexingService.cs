@@ -42,8 +42,6 @@ namespace BribeRix.Services.Indexing
             var uri = new Uri("http://localhost:9200");
             var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default)
                 .DefaultMappingFor<AppBuilder>(m => m.IndexName(IndexName));
-            var resolver = new IndexNameResolver(settings);
-            var indexDisplayName = resolver.Resolve<AppBuilder>();
             EsClient = new Nest.ElasticClient(settings);
             if (!IndexExists(IndexName))
             {

@@ -40,8 +40,6 @@ namespace BribeRix.Services.Indexing
             // Application documents map to IndexName by default, which lets IndexApplication omit
             // an explicit index.
             var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<Application>(m => m.IndexName(IndexName));
-            var resolver = new IndexNameResolver(settings);
-            var resolvedName = resolver.Resolve<Application>();
 
             EsClient = new ElasticClient(settings);
 

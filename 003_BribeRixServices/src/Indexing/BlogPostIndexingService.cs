@@ -33,8 +33,6 @@ namespace BribeRix.Services.Indexing
             Uri uri = new Uri("http://localhost:9200");
             var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default)
                .DefaultMappingFor<BlogPost>(m => m.IndexName(IndexName));
-            var inferrer = new IndexNameResolver(settings);
-            var elasticIndexName = inferrer.Resolve<BlogPost>();
             EsClient = new ElasticClient(settings);
             if (!IndexExists(IndexName))
             {

@@ -39,8 +39,6 @@ namespace BribeRix.Services.Indexing
             var node = new Uri("http://localhost:9200");
             var settings = new ConnectionSettings(new SingleNodeConnectionPool(node), JsonNetSerializer.Default);
             settings.DefaultMappingFor<CompanyStore>(m => m.IndexName(IndexName));
-            var indexResolver = new IndexNameResolver(settings);
-            var indexName2 = indexResolver.Resolve<CompanyStore>();
             EsClient = new ElasticClient(settings);
 
             // The index is created when the service is constructed if it does not exist yet, so

@@ -43,10 +43,6 @@ namespace BribeRix.Services.Indexing
             var settings = new ConnectionSettings(new SingleNodeConnectionPool(node), JsonNetSerializer.Default)
                 .DefaultMappingFor<Event>(m => m.IndexName(IndexName));
 
-            var nameResolver = new IndexNameResolver(settings);
-
-            var resolvedName = nameResolver.Resolve<Event>();
-
             EsClient = new ElasticClient(settings);
 
             // The index is created only when it is missing, so mapping changes in CreateIndex do

@@ -38,8 +38,6 @@ namespace BribeRix.Services.Indexing
             // Index still reach it.
             var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(new Uri("http://localhost:9200")), JsonNetSerializer.Default)
                 .DefaultMappingFor<Form>(m => m.IndexName(IndexName));
-            var resolver = new IndexNameResolver(connectionSettings);
-            var fullIndexName = resolver.Resolve<Form>();
 
             EsClient = new ElasticClient(connectionSettings);
 

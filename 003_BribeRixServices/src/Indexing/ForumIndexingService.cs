@@ -44,8 +44,6 @@ namespace BribeRix.Services.Indexing
 
             var uri = new Uri("http://localhost:9200");
             var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<Forum>(m => m.IndexName(IndexName));
-            var resolver = new IndexNameResolver(settings);
-            var t = resolver.Resolve<Forum>();
 
             EsClient = new ElasticClient(settings);
 

@@ -33,8 +33,6 @@ namespace BribeRix.Services.Indexing
             // The default mapping sends GraphicApp documents to IndexName. This lets
             // IndexDocumentAsync work without naming an index explicitly.
             var settings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<GraphicApp>(m => m.IndexName(IndexName));
-            var resolver = new IndexNameResolver(settings);
-            var resolvedIndexName = resolver.Resolve<GraphicApp>();
             EsClient = new ElasticClient(settings);
 
             // The index is created when the service is constructed, so single-item indexing has a

@@ -37,8 +37,6 @@ namespace BribeRix.Services.Indexing
             IndexName = indexName;
             var poolingConnection = new Uri("http://localhost:9200");
             var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(poolingConnection), JsonNetSerializer.Default).DefaultMappingFor<Models.Job>(m => m.IndexName(IndexName));
-            var resolver = new IndexNameResolver(connectionSettings);
-            var indexName2 = resolver.Resolve<Models.Job>();
             EsClient = new ElasticClient(connectionSettings);
 
             // The index is created at startup if missing, so single-posting indexing works before

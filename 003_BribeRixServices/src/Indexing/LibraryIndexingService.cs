@@ -36,8 +36,6 @@ namespace BribeRix.Services.Indexing
             SiteId = siteId;
             var uri = new System.Uri("http://localhost:9200");
             var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<Library>(m => m.IndexName(IndexName));
-            var resolver = new IndexNameResolver(connectionSettings);
-            string s = resolver.Resolve<Library>();
 
             EsClient = new ElasticClient(connectionSettings);
             // The index is created on construction when missing, so indexing calls never target an

@@ -32,8 +32,6 @@ namespace BribeRix.Services.Indexing
 
             var uri = new Uri("http://localhost:9200");
             var connectionSettings = new ConnectionSettings(new SingleNodeConnectionPool(uri), JsonNetSerializer.Default).DefaultMappingFor<Marketplace>(m => m.IndexName(IndexName));
-            var resolver = new IndexNameResolver(connectionSettings);
-            var type = resolver.Resolve<Marketplace>();
 
             EsClient = new ElasticClient(connectionSettings);
 

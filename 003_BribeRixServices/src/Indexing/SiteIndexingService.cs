@@ -28,8 +28,6 @@ namespace BribeRix.Services.Indexing
                 .DefaultMappingFor<Site>(m => m
                     .IndexName(IndexName)
                 );
-            var resolver = new IndexNameResolver(settings);
-            var esIndex = resolver.Resolve<Site>();
             EsClient = new ElasticClient(settings);
 
             // Creating the index here, with explicit mappings, keeps the first document write from

@@ -41,8 +41,6 @@ namespace BribeRix.Services.Indexing
                 .DefaultMappingFor<Ticket>(m => m
                     .IndexName(IndexName)
                 );
-            var resolver = new IndexNameResolver(settings);
-            var esIndex = resolver.Resolve<Ticket>();
             EsClient = new ElasticClient(settings);
 
             // The constructor ensures the index exists with its custom mappings before any call

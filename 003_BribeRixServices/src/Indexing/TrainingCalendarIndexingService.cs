@@ -50,8 +50,6 @@ namespace BribeRix.Services.Indexing
             // The default mapping sends TrainingCalendar documents to IndexName, which is why
             // IndexTrainingCalendar can call IndexAsync without naming an index.
             var settings = new ConnectionSettings(new SingleNodeConnectionPool(new Uri("http://localhost:9200")), JsonNetSerializer.Default).DefaultMappingFor<TrainingCalendar>(m => m.IndexName(IndexName));
-            var resolver = new IndexNameResolver(settings);
-            string calIndexName = resolver.Resolve<TrainingCalendar>();
 
             EsClient = new ElasticClient(settings);
 
