@@ -60,7 +60,7 @@ namespace BribeRix.Services
             // Offset is (page - 1) * pageSize, so page is 1-based. For example, page 3 with
             // pageSize 20 skips 40 hits, and page 1 starts at 0. Highlighted fragments come back
             // from every field, wrapped in <b></b>.
-            var result = EsClient.Search<GraphicApp>(
+            return EsClient.Search<GraphicApp>(
                s => s.Index(indexName)
                     .Query(q => q
                         .Bool(b => b
@@ -74,7 +74,6 @@ namespace BribeRix.Services
                         ))
                     .From(from)
                     .Size(pageSize));
-            return result;
         }
 
         //Graphic Apps Search:
@@ -85,8 +84,7 @@ namespace BribeRix.Services
             // AppId 23 maps to the "graphicapps" index. Any other id is appended, so 5
             // gives "graphicapp5".
             var response = FilteredSearchGraphicApp(indexName, query, filter, page, pageSize);
-            var searchResponse = GraphicAppSearchResponse(filter, response, query, page, pageSize);
-            return searchResponse;
+            return GraphicAppSearchResponse(filter, response, query, page, pageSize);
         }
 
         //Function to perform a Graphic App search based on a query input and filters
@@ -192,7 +190,7 @@ namespace BribeRix.Services
             // of hits where a single field holds all the query terms, because Operator.And is set.
             // It never removes hits.
             QueryContainer[] shouldQueryContainerArray = { allTermsMatchQuery };
-            var result = EsClient.Search<GraphicApp>(
+            return EsClient.Search<GraphicApp>(
                s => s.Index(indexName)
                     .Query(q => q
                         .Bool(b => b
@@ -206,7 +204,6 @@ namespace BribeRix.Services
                         ))
                     .From(from)
                     .Size(pageSize));
-            return result;
         }
 
         //Job Search
@@ -216,8 +213,7 @@ namespace BribeRix.Services
             // returned.
             var response = FilteredMatchAllJob(filter, page, pageSize);
             // An empty string is passed as the query because no text was searched.
-            var searchResponse = JobSearchResponse(filter, response, "", page, pageSize);
-            return searchResponse;
+            return JobSearchResponse(filter, response, "", page, pageSize);
         }
 
         //Function to query based on filters only: returns all results matching the filter conditions
@@ -258,7 +254,7 @@ namespace BribeRix.Services
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            var result = EsClient.Search<Models.Job>(
+            return EsClient.Search<Models.Job>(
                s => s.Index("jobs")
                    .Query(q => q
                        .Bool(b => b
@@ -272,14 +268,12 @@ namespace BribeRix.Services
                        ))
                     .From(from)
                    .Size(pageSize));
-            return result;
         }
 
         public SearchResponse SearchJob(string query, SearchFilter filter, int page, int pageSize)
         {
             var response = FilteredSearchJob(query, filter, page, pageSize);
-            var searchResponse = JobSearchResponse(filter, response, query, page, pageSize);
-            return searchResponse;
+            return JobSearchResponse(filter, response, query, page, pageSize);
         }
 
         /// <summary>
@@ -373,7 +367,7 @@ namespace BribeRix.Services
 
             // This is optional and only boosts hits that have all terms in one field.
             QueryContainer[] shouldQueryContainerArray = { allTermsMatchQuery };
-            var result = EsClient.Search<Models.Job>(
+            return EsClient.Search<Models.Job>(
                s => s.Index("jobs")
                     .Query(q => q
                         .Bool(b => b
@@ -387,7 +381,6 @@ namespace BribeRix.Services
                         ))
                     .From(from)
                     .Size(pageSize));
-            return result;
         }
 
         //Library Search:
@@ -398,8 +391,7 @@ namespace BribeRix.Services
             // AppId 12 maps to the "libraries" index. For example, 7 gives "library7".
             var response = FilteredMatchAllLibrary(indexName,filter, page, pageSize);
             // An empty query string marks a filter-only search for the response builder.
-            var searchResponse = LibrarySearchResponse(filter, response, "", page, pageSize);
-            return searchResponse;
+            return LibrarySearchResponse(filter, response, "", page, pageSize);
         }
 
         //Function to query based on filters only: returns all results matching the filter conditions
@@ -440,7 +432,7 @@ namespace BribeRix.Services
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            var result = EsClient.Search<Library>(
+            return EsClient.Search<Library>(
                s => s.Index(indexName)
                     .Query(q => q
                         .Bool(b => b
@@ -454,7 +446,6 @@ namespace BribeRix.Services
                         ))
                     .From(from)
                     .Size(pageSize));
-            return result;
         }
 
         //Library Search:
@@ -465,8 +456,7 @@ namespace BribeRix.Services
             // The index name follows the same rule as MatchAllLibrary: 12 gives "libraries", and any
             // other id is appended.
             var response = FilteredSearchLibrary(indexName, query, filter, page, pageSize);
-            var searchResponse = LibrarySearchResponse(filter, response, query, page, pageSize);
-            return searchResponse;
+            return LibrarySearchResponse(filter, response, query, page, pageSize);
         }
 
         //Function to perform a Library App search based on a query input and filters
@@ -558,7 +548,7 @@ namespace BribeRix.Services
             // Because the must clauses exist, this clause only lifts the scores of hits that match
             // all terms within one field.
             QueryContainer[] shouldQueryContainerArray = { allTermsMatchQuery };
-            var result = EsClient.Search<Library>(
+            return EsClient.Search<Library>(
                s => s.Index(indexName)
                     .Query(q => q
                         .Bool(b => b
@@ -572,7 +562,6 @@ namespace BribeRix.Services
                         ))
                     .From(from)
                     .Size(pageSize));
-            return result;
         }
 
         //Marketplace Search:
@@ -581,8 +570,7 @@ namespace BribeRix.Services
             // Filters only: the marketplace is searched with no query text, and an empty query
             // string is handed to the response builder.
             var response = FilteredMatchAllMarketplace(filter, page, pageSize);
-            var searchResponse = MarketplaceSearchResponse(filter, response, "", page, pageSize);
-            return searchResponse;
+            return MarketplaceSearchResponse(filter, response, "", page, pageSize);
         }
     }
 }

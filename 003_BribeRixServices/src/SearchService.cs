@@ -157,7 +157,7 @@ namespace BribeRix.Services
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            var result = EsClient.Search<dynamic>(
+            return EsClient.Search<dynamic>(
                 s => s.AllIndices()
                 .Query(q =>
                     q.Bool(b =>
@@ -174,7 +174,6 @@ namespace BribeRix.Services
                 )
                 .From(from)
                 .Size(pageSize));
-            return result;
         }
 
 
@@ -317,7 +316,7 @@ namespace BribeRix.Services
             sortDescriptor.Field("_score", SortOrder.Descending);
             sortDescriptor.Field("timestamp", SortOrder.Descending);
 
-            var result = EsClient.Search<dynamic>(
+            return EsClient.Search<dynamic>(
                 s => s.AllIndices()
                 .Query(q =>
                     q.Bool(b =>
@@ -335,8 +334,6 @@ namespace BribeRix.Services
                 )
                 .From(from)
                 .Size(pageSize));
-
-            return result;
         }
         #endregion
 
@@ -399,7 +396,7 @@ namespace BribeRix.Services
 
             // This targets one named index instead of all indices, so a missing index for the
             // given AppId makes the response invalid instead of giving an empty result.
-            var result = EsClient.Search<AppBuilder>(
+            return EsClient.Search<AppBuilder>(
                 s => s.Index(indexName)
                 .Query(q =>
                     q.Bool(b =>
@@ -416,7 +413,6 @@ namespace BribeRix.Services
                 )
                 .From(from)
                 .Size(pageSize));
-            return result;
         }
 
 
@@ -519,7 +515,7 @@ namespace BribeRix.Services
                 PremiumQuery
             };
 
-            var result = EsClient.Search<AppBuilder>(
+            return EsClient.Search<AppBuilder>(
                 s => s.Index(indexName)
                 .Query(q =>
                     q.Bool(b =>
@@ -537,8 +533,6 @@ namespace BribeRix.Services
                 )
                 .From(from)
                 .Size(pageSize));
-
-            return result;
         }
         #endregion
 

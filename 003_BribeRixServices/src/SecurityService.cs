@@ -75,9 +75,7 @@ namespace BribeRix.Services
 
             // The secret is the key's credential text upper-cased, as UTF-8 bytes. Tokens must be
             // signed with exactly that form or Decode rejects them.
-            var verifiedToken = Jose.JWT.Decode(token, Encoding.UTF8.GetBytes(key.Credential.ToString().ToUpper()));
-
-            return verifiedToken;
+            return Jose.JWT.Decode(token, Encoding.UTF8.GetBytes(key.Credential.ToString().ToUpper()));
         }
     }
 }

@@ -431,8 +431,7 @@ namespace BribeRix.Services.Indexing
 
         protected string BuildLink(AppBuilder app)
         {
-            var link = "";
-            return link;
+            return "";
         }
 
         protected CompletionField BuildSuggest(AppBuilder app)
@@ -453,12 +452,10 @@ namespace BribeRix.Services.Indexing
                 }
             }
 
-            var suggest = new CompletionField
+            return new CompletionField
             {
                 Input = terms.ToArray()
             };
-
-            return suggest;
         }
 
         protected string[] BuildTags(AppBuilder app)

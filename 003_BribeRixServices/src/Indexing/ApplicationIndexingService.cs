@@ -107,8 +107,7 @@ namespace BribeRix.Services.Indexing
             // empty or every entry failed.
             if (((IBulkRequest)bulkIndexer).Operations.Count > 0)
             {
-                var response = await EsClient.BulkAsync(bulkIndexer);
-                return response;
+                return await EsClient.BulkAsync(bulkIndexer);
             }
 
             return null;
@@ -131,8 +130,7 @@ namespace BribeRix.Services.Indexing
             foreach (var app in apps)
                 bulkIndexer.Delete<Application>(i => i.Document(app).Id(app.Id).Index(IndexName));
 
-            var response = ((IBulkRequest)bulkIndexer).Operations.Count > 0 ? await EsClient.BulkAsync(bulkIndexer) : null;
-            return response;
+            return ((IBulkRequest)bulkIndexer).Operations.Count > 0 ? await EsClient.BulkAsync(bulkIndexer) : null;
         }
 
         public async Task<IndexResponse> IndexApplication(Application app)
@@ -157,8 +155,7 @@ namespace BribeRix.Services.Indexing
 
             // No index is named here, so the default mapping from the constructor decides where
             // the document goes.
-            var response = await EsClient.IndexDocumentAsync<Application>(app);
-            return response;
+            return await EsClient.IndexDocumentAsync<Application>(app);
         }
 
         public async Task<DeleteResponse> DeleteApplication(Application app)
@@ -169,8 +166,7 @@ namespace BribeRix.Services.Indexing
 
             if (existsResponse.Exists)
             {
-                var response = await EsClient.DeleteAsync<Application>(DocumentPath<Application>.Id(app.Id).Index(IndexName));
-                return response;
+                return await EsClient.DeleteAsync<Application>(DocumentPath<Application>.Id(app.Id).Index(IndexName));
             }
 
             return null;
@@ -269,9 +265,7 @@ namespace BribeRix.Services.Indexing
                 inputs.Add(app.Description);
             }
 
-            var suggest = new CompletionField() { Input = inputs.ToArray() };
-
-            return suggest;
+            return new CompletionField() { Input = inputs.ToArray() };
         }
     }
 }

@@ -211,8 +211,7 @@ namespace BribeRix.Services.Indexing
             var operationsCount = ((IBulkRequest)bulkIndexer).Operations.Count;
             if (operationsCount > 0)
             {
-                var response = await EsClient.BulkAsync(bulkIndexer);
-                return response;
+                return await EsClient.BulkAsync(bulkIndexer);
             }
             return null;
         }
@@ -245,8 +244,7 @@ namespace BribeRix.Services.Indexing
             }
             // This relies on the default index mapping set up for BlogPost in the constructor, not
             // an explicit Index(IndexName).
-            var response = await EsClient.IndexDocumentAsync(app);
-            return response;
+            return await EsClient.IndexDocumentAsync(app);
         }
 
         /// <summary>
@@ -258,9 +256,8 @@ namespace BribeRix.Services.Indexing
             var response = await EsClient.DocumentExistsAsync<BlogPost>(new DocumentPath<BlogPost>(app.Id).Index(IndexName));
             if (response.Exists)
             {
-                var deleteResponse = await EsClient.DeleteAsync<BlogPost>(new DocumentPath<BlogPost>(app.Id)
+                return await EsClient.DeleteAsync<BlogPost>(new DocumentPath<BlogPost>(app.Id)
                 .Index(IndexName));
-                return deleteResponse;
             }
             return null;
         }
@@ -279,8 +276,7 @@ namespace BribeRix.Services.Indexing
                    .Index(IndexName)
                );
             }
-            var response = await EsClient.BulkAsync(bulkIndexer);
-            return response;
+            return await EsClient.BulkAsync(bulkIndexer);
         }
 
         /// <summary>
@@ -350,8 +346,7 @@ namespace BribeRix.Services.Indexing
 
         protected async Task<DeleteIndexResponse> DeleteIndex(string name)
         {
-            var response = await EsClient.Indices.DeleteAsync(name);
-            return response;
+            return await EsClient.Indices.DeleteAsync(name);
         }
 
         /// <summary>
@@ -397,11 +392,10 @@ namespace BribeRix.Services.Indexing
             {
                 list.Add(app.Description);
             }
-            CompletionField suggest = new CompletionField
+            return new CompletionField
             {
                 Input = list.ToArray()
             };
-            return suggest;
         }
 
         /// <summary>

@@ -413,12 +413,10 @@ namespace BribeRix.Services.Indexing
                 suggestFields.Add(app.Description);
             }
 
-            var suggest = new CompletionField
+            return new CompletionField
             {
                 Input = suggestFields.ToArray()
             };
-
-            return suggest;
         }
         protected string[] BuildTags(Event e)
         {

@@ -158,8 +158,7 @@ namespace BribeRix.Services.Indexing
                 bulkIndexer.Delete<Form>(i => i.Document(form).Id(form.Id).Index(IndexName));
             }
 
-            var response = await EsClient.BulkAsync(bulkIndexer);
-            return response;
+            return await EsClient.BulkAsync(bulkIndexer);
         }
 
         public async Task<IndexResponse> IndexForm(Form app)

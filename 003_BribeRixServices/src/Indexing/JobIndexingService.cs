@@ -314,12 +314,10 @@ namespace BribeRix.Services.Indexing
                 suggestionFields.Add(job.Qualifications);
             }
             
-            var suggest = new CompletionField
+            return new CompletionField
             {
                 Input = suggestionFields.ToArray()
             };
-
-            return suggest;
         }
 
         /// <summary>

@@ -202,9 +202,7 @@ namespace BribeRix.Services.Indexing
 
             // This call relies on the default index name mapped for Marketplace in the connection
             // settings, rather than passing IndexName explicitly.
-            var response = await EsClient.IndexDocumentAsync(item);
-
-            return response;
+            return await EsClient.IndexDocumentAsync(item);
         }
 
         public async Task<DeleteResponse> DeleteMarketplace(Marketplace Item)
@@ -214,8 +212,7 @@ namespace BribeRix.Services.Indexing
             var response = await EsClient.DocumentExistsAsync<Marketplace>(DocumentPath<Marketplace>.Id(Item.Id).Index(IndexName));
             if (response.Exists)
             {
-                var deleted = await EsClient.DeleteAsync<Marketplace>(DocumentPath<Marketplace>.Id(Item.Id).Index(IndexName));
-                return deleted;
+                return await EsClient.DeleteAsync<Marketplace>(DocumentPath<Marketplace>.Id(Item.Id).Index(IndexName));
             }
 
             // A null return here means there was no document to delete.

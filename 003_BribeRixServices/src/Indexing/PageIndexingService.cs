@@ -151,9 +151,7 @@ namespace BribeRix.Services.Indexing
             }
 
             // Sent even when there are no pages, unlike BulkIndexAll.
-            BulkResponse response = await EsClient.BulkAsync(bulkIndexer);
-
-            return response;
+            return await EsClient.BulkAsync(bulkIndexer);
         }
 
         public async Task<IndexResponse> IndexPage(Models.Page page)
@@ -185,9 +183,7 @@ namespace BribeRix.Services.Indexing
 
             // Relies on the default mapping set in the constructor to pick the index, unlike the
             // bulk calls which name it.
-            var indexResponse = await EsClient.IndexDocumentAsync(page);
-
-            return indexResponse;
+            return await EsClient.IndexDocumentAsync(page);
         }
 
         public async Task<DeleteResponse> DeletePage(Models.Page app)

@@ -129,9 +129,7 @@ namespace BribeRix.Services.Indexing
             }
 
             // Unlike bulk indexing, this sends the request even when there are no sites.
-            var response = await EsClient.BulkAsync(bulkIndexer);
-
-            return response;
+            return await EsClient.BulkAsync(bulkIndexer);
         }
 
         /// <inheritdoc />
