@@ -28,7 +28,7 @@ namespace BribeRix.Services
         {
             // The setting is persisted before the live switch changes, and the switch changes even
             // if the stored value differs.
-            var as_result = AppSettingService.ChangeAppSetting(logLevel);
+            var storedSetting = AppSettingService.ChangeAppSetting(logLevel);
             switch (logLevel.Value)
             {
                 case "5":
@@ -57,7 +57,7 @@ namespace BribeRix.Services
             }
 
             // True only when the stored value matches the requested one, as a string compare.
-            return logLevel.Value == as_result.Value;
+            return logLevel.Value == storedSetting.Value;
         }
 
         public object FindLogLocation()

@@ -50,7 +50,7 @@ namespace BribeRix.Services
             // failing the search result.
             try
             {
-                AppBuilderLink apl = null;
+                AppBuilderLink link = null;
 
                 var abFieldQuery = new FindAppBuilderFieldByAppAndFieldType(Repository, appBuilder.AppId, (int)AppBuilderFieldTypes.Name);
                 if (abFieldQuery.execute())
@@ -67,18 +67,18 @@ namespace BribeRix.Services
                             appBuilder.Fields.TryGetValue(column, out string value);
                             // A non-numeric field value throws here and is swallowed, keeping the
                             // detail view link.
-                            var apllQuery = new FindAppBuilderLink(Repository, Convert.ToInt32(value));
-                            if (apllQuery.execute())
+                            var linkQuery = new FindAppBuilderLink(Repository, Convert.ToInt32(value));
+                            if (linkQuery.execute())
                             {
-                                apl = apllQuery.Result();
+                                link = linkQuery.Result();
                             }
                         }
 
                         // An empty LinkAddress keeps the detail view link, so a blank stored link
                         // never becomes the result.
-                        if (apl != null && apl.LinkAddress != "")
+                        if (link != null && link.LinkAddress != "")
                         {
-                            detailLink = apl.LinkAddress;
+                            detailLink = link.LinkAddress;
                         }
                     }
                     else if (abField != null && abField.LinkType.Equals((byte)AppBuilderLinkTypes.UploadedFile) && appBuilder.FileUploadID != null)
@@ -133,7 +133,7 @@ namespace BribeRix.Services
 
             try
             {
-                AppBuilderLink apl = null;
+                AppBuilderLink link = null;
 
                 var appQuery = new FindApplication(Repository, appBuilder.AppId);
                 appQuery.execute();
@@ -152,14 +152,14 @@ namespace BribeRix.Services
                         if (appBuilder.Fields.ContainsKey(column))
                         {
                             appBuilder.Fields.TryGetValue(column, out string value);
-                            var apllQuery = new FindAppBuilderLink(Repository, Convert.ToInt32(value));
-                            if (apllQuery.execute())
+                            var linkQuery = new FindAppBuilderLink(Repository, Convert.ToInt32(value));
+                            if (linkQuery.execute())
                             {
-                                apl = apllQuery.Result();
+                                link = linkQuery.Result();
                             }
                         }
 
-                        if (apl != null && apl.LinkAddress != "")
+                        if (link != null && link.LinkAddress != "")
                         {
                             target = application.FileLinkTarget;
                         }

@@ -312,13 +312,13 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
                 try
                 {
-                    x.Link = LinkService.AppBuilderLink(hit.Source.AppId, hit.Source.Id);
-                    x.LinkTarget = LinkService.AppBuilderLinkTarget(hit.Source.AppId, hit.Source.Id);
-                    results.Add(x);
+                    searchResult.Link = LinkService.AppBuilderLink(hit.Source.AppId, hit.Source.Id);
+                    searchResult.LinkTarget = LinkService.AppBuilderLinkTarget(hit.Source.AppId, hit.Source.Id);
+                    results.Add(searchResult);
                 }
                 catch (Exception)
                 {
@@ -336,13 +336,13 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
 
                 // This loop has no try/catch, so an exception from the link service stops the
                 // whole response.
-                x.Link = LinkService.ApplicationLink(hit.Source.Link,hit.Source.Id);
-                results.Add(x);
+                searchResult.Link = LinkService.ApplicationLink(hit.Source.Link,hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Application");
         }
@@ -354,10 +354,10 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
-                x.Link = LinkService.BlogPostLink(hit.Source.AppId, hit.Source.BlogID, hit.Source.Id);
-                results.Add(x);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
+                searchResult.Link = LinkService.BlogPostLink(hit.Source.AppId, hit.Source.BlogID, hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "BlogPost");
         }
@@ -366,12 +366,12 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
 
                 // SubCategoryID is nullable; a hit without it links with subcategory 0.
-                x.Link = LinkService.CompanyStoreLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.SubCategoryID.GetValueOrDefault(), hit.Source.Id);
-                results.Add(x);
+                searchResult.Link = LinkService.CompanyStoreLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.SubCategoryID.GetValueOrDefault(), hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "CompanyStore");
         }
@@ -380,10 +380,10 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
-                x.Link = LinkService.EmployeeLink(hit.Source.Id);
-                results.Add(x);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
+                searchResult.Link = LinkService.EmployeeLink(hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Employee");
         }
@@ -392,11 +392,11 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
 
-                x.Link = LinkService.EventLink(hit.Source.AppId, hit.Source.Id);
-                results.Add(x);
+                searchResult.Link = LinkService.EventLink(hit.Source.AppId, hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Event");
         }
@@ -405,11 +405,11 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
                 // The form link is built from the form type, the id and the stored link.
-                x.Link = LinkService.FormLink(hit.Source.FormTypeID, hit.Source.Id, hit.Source.Link);
-                results.Add(x);
+                searchResult.Link = LinkService.FormLink(hit.Source.FormTypeID, hit.Source.Id, hit.Source.Link);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Form");
         }
@@ -418,13 +418,13 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
 
                 // Argument order here is AppId, Id, CategoryID. This differs from GraphicAppLink
                 // and LibraryLink, which take the category before the id.
-                x.Link = LinkService.ForumLink(hit.Source.AppId, hit.Source.Id, hit.Source.CategoryID);
-                results.Add(x);
+                searchResult.Link = LinkService.ForumLink(hit.Source.AppId, hit.Source.Id, hit.Source.CategoryID);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Forum");
         }
@@ -433,11 +433,11 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
 
-                x.Link = LinkService.GraphicAppLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.Id);
-                results.Add(x);
+                searchResult.Link = LinkService.GraphicAppLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "GraphicApp");
         }
@@ -446,10 +446,10 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
-                x.Link = LinkService.JobLink(hit.Source.CategoryID, hit.Source.Id);
-                results.Add(x);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
+                searchResult.Link = LinkService.JobLink(hit.Source.CategoryID, hit.Source.Id);
+                results.Add(searchResult);
             }
             // The type label passed here is "JobPostings", not the class name Job.
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "JobPostings");
@@ -459,10 +459,10 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
-                x.Link = LinkService.LibraryLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.Id);
-                results.Add(x);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
+                searchResult.Link = LinkService.LibraryLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Library");
         }
@@ -471,11 +471,11 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
 
-                x.Link = LinkService.MarketplaceLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.Id);
-                results.Add(x);
+                searchResult.Link = LinkService.MarketplaceLink(hit.Source.AppId, hit.Source.CategoryID, hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Marketplace");
         }
@@ -488,10 +488,10 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
-                x.Link = LinkService.PageLink(hit.Source.Id);
-                results.Add(x);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
+                searchResult.Link = LinkService.PageLink(hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Page");
         }
@@ -500,10 +500,10 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
-                x.Link = LinkService.SiteLink(hit.Source.Id);
-                results.Add(x);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
+                searchResult.Link = LinkService.SiteLink(hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Site");
         }
@@ -516,10 +516,10 @@ namespace BribeRix.Services
             List<Models.Result> results = new List<Models.Result>();
             foreach (var hit in result.Hits)
             {
-                Models.Result x = new Models.Result();
-                ResultMapper.From(x, hit);
-                x.Link = LinkService.TicketLink(hit.Source.AppId, hit.Source.Id);
-                results.Add(x);
+                Models.Result searchResult = new Models.Result();
+                ResultMapper.From(searchResult, hit);
+                searchResult.Link = LinkService.TicketLink(hit.Source.AppId, hit.Source.Id);
+                results.Add(searchResult);
             }
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "Ticket");
         }

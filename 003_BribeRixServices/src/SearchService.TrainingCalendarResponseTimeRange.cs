@@ -25,10 +25,10 @@ namespace BribeRix.Services
             var results = new List<Models.Result>();
             foreach (var item in result.Hits)
             {
-                var x = new Models.Result();
-                ResultMapper.From(x, item);
-                x.Link = LinkService.TrainingLink(item.Source.AppId, item.Source.CategoryID, item.Source.Id);
-                results.Add(x);
+                var searchResult = new Models.Result();
+                ResultMapper.From(searchResult, item);
+                searchResult.Link = LinkService.TrainingLink(item.Source.AppId, item.Source.CategoryID, item.Source.Id);
+                results.Add(searchResult);
             }
             // Total is cast from long to int, so a count above int.MaxValue would overflow.
             return SearchResponse(query, results.ToArray(), page, pageSize, (int)result.Total, result.IsValid, "TrainingCalendar");

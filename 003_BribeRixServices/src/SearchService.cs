@@ -39,16 +39,16 @@ namespace BribeRix.Services
             var result = FilteredMatchAll(filter, page, pageSize);
 
             var results = new List<Models.Result>();
-            foreach (var x in result.Hits)
+            foreach (var hit in result.Hits)
             {
                 Models.Result searchResult = new Models.Result();
-                ResultMapper.From(searchResult, x);
+                ResultMapper.From(searchResult, hit);
                 // Only SetLink is guarded, so a hit whose link cannot be built is dropped from the
                 // page rather than failing the whole request. The page can then hold fewer items
                 // than pageSize while the total still counts the dropped hit.
                 try
                 {
-                    SetLink(searchResult, x);
+                    SetLink(searchResult, hit);
                     results.Add(searchResult);
                 }
                 catch (Exception)
@@ -190,15 +190,15 @@ namespace BribeRix.Services
             var result = FilteredSearchAll(query, filter, page, pageSize);
 
             var results = new List<Models.Result>();
-            foreach (var x in result.Hits)
+            foreach (var hit in result.Hits)
             {
                 Models.Result searchResult = new Models.Result();
-                ResultMapper.From(searchResult, x);
+                ResultMapper.From(searchResult, hit);
                 // A hit whose link cannot be set is dropped silently, so the returned page may be
                 // shorter than pageSize while the total still counts it.
                 try
                 {
-                    SetLink(searchResult, x);
+                    SetLink(searchResult, hit);
                     results.Add(searchResult);
                 }
                 catch (Exception)

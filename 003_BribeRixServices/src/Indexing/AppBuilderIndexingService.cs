@@ -401,7 +401,7 @@ namespace BribeRix.Services.Indexing
 
         protected Breadcrumb BuildBreadcrumb(AppBuilder app)
         {
-            var bc = new Breadcrumb
+            var breadcrumb = new Breadcrumb
             {
                 Path = new List<KeyValuePair<string, string>>()
             };
@@ -414,8 +414,8 @@ namespace BribeRix.Services.Indexing
             findSite.execute();
             var site = findSite.Result();
 
-            bc.Path.Add(new KeyValuePair<string, string>(site.Title, $"/Site/view.cfm?siteID={site.Id}"));
-            bc.Path.Add(new KeyValuePair<string, string>(application.Title, $"/Apps/view.cfm?appID={application.Id}"));
+            breadcrumb.Path.Add(new KeyValuePair<string, string>(site.Title, $"/Site/view.cfm?siteID={site.Id}"));
+            breadcrumb.Path.Add(new KeyValuePair<string, string>(application.Title, $"/Apps/view.cfm?appID={application.Id}"));
 
             var listCategory = new ListAppBuilderCategories(Repository, application.Id, app.Id);
             listCategory.execute();
@@ -423,10 +423,10 @@ namespace BribeRix.Services.Indexing
 
             foreach (var category in categories)
             {
-                bc.Path.Add(new KeyValuePair<string, string>(category.Name, $"/Apps/view_items.cfm?MenuID={application.Id}&CategoryID={category.Id}"));
+                breadcrumb.Path.Add(new KeyValuePair<string, string>(category.Name, $"/Apps/view_items.cfm?MenuID={application.Id}&CategoryID={category.Id}"));
             }
 
-            return bc;
+            return breadcrumb;
         }
 
         protected string BuildLink(AppBuilder app)
@@ -489,10 +489,10 @@ namespace BribeRix.Services.Indexing
                     var command = new FindApplication(Repository, AppId);
                     if (command.execute())
                     {
-                        var app2 = command.Result();
+                        var application = command.Result();
 
                         var parentFolder = driveSetting.Value == filePathSetting.Value ? driveSetting.Value : filePathSetting.Value;
-                        var childFolder = app2.FilesFolder;
+                        var childFolder = application.FilesFolder;
                         var filePath = Path.Combine(parentFolder, childFolder);
 
                         app.FileUploadPath = Path.Combine(filePath, app.FileName);

@@ -313,30 +313,30 @@ namespace BribeRix.Services.Indexing
             var breadcrumb = new Breadcrumb();
             breadcrumb.Path = new List<KeyValuePair<string, string>>();
 
-            var command1 = new FindApplication(Repository, AppId);
-            command1.execute();
-            var application = command1.Result();
+            var applicationCommand = new FindApplication(Repository, AppId);
+            applicationCommand.execute();
+            var application = applicationCommand.Result();
 
-            var command2 = new FindSite(Repository, application.ParentSiteID);
-            command2.execute();
-            var site = command2.Result();
+            var siteCommand = new FindSite(Repository, application.ParentSiteID);
+            siteCommand.execute();
+            var site = siteCommand.Result();
 
             breadcrumb.Path.Add(new KeyValuePair<string, string>(site.Title, $"/Site/view.cfm?siteID={site.Id}"));
 
             var path = application.Link + "?appID={0}";
             breadcrumb.Path.Add(new KeyValuePair<string, string>(application.Title, string.Format(path, application.Id)));
 
-            var command3 = new FindCompanyStoreCategory(Repository, AppId, app.CategoryID);
-            command3.execute();
-            var category = command3.Result();
+            var categoryCommand = new FindCompanyStoreCategory(Repository, AppId, app.CategoryID);
+            categoryCommand.execute();
+            var category = categoryCommand.Result();
             breadcrumb.Path.Add(new KeyValuePair<string, string>(category.Name, $"/CompanyStore/view.cfm?MenuID={AppId}&CategoryID={app.CategoryID}&template=viewitems&viewall=1"));
 
             // A subcategory id of null or 0 means the item has none, so no fourth crumb is added.
             if (app.SubCategoryID != null && app.SubCategoryID != 0)
             {
-                var command4 = new FindCompanyStoreSubCategory(Repository, AppId, (int)app.SubCategoryID);
-                command4.execute();
-                var subCategory = command4.Result();
+                var subcategoryCommand = new FindCompanyStoreSubCategory(Repository, AppId, (int)app.SubCategoryID);
+                subcategoryCommand.execute();
+                var subCategory = subcategoryCommand.Result();
                 breadcrumb.Path.Add(new KeyValuePair<string, string>(subCategory.Name, $"/CompanyStore/view.cfm?MenuID={AppId}&CategoryID={app.CategoryID}&SubCategoryID={app.SubCategoryID}&template=viewitems&viewall=1"));
             }
 

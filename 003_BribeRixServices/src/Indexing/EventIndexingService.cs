@@ -426,9 +426,9 @@ namespace BribeRix.Services.Indexing
 
             command.execute();
 
-            var ets = command.Result();
+            var eventTags = command.Result();
 
-            foreach (var t in ets)
+            foreach (var t in eventTags)
             {
                 // Tags are stored as TagID strings, not as names.
                 tags.Add(t.TagID.ToString());

@@ -329,7 +329,7 @@ namespace BribeRix.Services.Indexing
             //here for the tags, there are the level where the tag is store with asset_id and settingID
             // could be more than one tag link to one asset.
             // it reads all tags for the current app and then check for tags link to current Job id)
-            var listT = new List<string> { };
+            var tagIds = new List<string> { };
 
             var command = new ListTags(Repository, AppId, job.Id);
             command.execute();
@@ -337,10 +337,10 @@ namespace BribeRix.Services.Indexing
 
             foreach (var tag in tags)
             {
-                listT.Add(tag.TagID.ToString());
+                tagIds.Add(tag.TagID.ToString());
             }
 
-            return listT.ToArray();
+            return tagIds.ToArray();
 
         }
     }
