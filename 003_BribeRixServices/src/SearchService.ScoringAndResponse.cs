@@ -39,7 +39,7 @@ namespace BribeRix.Services
                 Page = page,
                 PerPage = pageSize,
                 PageCount = (int)Math.Ceiling(calcPageCount),
-                Total = (int)total,
+                Total = total,
                 SearchResults = results
             };
         }

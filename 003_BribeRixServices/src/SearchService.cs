@@ -68,7 +68,6 @@ namespace BribeRix.Services
             // the decay fraction.
             Time scale = new Time(DECAYSCALE, TimeUnit.Day);
             Time offset = new Time(DECAYOFFSET, TimeUnit.Day);
-            double decay = DECAYFRACTION;
 
             return new FunctionScoreQuery
             {
@@ -78,7 +77,7 @@ namespace BribeRix.Services
                     {
                         Field = "timestamp",
                         Origin = DateTime.UtcNow,
-                        Decay = decay,
+                        Decay = DECAYFRACTION,
                         Scale = scale,
                         Offset = offset
                     }

@@ -278,9 +278,9 @@ namespace BribeRix.Services.Indexing
             // becomes null and the next ParentID read throws, which the callers catch and log.
             while (page.ParentID != null)
             {
-                var c = new FindPage(Repository, page.ParentID.GetValueOrDefault());
-                c.execute();
-                var parentPage = c.Result();
+                var parentCommand = new FindPage(Repository, page.ParentID.GetValueOrDefault());
+                parentCommand.execute();
+                var parentPage = parentCommand.Result();
 
                 if (parentPage != null)
                 {
@@ -293,9 +293,9 @@ namespace BribeRix.Services.Indexing
 
             // Runs on the topmost page reached, so the site comes from the root of the chain
             // rather than the page being indexed.
-            var s = new FindSite(Repository, page.ParentSiteID);
-            s.execute();
-            var site = s.Result();
+            var siteCommand = new FindSite(Repository, page.ParentSiteID);
+            siteCommand.execute();
+            var site = siteCommand.Result();
 
             breadcrumb.Path.Add(new KeyValuePair<string, string>(site.Title,
                 string.Format("/Site/view.cfm?siteID={0}", site.Id)));
